@@ -1,0 +1,11 @@
+using System;
+
+namespace Lanrotor.Common.Aop.ComponentModel;
+
+/// <summary>
+/// Marks a property; nothing in the shown code reads this attribute.
+/// </summary>
+[AttributeUsage(AttributeTargets.Property)]
+public class NotifyOffAttribute : Attribute
+{
+}

@@ -1,0 +1,19 @@
+namespace Lanrotor.Protocol.Drivers.Extensions
+{
+    using System.Runtime.CompilerServices;
+
+
+    public static class ObjectIdentifierExtension
+    {
+        #region Methods
+
+        /// <summary>
+        /// Compares the identifier lengths before calling IsChildOf.
+        /// </summary>
+        public static bool IsDirectChildOf(this ObjectIdentifier other, ObjectIdentifier parent)
+        {
+            return parent.Count == other.Count + 1 && other.IsChildOf(parent);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using Ember.Dtd.Glow;
+using Lanrotor.Protocol;
+using Lanrotor.Protocol.Framework.Binding;
+
+namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
+{
+    internal sealed class Subscribe<T> : Command<T>
+    {
+        public Subscribe(Command glow, CodecStream consumer, IdentifierBinding<T> binding, ObjectIdentifier identifier)
+            : base(consumer, binding, identifier)
+        {
+        }
+
+        /// <summary>
+        /// The cast throws if the parameter does not implement ISubscribable.
+        /// </summary>
+        protected override void Visit(IParameter entity, CommandContext context)
+        {
+            ((ISubscribable) entity).RequestSubscribe(context.Queue, context.RequestContext.Request.Subscriber, SubscriptionContext.Empty);
+        }
+
+        protected override void Visit(IMatrixNode entity, CommandContext context)
+        {
+            // A tail that addresses no parameter yields null, and the null-conditional call then
+            // skips the subscription.
+            var p = MatrixContent.GetAssociatedParameterOrNull(entity, context.Tail);
+            ((ISubscribable) p)?.RequestSubscribe(context.Queue, context.RequestContext.Request.Subscriber, SubscriptionContext.Empty);
+        }
+    }
+}
