@@ -391,6 +391,6 @@ namespace Lanrotor.Common.FileSystem
         /// The entry assembly's folder goes through Address normalization, which turns backslashes
         /// into slashes and drops colons. For example, "C:\App\bin" becomes "/C/App/bin".
         /// </summary>
-        private static readonly Lazy<Address> s_workingDirectory = new Lazy<Address>(() => new Address(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location)));
+        private static readonly Lazy<Address> s_workingDirectory = new Lazy<Address>(() => new Address(System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location)));
     }
 }

@@ -13,7 +13,7 @@ namespace Lanrotor.Common.FileSystem
         /// Internal, so only this library raises it. The type lets callers branch on the kind of
         /// failure without parsing the message.
         /// </summary>
-        internal FileSystemException(ExceptionType type, string message, Exception innerException)
+        internal FileSystemException(ExceptionType type, string message, Exception innerException = null)
             : base(message, innerException)
         {
             // Assigned once here; the private setter keeps it fixed afterwards.

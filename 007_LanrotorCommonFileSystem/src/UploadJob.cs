@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using Lanrotor.Common.Extensions;
-using Lanrotor.Common.Threading.Tasks;
 using Lanrotor.Common.Validation;
 
 namespace Lanrotor.Common.FileSystem

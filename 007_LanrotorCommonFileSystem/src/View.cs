@@ -145,7 +145,7 @@ namespace Lanrotor.Common.FileSystem
             get
             {
                 // Each enumeration lazily wraps every child in a new object bound to this view.
-                return _baseDirectory.Directories.Select(directory => new Directory(this, directory));
+                return _baseDirectory.Directories.Select(directory => (IDirectory)new Directory(this, directory));
             }
         }
 
@@ -153,7 +153,7 @@ namespace Lanrotor.Common.FileSystem
         {
             get
             {
-                return _baseDirectory.Files.Select(file => new File(this, file));
+                return _baseDirectory.Files.Select(file => (IFile)new File(this, file));
             }
         }
 

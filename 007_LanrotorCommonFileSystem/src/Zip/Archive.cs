@@ -45,7 +45,7 @@ namespace Lanrotor.Common.FileSystem.Zip
     /// Created once per instance, so constructing an Archive can fail when the common application
     /// data folder cannot be written.
     /// </summary>
-    private readonly string _tempFile = Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData, System.Environment.SpecialFolderOption.Create) + "\\Telvatra GmbH\\\\Temp").FullName;
+    private readonly string _tempFile = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData, System.Environment.SpecialFolderOption.Create), "Telvatra GmbH", "Temp")).FullName;
 
     public Archive(Internal.Path path, string password)
     {
@@ -64,13 +64,13 @@ namespace Lanrotor.Common.FileSystem.Zip
     /// </summary>
     public static bool IsArchive(Internal.Path path)
     {
-      if (File.Exists(path.Value))
+      if (System.IO.File.Exists(path.Value))
         return ZipFile.IsZipFile(path.Value);
 
 
       var directory = System.IO.Path.GetDirectoryName(path.Value);
 
-      if (!Directory.Exists(directory))
+      if (!System.IO.Directory.Exists(directory))
         return false;
 
       bool isReadOnly;
@@ -122,15 +122,17 @@ namespace Lanrotor.Common.FileSystem.Zip
     {
       lock (_sync)
       {
-        // Children are collected first because GetChildrenOf takes the same lock and opens its own
-        // copy of the archive.
-        var addresses = GetChildrenOf(address);
+        // Descendants are collected first because AcquireZipEntries takes the same lock and opens
+        // its own copy of the archive. Every entry below the address goes, nested ones included.
+        var addresses = AcquireZipEntries().Select(entry => new ArchiveAddress(entry.FileName)).Where(address.IsParentOf).ToArray();
         using (var archive = OpenArchive())
         {
           if (archive == null)
             return;
 
-          archive.RemoveEntry(address.Path);
+          // A directory known only from the paths below it has no entry of its own.
+          if (archive[address.Path] != null)
+            archive.RemoveEntry(address.Path);
           foreach (var child in addresses)
           {
             archive.RemoveEntry(child.Path);
@@ -250,7 +252,8 @@ namespace Lanrotor.Common.FileSystem.Zip
     private ZipFile OpenArchive()
     {
       var zipFile = ArchiveExtension.TryOpenZipFile(() => _openArchive(), 0, nameof(OpenArchive));
-      zipFile.TempFileFolder = this._tempFile;
+      if (zipFile != null)
+        zipFile.TempFileFolder = this._tempFile;
       return zipFile;
     }
 

@@ -22,7 +22,7 @@ namespace Lanrotor.Common.FileSystem.Zip
         return true;
 
       var directory = System.IO.Path.GetDirectoryName(path.Value);
-      if (Directory.Exists(directory))
+      if (System.IO.Directory.Exists(directory))
       {
         var info = new DirectoryInfo(directory);
         return (info.Attributes & FileAttributes.ReadOnly) == 0;

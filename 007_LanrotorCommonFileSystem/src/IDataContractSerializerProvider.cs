@@ -1,0 +1,7 @@
+namespace Lanrotor.Common.FileSystem
+{
+    public interface IDataContractSerializerProvider
+    {
+        IDataContractSerializer DataContractSerializer { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Lanrotor.Common.FileSystem
+{
+    public enum ResolveFlags
+    {
+        None
+    }
+}

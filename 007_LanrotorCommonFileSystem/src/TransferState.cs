@@ -1,0 +1,9 @@
+namespace Lanrotor.Common.FileSystem
+{
+    public enum TransferState
+    {
+        Running,
+        Completed,
+        Aborted
+    }
+}
