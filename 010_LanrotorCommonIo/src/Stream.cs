@@ -10,7 +10,7 @@ namespace Lanrotor.Common.Io
     /// Base connection. It counts traffic, raises connection events, drops writes once too many are
     /// pending, and widens the reconnect delay after each disconnect.
     /// </summary>
-    public abstract class Stream : IStream
+    public abstract class Stream : IStream, IStreamWriter, IDisposable
     {
         private readonly ILogWriter _logger;
         private readonly Statistics _statistics = new Statistics();

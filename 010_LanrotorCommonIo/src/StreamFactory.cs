@@ -194,7 +194,7 @@ namespace Lanrotor.Common.Io
             // Checks the port range 0 to 65535; group and logger are not null-checked here.
             Contract.Argument(context?.Port == null || context.Port >= 0, nameof(context.Port));
             Contract.Argument(context?.Port == null || context.Port <= 65535, nameof(context.Port));
-            return new MulticastStream(group, logger, context);
+            return new Impl.MulticastStream(group, logger, context);
         }
 
         public static Stream CreateMulticastStream(string group, ILogWriter logger, StreamCreateContext context = null)

@@ -14,7 +14,7 @@ namespace Lanrotor.Common.Io
 
         static StreamManager()
         {
-            s_timer = new MultiTimer<IStream>(Tick, 1) { Period = TimeSpan.FromSeconds(1) };
+            s_timer = new MultiTimer<IStream>(Tick, MultiTimer<IStream>.CallbackInvocationMode.Parallel) { Period = TimeSpan.FromSeconds(1) };
         }
 
         public static void RegisterStream(IStream stream)

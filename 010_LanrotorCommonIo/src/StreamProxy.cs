@@ -13,7 +13,7 @@ namespace Lanrotor.Common.Io
     /// Connection that fans each write out to every registered node. Its reconnect period is a
     /// fixed 10 s, with no widening.
     /// </summary>
-    public abstract class StreamProxy : IStream, IEnumerable<StreamProxyNode>
+    public abstract class StreamProxy : IStream, IStreamWriter, IDisposable, IEnumerable<StreamProxyNode>
     {
         private static readonly TimeSpan s_period = TimeSpan.FromSeconds(10.0);
         /// <summary>

@@ -23,5 +23,8 @@ namespace Lanrotor.Common.Logging
 
 		[EnumMember]
 		Error = 4,
+
+		[EnumMember]
+		Critical = 5,
 	}
 }

@@ -34,7 +34,7 @@ namespace Lanrotor.Common.Io.Impl
 
             // Registers only after the first receive has been scheduled and the node is still
             // alive.
-            Proxy.RegisterNode(this);
+            Proxy.RegisterNode(this, null);
         }
 
         public override string Address => _targetAsString;

@@ -368,7 +368,7 @@ namespace Lanrotor.Common.Io.Impl
 
         public static readonly Stream Instance = new VoidStream();
 
-        private VoidStream() : base(LogWriter.Default, false)
+        private VoidStream() : base(Logging.LogWriter.Default, false)
         {
         }
 
@@ -421,7 +421,7 @@ namespace Lanrotor.Common.Io.Impl
         {
         }
 
-        public VolatileTcpStream(IEnumerable<IPEndPoint> endpoints, ILogWriter logger, StreamCreateContext context) : base(logger, retaining: true)
+        public VolatileTcpStream(IEnumerable<IPEndPoint> endpoints, ILogWriter logger, StreamCreateContext context) : base(logger, register: true)
         {
             _binding = context?.BindingInterface;
             _endpoints = new ConcurrentRingBuffer<IPEndPoint>(endpoints);

@@ -102,7 +102,8 @@ namespace Lanrotor.Common.Logging.Collectors
 			[Severity.Informational] = Tuple.Create(global::Lanrotor.Common.Logging.Collectors.CommTrace.Foreground.Gray, global::Lanrotor.Common.Logging.Collectors.CommTrace.Background.Black),
 			[Severity.Notice] = Tuple.Create(global::Lanrotor.Common.Logging.Collectors.CommTrace.Foreground.Gray, global::Lanrotor.Common.Logging.Collectors.CommTrace.Background.Black),
 			[Severity.Warning] = Tuple.Create(global::Lanrotor.Common.Logging.Collectors.CommTrace.Foreground.Yellow, global::Lanrotor.Common.Logging.Collectors.CommTrace.Background.Black),
-			[Severity.Error] = Tuple.Create(global::Lanrotor.Common.Logging.Collectors.CommTrace.Foreground.Red, global::Lanrotor.Common.Logging.Collectors.CommTrace.Background.Black)
+			[Severity.Error] = Tuple.Create(global::Lanrotor.Common.Logging.Collectors.CommTrace.Foreground.Red, global::Lanrotor.Common.Logging.Collectors.CommTrace.Background.Black),
+			[Severity.Critical] = Tuple.Create(global::Lanrotor.Common.Logging.Collectors.CommTrace.Foreground.Red, global::Lanrotor.Common.Logging.Collectors.CommTrace.Background.Black)
 		};
 
 		public CommTrace(IReadOnlySeverityMap map)
@@ -171,7 +172,7 @@ namespace Lanrotor.Common.Logging.Collectors
 		{
 			Contract.ArgumentNotNull(message, "message");
 
-			// Throws KeyNotFoundException for a severity missing from the map; all five defined
+			// Throws KeyNotFoundException for a severity missing from the map; all six defined
 			// values are present.
 			Tuple<Foreground, Background> colors = _severityToColorMap[severity];
 			Trace(colors.Item1, colors.Item2, message);

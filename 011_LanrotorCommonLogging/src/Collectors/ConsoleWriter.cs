@@ -46,7 +46,8 @@ namespace Lanrotor.Common.Logging.Collectors
 			[Severity.Informational] = Tuple.Create(ConsoleColor.Gray, ConsoleColor.Black),
 			[Severity.Notice] = Tuple.Create(ConsoleColor.Gray, ConsoleColor.Black),
 			[Severity.Warning] = Tuple.Create(ConsoleColor.Yellow, ConsoleColor.Black),
-			[Severity.Error] = Tuple.Create(ConsoleColor.Red, ConsoleColor.Black)
+			[Severity.Error] = Tuple.Create(ConsoleColor.Red, ConsoleColor.Black),
+			[Severity.Critical] = Tuple.Create(ConsoleColor.Red, ConsoleColor.Black)
 		};
 
 		public ConsoleWriter(IReadOnlySeverityMap map)
