@@ -585,7 +585,7 @@ namespace Lanrotor.Common.Gui.Wpf
             var source = (HwndSource)PresentationSource.FromVisual(relativeTo);
             position = relativeTo.PointToScreen(position);
             position = source.CompositionTarget.TransformToDevice.Transform(position);
-            Window.SetCursor((int)position.X, (int)position.Y);
+            Lanrotor.Common.Interop.Window.SetCursor((int)position.X, (int)position.Y);
         }
     }
 }
