@@ -10,7 +10,7 @@ namespace Ember.Ber
     /// <exception cref="DecodingException">Could not decode the object from
     /// the specified stream given the length constraints.</exception>
     /// <exception cref="DecodingException"><paramref name="encodedLength" /> was zero or
-    /// negative for an integral type; Boolean, Real, Integer; and the stream ran out
+    /// negative for an integral type; Boolean, Integer; and the stream ran out
     /// for a string or OID type.</exception>
     public static class Decoding
 	{

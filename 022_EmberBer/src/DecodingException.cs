@@ -6,9 +6,9 @@ namespace Ember.Ber
     public sealed class DecodingException: EmberException
     {
         /// <summary>
-        /// Internal, so code outside the assembly can catch it but not create it.
+        /// Public, so framing code in other assemblies can raise it too.
         /// </summary>
-        internal DecodingException(string message, Exception innerException = null):
+        public DecodingException(string message, Exception innerException = null):
             base(message, innerException)
         {
         }
