@@ -14,10 +14,21 @@ namespace Ember.Dtd.Glow {
         Invoke
     }
 
-    [Flags]
+    /// <summary>
+    /// The fields a GetDirectory asks for; the values are those of the GLOW DTD, except Class and
+    /// LastIndex, which the DTD does not define.
+    /// </summary>
     public enum DirFieldMask {
-        None,
-        All
+        Sparse = -2,
+        All = -1,
+        Default = 0,
+        Identifier = 1,
+        Description = 2,
+        Tree = 3,
+        Value = 4,
+        Connections = 5,
+        Class = 6,
+        LastIndex = 7
     }
 
     /// <summary>

@@ -4,7 +4,7 @@ using Ember.Dtd.Glow.Extensions;
 
 namespace Ember.Dtd.Glow {
     public enum ConnectionDisposition {
-        Tied,
+        Tally,
         Modified,
         Pending,
         Locked
@@ -12,8 +12,8 @@ namespace Ember.Dtd.Glow {
 
     public enum ConnectionOperation {
         Absolute,
-        Relative,
-        RequestConnections
+        Connect,
+        Disconnect
     }
 
     /// <summary>

@@ -35,7 +35,7 @@ namespace Ember.Dtd.Glow
       _context = new Context(new EntryPoint());
       _context.RootReady += Context_RootReady;
 
-      _decoder = new Decoder<Context>(_context, Tagging.Implicit);
+      _decoder = new Decoder<Context>(_context, Tagging.Explicit);
     }
 
     /// <summary>

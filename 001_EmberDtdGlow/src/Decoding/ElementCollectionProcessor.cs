@@ -72,7 +72,7 @@ namespace Ember.Dtd.Glow.Decoding
             }
             else if (type == Tags.Type.QualifiedTemplate)
             {
-                _elements.Add(new TemplateProcessor(state, _parent).Element);
+                _elements.Add(new QualifiedTemplateProcessor(state, _parent).Element);
             }
 		}
 
