@@ -103,7 +103,7 @@ namespace Lanrotor.Common.Collections
             ArgumentNotNull(successor, nameof(successor));
 
             TKey key = this._valueToKey.Convert(
-                value: successor.Value
+                source: successor.Value
             );
 
             if (parent == null)
@@ -135,7 +135,7 @@ namespace Lanrotor.Common.Collections
             ArgumentNotNull(node, nameof(node));
 
             TKey key = this._valueToKey.Convert(
-                value: node.Value
+                source: node.Value
             );
 
             // Remove in register

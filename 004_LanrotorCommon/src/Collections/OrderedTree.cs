@@ -144,9 +144,9 @@ namespace Lanrotor.Common.Collections
             // An existing last node is returned unchanged here, so its value has to be set below.
             HeapNode last = node.GetOrAdd(path[offset + i], out _, value);
 
-            // If an intermediate node already existed before, we need
-            // to set its value
-            if(!_ && !node.HasValue)
+            // If the last node already existed before (as an intermediate node or
+            // with an earlier value), we need to set its value
+            if(!_)
             {
                 // Nodes are immutable, so setting a value means replacing the node with a copy
                 // that shares the same children dictionary.

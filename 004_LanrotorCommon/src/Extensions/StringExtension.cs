@@ -135,6 +135,14 @@ namespace Lanrotor.Common.Extensions
             return encoding.GetBytes(s);
         }
 
+        /// <summary>
+        ///     Formats the string with the given arguments, as string.Format does.
+        /// </summary>
+        public static string AsFormat(this string format, params object[] args)
+        {
+            return string.Format(format, args);
+        }
+
         private static StringComparison IgnoreCaseToStringComparison(bool ignoreCase)
             => ignoreCase == false ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
     }

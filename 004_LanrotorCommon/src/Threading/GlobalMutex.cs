@@ -31,7 +31,7 @@ namespace Lanrotor.Common.Threading
             // The Global\ prefix makes the name visible across all terminal sessions. Ownership is
             // requested at creation, but createdNew is false when the name already exists, and
             // then this instance is not the single one.
-            _mutex = new Mutex(initiallyOwned: true, name: @"Global\" + name, createdNew: out _isSingleInstance, mutexSecurity: security);
+            _mutex = MutexAcl.Create(initiallyOwned: true, name: @"Global\" + name, createdNew: out _isSingleInstance, mutexSecurity: security);
         }
 
         public bool IsSingleInstance
