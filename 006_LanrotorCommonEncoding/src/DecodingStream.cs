@@ -65,9 +65,9 @@ namespace Lanrotor.Common.Encoding
       switch (origin)
       {
         case ViewOrigin.Absolute:
-          return _capacity - (_offset + offset);
+          return _capacity - offset;
         case ViewOrigin.Relative:
-          return _length - (_cursor + offset);
+          return _length - offset;
         default:
           // An unknown origin yields 0 here, whereas View throws for the same input.
           return 0;
@@ -83,7 +83,7 @@ namespace Lanrotor.Common.Encoding
       {
         case ViewOrigin.Absolute:
           Contract.ArgumentWithinRange(_source, _offset + offset, length);
-          return new DecodingStream(this, offset, length);
+          return new DecodingStream(this, _offset + offset, length);
         case ViewOrigin.Relative:
           // The view starts at the current cursor plus offset. Creating it does not move this
           // stream's cursor.

@@ -62,7 +62,7 @@ namespace Lanrotor.Common.Encoding.Extensions
         {
             switch (value.Type)
             {
-                case VariantType.Boolean:
+                case VariantType.Bool:
                     return t.Encode(value.AsBool(), target, offset);
                 case VariantType.Octets:
                     var octets = value.AsOctets();
@@ -91,7 +91,7 @@ namespace Lanrotor.Common.Encoding.Extensions
         {
             switch (value.Type)
             {
-                case VariantType.Boolean:
+                case VariantType.Bool:
                     return t.Encode(value.AsBool(), target, offset);
                 case VariantType.Octets:
                     var octets = value.AsOctets();

@@ -36,5 +36,15 @@ namespace Lanrotor.Common.Types
         internal Variant value;
 
         internal string name;
+
+        public MetaData(string name, Variant value)
+        {
+            this.name = name;
+            this.value = value;
+        }
+
+        public string Name => name;
+
+        public Variant Value => value;
     }
 }

@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using System.Text;
+using Lanrotor.Common.Encoding;
+using Xunit;
+
+namespace Tests.LanrotorCommonEncoding
+{
+    public class AsyncXmlDecoderTests
+    {
+        [Fact]
+        public void DocumentFedInPiecesIsReportedWhole()
+        {
+            const string document = "<?xml version=\"1.0\"?><a x=\"1>\"><b/>\"<not a tag>\"</a>";
+            const string next = "<c/>";
+            var bytes = Encoding.UTF8.GetBytes("noise " + document + " \r\n" + next);
+            var decoder = new AsyncXmlDecoder<int>(Encoding.UTF8);
+            var decoded = new List<(string, int)>();
+            decoder.DocumentDecoded += (sender, e) => decoded.Add((e.GetXmlString(), e.State));
+
+            for (var offset = 0; offset < bytes.Length; offset += 5)
+            {
+                decoder.Parse(bytes, offset, System.Math.Min(5, bytes.Length - offset), offset);
+            }
+
+            Assert.Equal(2, decoded.Count);
+            Assert.Equal(document, decoded[0].Item1);
+            Assert.Equal(next, decoded[1].Item1);
+            Assert.Equal(bytes.Length - 1 - (bytes.Length - 1) % 5, decoded[1].Item2);
+        }
+    }
+}
