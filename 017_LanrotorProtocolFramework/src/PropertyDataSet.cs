@@ -9,6 +9,8 @@ namespace Lanrotor.Protocol.Framework
     using Common.Extensions;
     using Drivers;
     using Impl;
+    using CanBeNull = JetBrains.Annotations.CanBeNullAttribute;
+    using ItemCanBeNull = JetBrains.Annotations.ItemCanBeNullAttribute;
 
     /// <summary>
     /// Pairs a Property with a typed value. Equality and hashing are delegated to the wrapped
@@ -105,9 +107,9 @@ namespace Lanrotor.Protocol.Framework
             where TEnum : struct, IConvertible
         {
             // Maps each enum entry to its index and its description, and always tags the result as
-            // Property.Enum.
+            // Property.ValueEnumeration.
             var enums = EnumType.Select(typeof(TEnum), (int index, Enum entry) => Tuple.Create(index, entry.GetDescription())).ToArray();
-            return new PropertyDataSet(Property.Enum, new EnumMapPropertyDataSet(enums));
+            return new PropertyDataSet(Property.ValueEnumeration, new EnumMapPropertyDataSet(enums));
         }
 
         public Property Property

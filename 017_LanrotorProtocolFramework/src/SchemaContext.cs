@@ -5,6 +5,8 @@ namespace Lanrotor.Protocol.Framework
     using System.Diagnostics.CodeAnalysis;
     using Common.Extensions;
     using Drivers;
+    using CanBeNull = JetBrains.Annotations.CanBeNullAttribute;
+    using ItemNotNull = JetBrains.Annotations.ItemNotNullAttribute;
 
     /// <summary>
     /// Collects what schema processing finds: queryable nodes, dirty entities, function results and

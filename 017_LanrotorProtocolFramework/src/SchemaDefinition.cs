@@ -233,7 +233,7 @@ namespace Lanrotor.Protocol.Framework
                return true;
 
             var validator = new AppliesToSchemaValidator( identifier );
-            entity.Visit( validator, Drivers.Property.SchemaIdentifiers );
+            entity.Visit( validator, Drivers.Property.SchemaIdentifier );
             return ( validator._applies );
          }
          
@@ -250,7 +250,7 @@ namespace Lanrotor.Protocol.Framework
          {
             // If the property is reported more than once, the last reported value decides the
             // result.
-            if ( property == Drivers.Property.SchemaIdentifiers )
+            if ( property == Drivers.Property.SchemaIdentifier )
                _applies = ( _identifier == value );
          }
 

@@ -30,7 +30,7 @@ namespace Lanrotor.Protocol.Framework.Binding
             ProtocolTable table,
             System.Action<IdentifierBinding<TContext>> bindingInitializer = null
         )
-            : base(synchronizeProtocolEvents, dispatcher, table, new[] { VariantType.UInt32 }, bindingInitializer)
+            : base(synchronizeProtocolEvents, dispatcher, table, new[] { VariantType.String }, bindingInitializer)
         {
         }
 

@@ -3,6 +3,7 @@ using Lanrotor.Common.Extensions;
 using Lanrotor.Common.Math;
 using Lanrotor.Common.Types;
 using Lanrotor.Protocol.Drivers;
+using Range = Lanrotor.Common.Math.Range;
 
 namespace Lanrotor.Protocol.Framework.Binding
 {

@@ -5,6 +5,7 @@ using System;
 using Lanrotor.Common.Logging;
 using Lanrotor.Common.Validation;
 using Lanrotor.Protocol.Drivers;
+using Lanrotor.Protocol.Framework.Routing;
 
 using Lanrotor.Common;
 using Lanrotor.Common.Extensions;

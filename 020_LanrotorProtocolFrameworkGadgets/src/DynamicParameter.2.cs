@@ -9,6 +9,7 @@ using Lanrotor.Common.Types;
 using Lanrotor.Common.Validation;
 
 using Lanrotor.Protocol.Drivers;
+using Lanrotor.Protocol.Framework.Routing;
 using Lanrotor.Protocol.Drivers.Extensions;
 using Lanrotor.Protocol.Framework;
 #endregion
@@ -131,7 +132,7 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model
 
         protected override void Visit(IEntityPropertyVisitor node, Property required)
         {
-            node.AddPropertyIfRequired(required, Property.SubscriptionRequired, _identifier.Name);
+            node.AddPropertyIfRequired(required, Property.Identifier, _identifier.Name);
 
             foreach (var property in _properties.Values)
             {

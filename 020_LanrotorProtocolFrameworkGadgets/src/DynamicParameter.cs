@@ -10,6 +10,7 @@ using Lanrotor.Common.Types;
 using Lanrotor.Common.Validation;
 
 using Lanrotor.Protocol.Drivers;
+using Lanrotor.Protocol.Framework.Routing;
 using Lanrotor.Protocol.Drivers.Extensions;
 using Lanrotor.Protocol.Framework;
 
@@ -139,8 +140,8 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model
 
         protected override void Visit(IEntityPropertyVisitor node, Property required)
         {
-            // The name is only added when the required mask asks for it, as a subscription would.
-            node.AddPropertyIfRequired(required, Property.SubscriptionRequired, _identifier.Name);
+            // The name is only added when the required mask asks for it.
+            node.AddPropertyIfRequired(required, Property.Identifier, _identifier.Name);
 
             foreach (var property in _properties.Values)
             {

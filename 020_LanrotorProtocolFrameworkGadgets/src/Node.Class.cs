@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Lanrotor.Common.Validation;
 using Lanrotor.Protocol.Drivers;
+using Lanrotor.Protocol.Framework.Routing;
 using Lanrotor.Protocol.Drivers.Extensions;
 
 namespace Lanrotor.Protocol.Framework.Gadgets.Model
@@ -218,7 +219,7 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model
         {
             // The identifier name is reported here, once, for every node type.
             node.AddPropertyIfRequired(
-                required, Property.IdentifierName, _identifier.Name);
+                required, Property.Identifier, _identifier.Name);
             // The name bit is masked out before delegating, so derived Visit never sees a request
             // for the identifier name.
             Visit(node, required & PropertyMask);

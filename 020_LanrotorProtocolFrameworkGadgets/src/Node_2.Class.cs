@@ -1,5 +1,6 @@
 using System;
 using Lanrotor.Protocol.Drivers;
+using Lanrotor.Protocol.Framework.Routing;
 
 namespace Lanrotor.Protocol.Framework.Gadgets.Model
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using Lanrotor.Common.Types;
 using Lanrotor.Common.Validation;
 using Lanrotor.Protocol.Drivers;
+using Lanrotor.Protocol.Framework.Routing;
 using Lanrotor.Protocol.Drivers.Extensions;
 using Lanrotor.Protocol.Framework.Extensions;
 
@@ -282,7 +283,7 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model
         {
             node.AddPropertyIfRequired(
                 required,
-                Property.IdentifierName, Identifier.Name);
+                Property.Identifier, Identifier.Name);
             // The name bit is masked out so derived Visit never reports the identifier name a
             // second time.
             Visit(node, required & PropertyMask);
@@ -592,7 +593,7 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model
             TValue newValue)
         {
             // By default any change marks the value attribute dirty.
-            return Property.ValueAttribute;
+            return Property.Value;
         }
 
         #endregion Protected methods
@@ -803,9 +804,9 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model
         {
             // Enumerations are stored as long values. The enum's members are attached as an extra
             // property data set.
-            return new Impl.ParameterFactory<long>(
+            return ((IParameterFactory<long>)new Impl.ParameterFactory<long>(
                 parent, identifier, subscriptionManager,
-                EntityPropertyReporter.Int64, s_longFactory)
+                EntityPropertyReporter.Int64, s_longFactory))
                 .With(PropertyDataSet.Create<TEnum>());
         }
 
@@ -1157,7 +1158,7 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model
             // The identifier name is reported first, before the additional properties, in their
             // original order.
             visitor.AddPropertyIfRequired(
-                required, Property.IdentifierName, _identifier.Name);
+                required, Property.Identifier, _identifier.Name);
             foreach (PropertyDataSet property in _properties)
             {
                 visitor.AddPropertyIfRequired(required, property);

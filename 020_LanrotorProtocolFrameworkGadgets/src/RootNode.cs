@@ -1,6 +1,7 @@
 using Lanrotor.Common.Types;
 using Lanrotor.Common.Validation;
 using Lanrotor.Protocol.Drivers;
+using Lanrotor.Protocol.Framework.Routing;
 using Lanrotor.Protocol.Framework.Gadgets.Model;
 
 namespace Lanrotor.Protocol.Framework.Gadgets.Model

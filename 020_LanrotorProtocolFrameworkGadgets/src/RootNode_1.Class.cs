@@ -1,4 +1,5 @@
 using System;
+using Lanrotor.Protocol.Framework.Routing;
 
 namespace Lanrotor.Protocol.Framework.Gadgets.Model
 {

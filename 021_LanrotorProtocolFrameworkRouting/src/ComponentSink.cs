@@ -41,7 +41,7 @@ namespace Lanrotor.Protocol.Framework.Routing
     {
       // Every collected target becomes one Set operation that carries that target's index and its
       // sources.
-      var operations = _operations.Select(state => new ConnectionOperation(state.Index, state.Sources, ConnectionOperationType.Set)).ToArray();
+      var operations = _operations.Select(state => new ConnectionOperation(state.Index, state.Sources, ConnectionOperationType.Absolute)).ToArray();
       // Copies are passed so the callback can call Discard without changing what it is
       // enumerating.
       return callback(_targets.ToArray(), _sources.ToArray(), _connections.ToArray(), operations);

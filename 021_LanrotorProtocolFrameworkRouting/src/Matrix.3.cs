@@ -78,8 +78,23 @@ namespace Lanrotor.Protocol.Framework.Routing
             if (dirty)
             {
                 // Committed fires only when something changed; the device model handler then
-                // discards the dirty state.
-                this.Committed.Raise(this, new MatrixCommittedEventArgs(this));
+                // discards the dirty state. The sink is kept until every listener (e.g. an
+                // adapter subscribed after the device model) has read it.
+                this._isCommitting = true;
+                try
+                {
+                    this.Committed.Raise(this, new MatrixCommittedEventArgs(this));
+                    this.SubscriptionManager.NotifyMatrixCommitted(this);
+                }
+                finally
+                {
+                    this._isCommitting = false;
+                }
+
+                if (!this._dirty)
+                {
+                    this._sink.Discard(true);
+                }
             }
             
             if(this.Parent != null && dirty)
@@ -114,8 +129,12 @@ namespace Lanrotor.Protocol.Framework.Routing
                     this._dirty = value;
                     if (value == false)
                     {
-                        // Clearing the dirty state also drops all components recorded in the sink.
-                        this._sink.Discard(true);
+                        // Clearing the dirty state also drops all components recorded in the sink,
+                        // once the commit listeners are done with them.
+                        if (!this._isCommitting)
+                        {
+                            this._sink.Discard(true);
+                        }
                     }
                 }
                 else
@@ -158,7 +177,7 @@ namespace Lanrotor.Protocol.Framework.Routing
             return this.Proxy.GetConnection(source, target);
         }
 
-        public sealed override IEnumerable<global::Lanrotor.Protocol.Drivers.Connection> GetConnectionList(ConnectionListFlags flags = ConnectionListFlags.All)
+        public sealed override IEnumerable<global::Lanrotor.Protocol.Drivers.Connection> GetConnectionList(ConnectionListFlags flags = ConnectionListFlags.Default)
         {
             // The flags argument is ignored; all connections are always returned.
             return this.Proxy.Connections;
@@ -237,5 +256,6 @@ namespace Lanrotor.Protocol.Framework.Routing
         private bool _dirty;
         private readonly ComponentSink _sink = new ComponentSink();
         private bool _isWithinTransaction;
+        private bool _isCommitting;
     }
 }

@@ -41,7 +41,7 @@ namespace Lanrotor.Protocol.Framework.Routing
             {
                 // A salvo take with no sources clears the target, unlike Connect, which does
                 // nothing when no source is given.
-                if (operation.Type == ConnectionOperationType.SalvoTake)
+                if (operation.Type == ConnectionOperationType.Absolute)
                 {
                     // Unknown target indices are skipped, so one bad operation does not stop the
                     // rest of the batch.

@@ -165,7 +165,7 @@ namespace Lanrotor.Protocol.Framework.Routing
     {
       // A sequence that can be enumerated only once would be empty when the proxy factory
       // enumerates it again.
-      _properties = new MatrixProperties(layer, MatrixType.OneToMany, MatrixAddressMode.Random,
+      _properties = new MatrixProperties(layer, MatrixType.OneToN, MatrixAddressMode.NonLinear,
         targetIndices.Count(), sourceIndices.Count(), description);
       _factory = MatrixProxyFactory.Create<OneToNMatrix.Source, OneToNMatrix.Target, OneToNMatrix.Connection>(
         sourceIndices, targetIndices);
@@ -173,7 +173,7 @@ namespace Lanrotor.Protocol.Framework.Routing
 
     private OneToNMatrixFactory(Layer layer, int sourceCount, int targetCount, string description = null)
     {
-      _properties = new MatrixProperties(layer, MatrixType.OneToMany,
+      _properties = new MatrixProperties(layer, MatrixType.OneToN,
         MatrixAddressMode.Linear, targetCount, sourceCount,
         description);
       _factory = MatrixProxyFactory.Create<OneToNMatrix.Source, OneToNMatrix.Target, OneToNMatrix.Connection>(sourceCount, targetCount);

@@ -18,6 +18,7 @@ namespace Lanrotor.Protocol.Framework.Routing
     /// </typeparam>
     public partial class RouterDeviceModel<T>
         : IDeviceModel,
+          INode,
           IEnumerable<T>
         where T : Matrix
     {
@@ -341,12 +342,12 @@ namespace Lanrotor.Protocol.Framework.Routing
                                                                                                       entity =>
                                                                                                       entity.IsDirty,
                                                                                                       _ => { },
-                                                                                                      Property.None)).
-                                                                           WithProperties(Property.MatrixAll)));
+                                                                                                      Property.None),
+                                                                                                  Property.MatrixProperties | Property.MatrixConnections)));
 
             // The dirty state is reset only after listeners were notified, so handlers can still
             // read the changes.
-            DirtyStateDiscard(this);
+            DirtyStateDiscard.Invoke(this);
         }
 
         #endregion

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Lanrotor.Common.Collections;
 using Lanrotor.Common.Extensions;
 using Lanrotor.Common.Validation;
@@ -7,7 +9,8 @@ using Lanrotor.Protocol.Drivers;
 namespace Lanrotor.Protocol.Framework.Routing
 {
   /// <summary>
-  /// Manages subscriptions for a matrix (event).
+  /// Manages subscriptions for a matrix (event) and counts the subscriptions of the entities
+  /// sharing this manager.
   /// </summary>
   public sealed class SubscriptionManager
   {
@@ -37,6 +40,65 @@ namespace Lanrotor.Protocol.Framework.Routing
       MatrixCommitted -= listener.MakeWeak();
     }
 
+    /// <summary>
+    /// Records that the subscriber subscribed to the subscribable within the context.
+    /// </summary>
+    /// <returns>The number of subscriptions the subscribable has now.</returns>
+    public int Subscribe(ISubscriber subscriber, ISubscribable subscribable, SubscriptionContext context)
+    {
+      Contract.ArgumentNotNull(subscriber, "subscriber");
+      Contract.ArgumentNotNull(subscribable, "subscribable");
+
+      HashSet<Tuple<ISubscriber, SubscriptionContext>> subscriptions;
+      if (!_subscriptions.TryGetValue(subscribable, out subscriptions))
+      {
+        subscriptions = new HashSet<Tuple<ISubscriber, SubscriptionContext>>();
+        _subscriptions.Add(subscribable, subscriptions);
+      }
+      subscriptions.Add(Tuple.Create(subscriber, context));
+      return subscriptions.Count;
+    }
+
+    /// <summary>
+    /// Removes the subscription of the subscriber to the subscribable within the context.
+    /// </summary>
+    /// <returns>The number of subscriptions the subscribable has left.</returns>
+    public int Unsubscribe(ISubscriber subscriber, ISubscribable subscribable, SubscriptionContext context)
+    {
+      Contract.ArgumentNotNull(subscriber, "subscriber");
+      Contract.ArgumentNotNull(subscribable, "subscribable");
+
+      HashSet<Tuple<ISubscriber, SubscriptionContext>> subscriptions;
+      if (!_subscriptions.TryGetValue(subscribable, out subscriptions))
+      {
+        return 0;
+      }
+      subscriptions.Remove(Tuple.Create(subscriber, context));
+      if (subscriptions.Count == 0)
+      {
+        _subscriptions.Remove(subscribable);
+      }
+      return subscriptions.Count;
+    }
+
+    /// <summary>
+    /// Gets a value indicating whether the subscribable has at least one subscription.
+    /// </summary>
+    public bool IsSubscribed(ISubscribable subscribable)
+    {
+      return subscribable != null && _subscriptions.ContainsKey(subscribable);
+    }
+
+    /// <summary>
+    /// Gets a snapshot of the subscribables the subscriber subscribed to within the context, so the
+    /// caller may unsubscribe while iterating.
+    /// </summary>
+    public IEnumerable<ISubscribable> GetSubscriptions(ISubscriber subscriber, SubscriptionContext context)
+    {
+      var key = Tuple.Create(subscriber, context);
+      return _subscriptions.Where(pair => pair.Value.Contains(key)).Select(pair => pair.Key).ToArray();
+    }
+
     #region Internals
 
     /// <summary>
@@ -57,6 +119,12 @@ namespace Lanrotor.Protocol.Framework.Routing
     private event EventHandler<MatrixCommittedEventArgs> MatrixCommitted;
 
     #endregion
+
+    /// <summary>
+    /// The subscriber and context pairs of each subscribed entity.
+    /// </summary>
+    private readonly Dictionary<ISubscribable, HashSet<Tuple<ISubscriber, SubscriptionContext>>> _subscriptions =
+      new Dictionary<ISubscribable, HashSet<Tuple<ISubscriber, SubscriptionContext>>>();
 
     #endregion
   }

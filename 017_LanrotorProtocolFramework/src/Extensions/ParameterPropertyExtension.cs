@@ -11,7 +11,7 @@ namespace Lanrotor.Protocol.Framework.Extensions
         /// Builds property data sets from the ParameterPropertyAttribute on the property named by
         /// parameter, keeping only the kinds in the property mask.
         /// </summary>
-        public static PropertyDataSet[] GetPropertyDataSets(this object e, string parameter, Property property = Property.AllProperties)
+        public static PropertyDataSet[] GetPropertyDataSets(this object e, string parameter, Property property = Property.All)
         {
 
             var props = e.GetType().GetProperties();
@@ -33,9 +33,9 @@ namespace Lanrotor.Protocol.Framework.Extensions
                         var valueLong = 0L;
                         var valueDouble = 0d;
 
-                        if (property.HasFlag(Property.Information) && attr.Description.IsVisible())
+                        if (property.HasFlag(Property.Description) && attr.Description.IsVisible())
                         {
-                            propDataSets.Add(PropertyDataSet.Create(Property.Information, attr.Description));
+                            propDataSets.Add(PropertyDataSet.Create(Property.Description, attr.Description));
                         }
                         // Unlike the other kinds, IsWriteable is added even when it is false.
                         if (property.HasFlag(Property.IsWriteable))
@@ -49,47 +49,47 @@ namespace Lanrotor.Protocol.Framework.Extensions
                             propDataSets.Add(PropertyDataSet.Create(Property.IsCommand, attr.IsCommand));
                         }
 
-                        if (property.HasFlag(Property.StringFormat) && attr.Format.IsVisible())
+                        if (property.HasFlag(Property.ValueFormat) && attr.Format.IsVisible())
                         {
-                            propDataSets.Add((PropertyDataSet.Create(Property.StringFormat, attr.Format)));
+                            propDataSets.Add((PropertyDataSet.Create(Property.ValueFormat, attr.Format)));
                         }
 
                         // A whole-number string is stored as long, and anything else is tried as
                         // double; for example "10" becomes 10L and "0.5" becomes 0.5. A string
                         // that parses as neither is dropped silently.
-                        if (property.HasFlag(Property.MaxValue) && attr.MaxValue.IsVisible())
+                        if (property.HasFlag(Property.ValueMax) && attr.MaxValue.IsVisible())
                         {
                             if (TryParseLong(attr.MaxValue, out valueLong))
                             {
-                                propDataSets.Add(PropertyDataSet.Create(Property.MaxValue, valueLong));
+                                propDataSets.Add(PropertyDataSet.Create(Property.ValueMax, valueLong));
                             }
                             else if (TryParseDouble(attr.MaxValue, out valueDouble))
                             {
-                                propDataSets.Add(PropertyDataSet.Create(Property.MaxValue, valueDouble));
+                                propDataSets.Add(PropertyDataSet.Create(Property.ValueMax, valueDouble));
                             }
                         }
 
-                        if (property.HasFlag(Property.MinValue) && attr.MinValue.IsVisible())
+                        if (property.HasFlag(Property.ValueMin) && attr.MinValue.IsVisible())
                         {
                             if (TryParseLong(attr.MinValue, out valueLong))
                             {
-                                propDataSets.Add(PropertyDataSet.Create(Property.MinValue, valueLong));
+                                propDataSets.Add(PropertyDataSet.Create(Property.ValueMin, valueLong));
                             }
                             else if (TryParseDouble(attr.MinValue, out valueDouble))
                             {
-                                propDataSets.Add(PropertyDataSet.Create(Property.MinValue, valueDouble));
+                                propDataSets.Add(PropertyDataSet.Create(Property.ValueMin, valueDouble));
                             }
                         }
 
-                        if (property.HasFlag(Property.FactorValue) && attr.Factor.IsVisible())
+                        if (property.HasFlag(Property.ValueFactor) && attr.Factor.IsVisible())
                         {
                             if (TryParseLong(attr.Factor, out valueLong))
                             {
-                                propDataSets.Add(PropertyDataSet.Create(Property.FactorValue, valueLong));
+                                propDataSets.Add(PropertyDataSet.Create(Property.ValueFactor, valueLong));
                             }
                             else if (TryParseDouble(attr.Factor, out valueDouble))
                             {
-                                propDataSets.Add(PropertyDataSet.Create(Property.FactorValue, valueDouble));
+                                propDataSets.Add(PropertyDataSet.Create(Property.ValueFactor, valueDouble));
                             }
                         }
                     }

@@ -23,6 +23,33 @@ namespace Lanrotor.Protocol.Framework.Immutable
         private readonly Dictionary<int, Source> _sources;
         private readonly Dictionary<int, Target> _targets;
 
+        /// <summary>
+        /// Copies the indices of the source matrix and the dirty signals, connections and
+        /// operations of the captured dirty state.
+        /// </summary>
+        internal Matrix(INode parent, Drivers.Matrix source, MatrixDirtyState dirty, Property required = default(Property))
+            : base(parent, dirty.Properties ?? source.Properties, ((IEntity)source).DirtyFlags | required)
+        {
+            this._sourceIndices = source.SourceIndices?.AsArray() ?? s_emptyIndexArray;
+            this._targetIndices = source.TargetIndices?.AsArray() ?? s_emptyIndexArray;
+            this._operations = dirty.ConnectionOperations.AsArray();
+            this._sources = new Dictionary<int, Source>();
+            foreach (var signal in dirty.Sources)
+            {
+                this._sources[signal.Index] = CreateSource(signal);
+            }
+            this._targets = new Dictionary<int, Target>();
+            foreach (var signal in dirty.Targets)
+            {
+                this._targets[signal.Index] = CreateTarget(signal);
+            }
+            this._connections = new Dictionary<long, Connection>();
+            foreach (var connection in dirty.Connections)
+            {
+                this._connections[MakeKey(connection.Source, connection.Target)] = Connection.Create(connection, this, required);
+            }
+        }
+
         Source CreateSource(Drivers.Source source) => new Source(this, source);
 
         Target CreateTarget(Drivers.Target  target) => new Target(this, target);
@@ -61,7 +88,7 @@ namespace Lanrotor.Protocol.Framework.Immutable
         /// <summary>
         /// The flags are ignored; every captured connection is returned.
         /// </summary>
-        public override IEnumerable<Drivers.Connection> GetConnectionList(ConnectionListFlags flags = ConnectionListFlags.None)
+        public override IEnumerable<Drivers.Connection> GetConnectionList(ConnectionListFlags flags = ConnectionListFlags.Default)
         {
             return this._connections.Values;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Lanrotor.Common.Validation;
 using Lanrotor.Protocol.Drivers;
+using Lanrotor.Protocol.Framework.Routing;
 
 namespace Lanrotor.Protocol.Framework.Gadgets.Model.Impl
 {

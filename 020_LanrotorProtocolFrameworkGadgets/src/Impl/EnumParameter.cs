@@ -30,12 +30,12 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model.Impl
         /// </summary>
         protected override Property OnVisit(IEntityPropertyVisitor node, Property required)
         {
-            if (required.HasFlag(Property.EnumList))
+            if (required.HasFlag(Property.ValueEnumeration))
             {
                 // Reads the provider's current enumeration at visit time, so the reported list is
                 // always the latest one.
-                node.AddProperty(Property.EnumList, _provider.Enumeration.Select(entry => entry.AsTuple));
-                return Property.EnumList;
+                node.AddProperty(Property.ValueEnumeration, _provider.Enumeration.Select(entry => entry.AsTuple));
+                return Property.ValueEnumeration;
             }
             return default(Property);
         }
@@ -44,7 +44,7 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model.Impl
         {
             // Value is marked together with EnumList because a list change may alter how the
             // current value maps to an entry.
-            MarkDirty(Property.EnumList | Property.Value, true);
+            MarkDirty(Property.ValueEnumeration | Property.Value, true);
         }
     }
 }

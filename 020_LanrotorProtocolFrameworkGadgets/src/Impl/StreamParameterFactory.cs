@@ -1,6 +1,7 @@
 using System;
 using Lanrotor.Common.Validation;
 using Lanrotor.Protocol.Drivers;
+using Lanrotor.Protocol.Framework.Routing;
 using System.Collections.Generic;
 
 namespace Lanrotor.Protocol.Framework.Gadgets.Model.Impl
@@ -95,9 +96,9 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model.Impl
 
         Parameter<T, EntityAcceptContext, T> IParameterFactory<T>.Finish()
         {
-            // Always forces DirtyState to true, overriding any DirtyState entry supplied through
+            // Always forces IsStream to true, overriding any IsStream entry supplied through
             // With.
-            _properties[Property.DirtyState] = PropertyDataSet.Create(Property.DirtyState, true);
+            _properties[Property.IsStream] = PropertyDataSet.Create(Property.IsStream, true);
             var context = new ParameterCreateContext<T>
             {
                 DirtyFlags = _flags,

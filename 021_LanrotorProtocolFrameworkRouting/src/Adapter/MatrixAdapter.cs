@@ -57,7 +57,7 @@ namespace Lanrotor.Protocol.Framework.Routing.Adapter
 		{
 			Contract.ArgumentNotNull(wrappedMatrix, nameof(wrappedMatrix));
 
-			return new MatrixProperties(layer, MatrixType.Crosspoint, wrappedMatrix.Properties.AddressMode, wrappedMatrix.Properties.TargetCount, wrappedMatrix.Properties.SourceCount, description);
+			return new MatrixProperties(layer, MatrixType.NxN, wrappedMatrix.Properties.AddressMode, wrappedMatrix.Properties.TargetCount, wrappedMatrix.Properties.SourceCount, description);
 		}
 
 		protected Target GetTargetWithType(Int32 index)
@@ -130,8 +130,8 @@ namespace Lanrotor.Protocol.Framework.Routing.Adapter
 				// Update the labels only.
 				foreach (var signal in dirty.Sources)
 				{
-					// Only description changes are copied; other label changes are ignored.
-					if (signal.IsLabelKnown && signal.Label.IsDirty && (signal.Label.DirtyFlags & LabelDirtyFlags.Description) != 0)
+					// Only label value changes are copied; other label changes are ignored.
+					if (signal.IsLabelKnown && signal.Label.IsDirty && (signal.Label.DirtyFlags & Property.Value) != 0)
 					{
 						AddOrUpdateLabel(GetSourceWithType(signal.Index), signal);
 					}
@@ -139,7 +139,7 @@ namespace Lanrotor.Protocol.Framework.Routing.Adapter
 				// Update the labels only.
 				foreach (var signal in dirty.Targets)
 				{
-					if (signal.IsLabelKnown && signal.Label.IsDirty && (signal.Label.DirtyFlags & LabelDirtyFlags.Description) != 0)
+					if (signal.IsLabelKnown && signal.Label.IsDirty && (signal.Label.DirtyFlags & Property.Value) != 0)
 					{
 						AddOrUpdateLabel(GetTargetWithType(signal.Index), signal);
 					}
@@ -151,7 +151,7 @@ namespace Lanrotor.Protocol.Framework.Routing.Adapter
 
 		protected sealed class Source : Routing.Source
 		{
-			public Source(Matrix matrix, Int32 index) : base(index, signal => new Label(signal)) { Matrix = matrix; }
+			public Source(Matrix matrix, Int32 index) : base(index, signal => Routing.Label.Create(signal)) { Matrix = matrix; }
 
 			protected sealed override Matrix Matrix { get; }
 		}
@@ -164,7 +164,7 @@ namespace Lanrotor.Protocol.Framework.Routing.Adapter
 			private Int32? _source;
 			private Int32? _pending;
 
-			public Target(Matrix matrix, Int32 index) : base(index, signal => new Label(signal)) { Matrix = matrix; }
+			public Target(Matrix matrix, Int32 index) : base(index, signal => Routing.Label.Create(signal)) { Matrix = matrix; }
 
 			public Int32? Source => _source;
 

@@ -29,7 +29,7 @@ namespace Lanrotor.Protocol.Framework.Routing.Adapter
 				switch (operation.Type)
 				{
 					case ConnectionOperationType.Connect:
-					case ConnectionOperationType.Set:
+					case ConnectionOperationType.Absolute:
 						// Sources beyond the first are dropped, since exclusive mode keeps one
 						// input per output.
 						var newSources = operation.Sources.AsArray();

@@ -32,7 +32,7 @@ namespace Lanrotor.Protocol.Framework.Routing.Adapter
 						if (newSources.Any())
 						{
 							var source = newSources[0];
-							operations.Add(new ConnectionOperation(operation.Target, source, ConnectionOperationType.Set));
+							operations.Add(new ConnectionOperation(operation.Target, source, ConnectionOperationType.Absolute));
 							GetTargetWithType(operation.Target).MarkPendingWith(source);
 						}
 						else
@@ -44,10 +44,10 @@ namespace Lanrotor.Protocol.Framework.Routing.Adapter
 						}
 						break;
 					// Set with an empty list is dropped rather than treated as a disconnect.
-					case ConnectionOperationType.Set:
+					case ConnectionOperationType.Absolute:
 						if (newSources.Any())
 						{
-							operations.Add(new ConnectionOperation(operation.Target, newSources[0], ConnectionOperationType.Set));
+							operations.Add(new ConnectionOperation(operation.Target, newSources[0], ConnectionOperationType.Absolute));
 							GetTargetWithType(operation.Target).MarkPendingWith(newSources[0]);
 						}
 						break;
