@@ -15,6 +15,8 @@ using EmberPlusView.Model;
 using d = System.Drawing;
 using id = Ember.Dtd.Glow;
 using Label = EmberPlusView.Model.Label;
+using Matrix = EmberPlusView.Model.Matrix;
+using Signal = EmberPlusView.Model.Signal;
 using Point = System.Windows.Point;
 using Lanrotor.Common.Drawing;
 using Lanrotor.Common.Gui.Wpf.Extensions;
@@ -1124,11 +1126,9 @@ namespace EmberPlusView.Controls
 
 								if (targetOps != null && sourceOps != null)
 								{
-									// The connect-or-disconnect choice comes from the clicked
-									// cell, not from each pair, so the whole batch goes one way.
-									// If the clicked crosspoint is connected, every pair in the
-									// batch is sent as a disconnect.
-									ConnectionOperationType type = target.ConnectedSources.Contains(source.Number) ?
+									// Each pair toggles: a connected crosspoint is disconnected,
+									// an open one connected.
+									ConnectionOperationType type = targetOps.ConnectedSources.Contains(sourceOps.Number) ?
 													ConnectionOperationType.Disconnect : ConnectionOperationType.Connect;
 
 									_matrix.Endpoint.RequestConnect(

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using EmberPlusView.Model;
 using Lanrotor.Common.Types;
-using Lanrotor.Protocol.Drivers.EmberPlus.Tree;
 
 namespace EmberPlusView.Dialogs
 {

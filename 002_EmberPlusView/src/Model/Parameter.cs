@@ -5,9 +5,7 @@ namespace EmberPlusView.Model
   using System.Diagnostics;
   using System.Linq;
   using Ember.Dtd.Glow;
-  using EmberPlusView.AsyncDataMessages;
   using EmberPlusView.Extensions;
-  using EmberPlusView.IO;
   using EmberPlusView.Model.Extensions;
   using EmberPlusView.Remote;
   using EmberPlusView.ValueConverters;
@@ -169,6 +167,12 @@ namespace EmberPlusView.Model
         }
       }
     }
+
+    /// <summary>
+    /// The enumeration entries as properties with their integer values, for the enumeration list.
+    /// </summary>
+    [IsDependentOn(nameof(Enumeration))]
+    public IEnumerable<ElementProperty> EnumerationItems => this.PropertyHolder.Get(nameof(this.Enumeration))?.SubItems;
 
     public Variant Minimum
     {
@@ -369,7 +373,7 @@ namespace EmberPlusView.Model
         this.StreamDescriptor = parameter.StreamDescriptor;
 
           if (this.StreamDescriptor.Format != null)
-              this.PropertyHolder.AddOrUpdate(nameof(this.StreamDescriptor.Format), nameof(this.StreamDescriptor.Format));
+              this.PropertyHolder.AddOrUpdate("Stream" + nameof(this.StreamDescriptor.Format), this.StreamDescriptor.Format.Value.ToString());
 
           if (this.StreamDescriptor.Offset != null)
               this.PropertyHolder.AddOrUpdate(nameof(this.StreamDescriptor.Offset), this.StreamDescriptor.Offset.Value);
@@ -510,7 +514,7 @@ namespace EmberPlusView.Model
         parameter.StreamDescriptor = this.StreamDescriptor;
           
         if (this.StreamDescriptor.Format != null)
-            parameter.PropertyHolder.AddOrUpdate(nameof(this.StreamDescriptor.Format), nameof(this.StreamDescriptor.Format));
+            parameter.PropertyHolder.AddOrUpdate("Stream" + nameof(this.StreamDescriptor.Format), this.StreamDescriptor.Format.Value.ToString());
 
         if (this.StreamDescriptor.Offset != null)
             parameter.PropertyHolder.AddOrUpdate(nameof(this.StreamDescriptor.Offset), this.StreamDescriptor.Offset.Value); 

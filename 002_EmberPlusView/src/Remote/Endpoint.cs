@@ -19,6 +19,7 @@ using Lanrotor.Protocol.Drivers;
 using Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Commands;
 using Lanrotor.Protocol.Drivers.EmberPlus.Transport;
 using GetDirectory = Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Commands.GetDirectory;
+using Root = EmberPlusView.Model.Root;
 
 namespace EmberPlusView.Remote
 {

@@ -227,13 +227,13 @@ namespace EmberPlusView.Model.Serialization
 
             if (element.Arguments != null)
             {
-                // arg.Type.Value throws if an argument has no type set.
-                result.Arguments = element.Arguments.Select(arg => new TupleItemDescription() { Name = arg.Name, Type = ValueConverters.Converter.Type(arg.Type.Value) }).ToArray();
+                // Each argument carries its type's name as its value (see Function).
+                result.Arguments = element.Arguments.Select(arg => new TupleItemDescription() { Name = arg.Name, Type = ValueConverters.Converter.Type(Lanrotor.Common.EnumType.Parse(arg.ValueAsString, false, Lanrotor.Common.Types.VariantType.Int32)) }).ToArray();
             }
 
             if (element.Result != null)
             {
-                result.Result = element.Result.Select(arg => new TupleItemDescription() { Name = arg.Name, Type = ValueConverters.Converter.Type(arg.Type.Value) }).ToArray();
+                result.Result = element.Result.Select(arg => new TupleItemDescription() { Name = arg.Name, Type = ValueConverters.Converter.Type(Lanrotor.Common.EnumType.Parse(arg.ValueAsString, false, Lanrotor.Common.Types.VariantType.Int32)) }).ToArray();
             }
 
             return result;

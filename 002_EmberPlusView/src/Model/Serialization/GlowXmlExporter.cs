@@ -1,3 +1,5 @@
+namespace EmberPlusView.Model.Serialization
+{
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,8 +10,6 @@ using Ember.Dtd.Glow;
 using Lanrotor.Common;
 using Lanrotor.Common.Extensions;
 
-namespace EmberPlusView.Model.Serialization
-{
     /// <summary>
     /// Visits each element type and writes it as XML. Every Visit ignores its state and returns
     /// Unit.Ignore. Optional fields are read through Try and are written only when present, so a
