@@ -2,6 +2,7 @@ using System.Windows;
 using EmberPlusView.Settings;
 
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
 
 namespace EmberPlusView
 {
