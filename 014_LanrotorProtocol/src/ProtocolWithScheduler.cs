@@ -65,9 +65,10 @@ namespace Lanrotor.Protocol
 
         private void Scheduler_Timeout(object sender, EventArgs e)
         {
-            // The override runs before the state changes to TimedOut.
+            // The override runs before the state changes to Idle: the stream is up, but the peer
+            // does not answer.
             OnSchedulerTimeout();
-            SetOperationState(OperationState.TimedOut);
+            SetOperationState(OperationState.Idle);
         }
     }
 }

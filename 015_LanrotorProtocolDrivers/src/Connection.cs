@@ -6,7 +6,7 @@ namespace Lanrotor.Protocol.Drivers
     /// Leaf node for one crosspoint between a source and a target; its only children are its
     /// parameters.
     /// </summary>
-    public abstract class Connection : INode
+    public abstract class Connection : INode, ISubscribable
     {
         public abstract bool IsMutable { get; }
 

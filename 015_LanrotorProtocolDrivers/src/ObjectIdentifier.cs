@@ -125,7 +125,7 @@ namespace Lanrotor.Protocol.Drivers
 
             for (; index < count; index++)
             {
-                list.Add(PositiveInteger.Parse(value, index, count - index, '.', PositiveInteger.Flags.None, out index));
+                list.Add((int)PositiveInteger.Parse(value, index, count - index, '.', PositiveInteger.Flags.None, out index));
             }
 
             return new ObjectIdentifier(list);

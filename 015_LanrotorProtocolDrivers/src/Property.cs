@@ -15,6 +15,8 @@ namespace Lanrotor.Protocol.Drivers
         IsWriteable = 0x00000008,
         IsCommand = 0x00000010,
         SchemaIdentifier = 0x00000020,
+        Children = 0x00000040,
+        ComponentCreationClass = 0x00000080,
         // Parameter.
 
         ValueMin = 0x00000400,
@@ -26,12 +28,17 @@ namespace Lanrotor.Protocol.Drivers
         FormulaRx = 0x00010000,
         FormulaTx = 0x00020000,
         IsStream = 0x00100000,
+        // Change notification.
+
+        PublishRequired = 0x00200000,
+        SubscriptionRequired = 0x00400000,
+        DirtyMask = 0x00800000,
         // Matrix.
 
         MatrixProperties = 0x02000000,
         MatrixConnections = 0x04000000,
         EnterTransaction = 0x08000000,
-        LeaveTransaction = 0x04000000,
+        LeaveTransaction = 0x10000000,
         // Combinated.
 
         /// <remarks>

@@ -10,7 +10,7 @@ namespace Lanrotor.Protocol.Drivers
     /// <summary>
     /// A source or target in the tree. Its children are any parameters followed by its label.
     /// </summary>
-    public abstract class Signal : INode
+    public abstract class Signal : INode, ISubscribable
     {
         /// <summary>
         /// Keyed by type and index together, so a source and a target with the same index get

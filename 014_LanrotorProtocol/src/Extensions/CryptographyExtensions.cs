@@ -7,11 +7,12 @@ namespace Lanrotor.Protocol.Extensions
     using System.Runtime.CompilerServices;
     using System.Security.Cryptography;
     using System.Text;
+    using System.Threading.Tasks;
 
     public static class CryptographyExtensions
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static string EncyptSingleOption(string plain)
+        public static string EncyptSingleOption(this string plain)
         {
             Contract.ArgumentNotNull(plain, nameof(plain));
 
@@ -19,7 +20,9 @@ namespace Lanrotor.Protocol.Extensions
             {
                 // Blocks on the async call. Any failure, or a result that IsVisible rejects,
                 // returns the plain text unchanged.
-                var result = Symmetric<UTF8Encoding>.EncryptAsStringAsync<AesManaged>(plain).Result;
+                // Run on the thread pool, so a caller with a synchronization context (a UI thread)
+                // does not wait on a continuation queued to itself.
+                var result = Task.Run(() => Symmetric<UTF8Encoding>.EncryptAsStringAsync<AesManaged>(plain)).Result;
 
                 if (result.IsVisible())
                 {
@@ -34,7 +37,7 @@ namespace Lanrotor.Protocol.Extensions
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static string DecyptSingleOption(string cipher)
+        public static string DecyptSingleOption(this string cipher)
         {
             Contract.ArgumentNotNull(cipher, nameof(cipher));
 
@@ -45,7 +48,7 @@ namespace Lanrotor.Protocol.Extensions
 
                 // Only format and aggregate failures are swallowed; other exceptions propagate to
                 // the caller.
-                var result = Symmetric<UTF8Encoding>.DecryptAsStringAsync<AesManaged>(block, 0, block.Length).Result;
+                var result = Task.Run(() => Symmetric<UTF8Encoding>.DecryptAsStringAsync<AesManaged>(block, 0, block.Length)).Result;
 
                 if (result.IsVisible())
                 {

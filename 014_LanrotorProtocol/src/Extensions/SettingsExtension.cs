@@ -161,6 +161,11 @@ namespace Lanrotor.Protocol.Extensions
         {
             if(contract != null)
             {
+                if(contract.ActiveAddress != null)
+                {
+                    settings.SetActiveAddress(contract.ActiveAddress);
+                }
+
                 if(contract.AddressCollection != null)
                 {
                     settings.SetAddressList(contract.AddressCollection, AppendMode.Overwrite);

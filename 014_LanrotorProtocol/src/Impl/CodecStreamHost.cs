@@ -26,10 +26,10 @@ namespace Lanrotor.Protocol.Impl
             string addressOrPort = settings.AddressList.FirstOrDefault();
 
             // A default stream type or a missing address always falls back to a virtual stream.
-            if (settings.StreamType == StreamType.Default ||
+            if (settings.StreamType == StreamType.Virtual ||
                 addressOrPort.IsNullOrEmpty())
             {
-                _stream = StreamFactory.CreateVirtualStream(addressOrPort, !addressOrPort.IsNullOrEmpty(), logger);
+                _stream = StreamFactory.CreateVirtualStream(addressOrPort ?? string.Empty, !addressOrPort.IsNullOrEmpty(), logger);
             }
             else
             {
@@ -58,11 +58,11 @@ namespace Lanrotor.Protocol.Impl
                         _stream = StreamFactory.CreateSerialStream(addressOrPort, logger, context);
                         break;
 
-                    case StreamType.Tcp:
+                    case StreamType.TcpIp:
                         _stream = StreamFactory.CreateTcpStream(settings.AddressList, logger, context);
                         break;
 
-                    case StreamType.TcpListening:
+                    case StreamType.VolatileTcpIp:
                         _stream = StreamFactory.CreateVolatileTcpStream(settings.AddressList, logger, context);
                         break;
 

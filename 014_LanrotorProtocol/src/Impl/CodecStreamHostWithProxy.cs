@@ -1,5 +1,6 @@
 namespace Lanrotor.Protocol.Impl
 {
+    using Lanrotor.Common.Extensions;
     using Lanrotor.Common.Io;
     using Lanrotor.Common.Logging;
     using Lanrotor.Common.Validation;
@@ -25,6 +26,14 @@ namespace Lanrotor.Protocol.Impl
         {
             _handler = handler;
             _decoderFactory = decoderFactory;
+
+            // The proxy listens on the port of the first address (e.g. "9000" or "0.0.0.0:9000"),
+            // else on the protocol's described port, unless the context names one.
+            if (!context.Port.HasValue)
+            {
+                string addressOrPort = settings.AddressList.FirstOrDefault();
+                context.Port = addressOrPort.IsNullOrEmpty() ? description.Port : IPEndPointFactory.ParsePort(addressOrPort, description.Port);
+            }
 
             // One proxy serves many remote nodes, and each node gets its own CodecStream and
             // decoder.
@@ -62,6 +71,14 @@ namespace Lanrotor.Protocol.Impl
             _host.ProxyNodeRegistered -= Host_ProxyNodeRegistered;
             _host.ProxyNodeUnregistered -= Host_ProxyNodeUnregistered;
 
+            // The proxy forgets its nodes before disposing them and raises no unregister event for
+            // them, so the nodes still mapped are reported and detached here.
+            foreach (var node in _map.Values)
+            {
+                NotifyStreamNodeDisconnected(node);
+                node.Detach();
+            }
+
             _map.Clear();
         }
 
@@ -87,6 +104,13 @@ namespace Lanrotor.Protocol.Impl
             if (_map.TryAdd(e.Node, node))
             {
                 NotifyStreamNodeConnected(node, e.Node.Address);
+
+                // A UDP node is registered together with its first datagram, which never passes
+                // through the node's receive event.
+                if (e.HasData)
+                {
+                    node.Parse(e.Data, 0, e.Data.Length);
+                }
             }
             else
             {

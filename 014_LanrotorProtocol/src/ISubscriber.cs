@@ -1,0 +1,9 @@
+namespace Lanrotor.Protocol
+{
+    /// <summary>
+    /// Identifies who holds a subscription; compared by reference.
+    /// </summary>
+    public interface ISubscriber
+    {
+    }
+}
