@@ -21,20 +21,20 @@ namespace Lanrotor.Common.Io.Impl
             _targetAsString = socket.RemoteEndPoint.ToString();
             _toString = $"StreamProxyNode<Tcp, {_targetAsString}>";
 
+            // Registers before the first receive is scheduled: a receive can complete at once with
+            // the bytes the client sent right after connecting, and they must find the node's
+            // subscribers.
+            Proxy.RegisterNode(this, null);
+
             // If the receive completes at once with 0 bytes, the completion handler disposes this
-            // node before the next check.
+            // node (which unregisters it) before the next check.
             ReceiveAsync(SocketTask.ReceiveAsync(this, socket));
            
             if (IsDisposed)
             {
-                // Throwing here keeps a dead node out of the proxy's registry; the caller logs the
-                // error.
+                // The caller logs the error.
                 throw new InvalidOperationException($"The construction of the {nameof(TcpStreamProxyNode)} failed. The attempt to read data returned immediately with 0 bytes.");
             }
-
-            // Registers only after the first receive has been scheduled and the node is still
-            // alive.
-            Proxy.RegisterNode(this, null);
         }
 
         public override string Address => _targetAsString;
