@@ -22,7 +22,6 @@ using Connection = Lanrotor.Protocol.Framework.Routing.Connection;
 using Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Commands;
 using Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model;
 using Lanrotor.Protocol.Drivers.EmberPlus.Transport;
-using Lanrotor.Protocol.Drivers.EmberPlus.Transport.Encoders;
 using Lanrotor.Protocol.Scheduling;
 using Lanrotor.Common.Threading;
 
@@ -30,6 +29,9 @@ using Lanrotor.Common.Threading;
 
 namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer
 {
+    using Function = Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model.Function;
+    using Parameter = Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model.Parameter;
+
     /// <summary>
     /// Ember+ consumer driver: mirrors a provider's Glow tree into the device model and also acts
     /// as the message visitor for everything the decoder produces.
@@ -42,7 +44,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer
         /// Default TCP port is 9000; the only option is the "Logging" flag, which OnSettingChanged
         /// ignores.
         /// </summary>
-        public static readonly ProtocolDescription Description = new ProtocolDescription(ProtocolDriverType.Device, new Guid("BBCF316C-3ECF-4596-B09B-BE3369C0ECA9"), 0)
+        public static readonly ProtocolDescription Description = new ProtocolDescription(ProtocolDriverType.Consumer, new Guid("BBCF316C-3ECF-4596-B09B-BE3369C0ECA9"), 0)
         {
             CompanyName = "Telvatra GmbH",
             Options = new ProtocolOption[]
@@ -52,7 +54,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer
             Port = 9000,
             ProtocolName = "Ember+ Consumer",
             SupportedDeviceNames = new string[] { "Any Ember+ capable devices." },
-            StreamType = StreamType.Tcp
+            StreamType = StreamType.TcpIp
         }; // End of 'Description' Field
 
         
@@ -103,7 +105,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer
             // Each new connection starts by browsing from the root; the rest of the tree is then
             // requested as entities arrive.
             RequestGetDirectory(_model.Root);
-            base.Logger.Write(Severity.Info, "-- Connected.\r\n");
+            base.Logger.Write(Severity.Informational, "-- Connected.\r\n");
         } // End of OnStreamConnected Method
 
         protected override void OnStreamDisconnected(CodecStream stream)
@@ -111,7 +113,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer
             // Discards the mirrored tree, so a reconnect rebuilds it from the GetDirectory sent in
             // OnStreamConnected.
             _model.Root.Discard();
-            base.Logger.Write(Severity.Info, "-- Disconnected.\r\n");
+            base.Logger.Write(Severity.Informational, "-- Disconnected.\r\n");
         } // End of OnStreamDisconnected Method
 
         protected override void OnSettingChanged(IReadOnlySettings settings, string option) {}
@@ -203,7 +205,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer
         {
             // Answers the provider's keep-alive by writing directly to the stream, skipping the
             // scheduler queue.
-            Transport.Encoding.EncodeKeepAliveResponse((buffer, offset, length) => state.Write(new StreamBuffer(buffer, begin: offset, length: length)));
+            Transport.Encoding.EncodeKeepAliveResponse((buffer, offset, length) => state.Write(new StreamBuffer(buffer, offset: offset, length: length)));
             return Unit.Ignore;
         } // End of Visit Method
 

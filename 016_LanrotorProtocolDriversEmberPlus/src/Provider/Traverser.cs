@@ -2,7 +2,6 @@ using Ember.Dtd.Glow;
 using Ember.Dtd.Glow.Utility;
 using Lanrotor.Common.Io;
 using Lanrotor.Common.Io.Extensions;
-using Lanrotor.Protocol.CodecExtensions;
 using Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands;
 using Lanrotor.Protocol.Drivers.EmberPlus.Transport;
 using Lanrotor.Protocol.Drivers.Extensions;
@@ -11,6 +10,9 @@ using Command = Ember.Dtd.Glow.Command;
 
 namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider
 {
+    using Matrix = Ember.Dtd.Glow.Matrix;
+    using Parameter = Ember.Dtd.Glow.Parameter;
+
     /// <summary>
     /// Walks one incoming request tree and turns each command, parameter, matrix and transaction
     /// marker into an asynchronous command on the bound device. A new instance is made per walk, so
@@ -49,12 +51,12 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider
 
         protected override void EndTransaction(ElementWithChildren parent)
         {
-            OnTransaction(parent, Property.EndTransaction);
+            OnTransaction(parent, Property.LeaveTransaction);
         }
 
         protected override void BeginTransaction(ElementWithChildren parent)
         {
-            OnTransaction(parent, Property.BeginTransaction);
+            OnTransaction(parent, Property.EnterTransaction);
         }
 
         protected override void Visit(ElementWithChildren parent, Command entity)

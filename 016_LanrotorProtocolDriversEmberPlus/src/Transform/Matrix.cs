@@ -5,6 +5,10 @@ using Lanrotor.Common.Extensions;
 
 namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
 {
+    using Label = Ember.Dtd.Glow.Label;
+    using Connection = Ember.Dtd.Glow.Connection;
+    using ConnectionOperation = Ember.Dtd.Glow.ConnectionOperation;
+
     internal struct Matrix
     {
         /// <summary>
@@ -18,7 +22,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
             {
                 element.Identifier = GetIdentifierStringOf(matrix);
             }
-            if (IsProperty.Set(properties, Property.Basic))
+            if (IsProperty.Set(properties, Property.MatrixProperties))
             {
                 element.AddressingMode = Primitive.AddressMode(properties2.AddressMode);
                 element.Type = Primitive.MatrixType(properties2.Type);
@@ -48,7 +52,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                     new Label {BasePath = basePath.Append(1000, 1).AsArray, Description = "Primary"}
                 };
             }
-            if (IsProperty.Set(properties, Property.Whiteboard))
+            if (IsProperty.Set(properties, Property.MatrixConnections))
             {
                 // Each target is reported as a tally connection with its full current source list.
                 element.Connections = matrix.Targets.Select(delegate (Target target)

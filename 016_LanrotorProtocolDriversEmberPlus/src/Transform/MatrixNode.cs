@@ -72,7 +72,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                 {
                     Result.Description = value;
                 }
-                else if (property == Property.Enumerables)
+                else if (property == Property.SchemaIdentifier)
                 {
                     // The Enumerables string is stored as schema identifiers.
                     Result.SchemaIdentifiers = value;

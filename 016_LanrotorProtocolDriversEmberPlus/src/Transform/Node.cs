@@ -17,11 +17,11 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
         }
 
         /// <summary>
-        /// Always returns null; callers must treat the result as absent.
+        /// A node at the base path without any property, the reply for an empty directory.
         /// </summary>
         public static Ember.Dtd.Glow.Node CreateEmpty(ObjectIdentifier basePath)
         {
-            return null;
+            return new Ember.Dtd.Glow.Node(basePath.AsArray);
         }
 
         private struct Visitor : IEntityPropertyVisitor
@@ -74,7 +74,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                 {
                     Result.Description = value;
                 }
-                else if (property == Property.Enumerables)
+                else if (property == Property.SchemaIdentifier)
                 {
                     // The Enumerables string property is written as the node's schema identifiers.
                     Result.SchemaIdentifiers = value;

@@ -5,7 +5,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
 
     using Lanrotor.Common.Extensions;
 
-    using Ember.Ber;
+    using Octets = Ember.Ber.Octets;
     using EmberParameter = Ember.Dtd.Glow.Parameter;
     using Ember.Dtd.Glow;
     using System.Linq;
@@ -92,17 +92,15 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                         Result.Value = new Value(value);
                         break;
 
-                    case Property.Factor:
-                        // The value is cast to int and back to long, so it is truncated to its low
-                        // 32 bits. For example, 4294967297 becomes 1.
-                        Result.Factor = (long)(int)value;
+                    case Property.ValueFactor:
+                        Result.Factor = value;
                         break;
 
-                    case Property.Maximum:
+                    case Property.ValueMax:
                         Result.Maximum = new Value(value);
                         break;
 
-                    case Property.Minimum:
+                    case Property.ValueMin:
                         Result.Minimum = new Value(value);
                         break;
                 }
@@ -134,7 +132,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
             {
                 switch (property)
                 {
-                    case Property.Enumeration:
+                    case Property.ValueEnumeration:
                         // This replaces any enumeration that was set earlier instead of merging
                         // with it.
                         Result.Enumeration = enumeration
@@ -152,7 +150,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
             {
                 switch (property)
                 {
-                    case Property.Enumeration:
+                    case Property.ValueEnumeration:
                         Result.Enumeration = enumeration
                             .Select((value, index) => new StringIntegerPair(value, index))
                             .ToArray();
@@ -168,11 +166,11 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                         Result.Value = new Value(value);
                         break;
 
-                    case Property.Maximum:
+                    case Property.ValueMax:
                         Result.Maximum = new Value(value);
                         break;
 
-                    case Property.Minimum:
+                    case Property.ValueMin:
                         Result.Minimum = new Value(value);
                         break;
                 }
@@ -182,7 +180,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
             {
                 // These flags are checked before the switch because they set protocol fields other
                 // than Value. Each one returns so that it does not fall through into the switch.
-                if (property == Property.Online)
+                if (property == Property.IsOnline)
                 {
                     Result.IsOnline = value;
                     return;
@@ -190,7 +188,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
 
                 // The passed value is ignored here. Any call for IsControl, including a false one,
                 // turns the parameter into a Trigger.
-                if (property == Property.IsControl)
+                if (property == Property.IsCommand)
                 {
                     Result.Type = ParameterType.Trigger;
                     return;
@@ -210,7 +208,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                         Result.Value = new Value(value);
                         break;
 
-                    case Property.HasStream:
+                    case Property.IsStream:
                         // A stream identifier is only assigned when the flag is true and a cache
                         // is present. Without a cache the stream is silently not advertised.
                         if (value && _cache != null)
@@ -235,7 +233,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                         Result.Value = new Value(value);
                         break;
 
-                    case Property.Name:
+                    case Property.Identifier:
                         Result.Identifier = value;
                         break;
 
@@ -243,18 +241,18 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                         Result.Description = value;
                         break;
 
-                    case Property.Schema:
+                    case Property.SchemaIdentifier:
                         Result.SchemaIdentifiers = value;
                         break;
 
-                    case Property.Format:
+                    case Property.ValueFormat:
                         Result.Format = value;
                         break;
 
                     // The formula holds both directions, so setting one of them rebuilds the
                     // formula while keeping the half that was set before.
-                    case Property.ConsumerToProvider:
-                    case Property.ProviderToConsumer:
+                    case Property.FormulaTx:
+                    case Property.FormulaRx:
 
                         var consumer = string.Empty;
                         var provider = string.Empty;
@@ -266,32 +264,29 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                             Result.Formula = new Formula();
                         }
 
-                        if (property == Property.ConsumerToProvider)
+                        if (property == Property.FormulaTx)
                         {
-                            // The stored consumer-to-provider text is placed into the provider
-                            // slot, and the stored provider-to-consumer text into the consumer
-                            // slot below. Whatever is kept therefore moves into the other slot
-                            // before the rebuild.
-                            if (Result.Formula.Value.ConsumerToProvider.IsVisible())
+                            // The stored provider-to-consumer text is kept in its own slot.
+                            if (Result.Formula.Value.ProviderToConsumer.IsVisible())
                             {
-                                provider = Result.Formula.Value.ConsumerToProvider;
+                                provider = Result.Formula.Value.ProviderToConsumer;
                             }
 
                             consumer = value;
                         }
-                        else if (property == Property.ProviderToConsumer)
+                        else if (property == Property.FormulaRx)
                         {
-                            if (Result.Formula.Value.ProviderToConsumer.IsVisible())
+                            if (Result.Formula.Value.ConsumerToProvider.IsVisible())
                             {
-                                consumer = Result.Formula.Value.ProviderToConsumer;
+                                consumer = Result.Formula.Value.ConsumerToProvider;
                             }
 
                             provider = value;
                         }
 
-                        // The constructor takes the consumer-side text first and the provider-side
-                        // text second. Any side that was not set stays empty.
-                        Result.Formula = new Formula(consumer, provider);
+                        // The constructor takes the provider-to-consumer text first and the
+                        // consumer-to-provider text second. Any side that was not set stays empty.
+                        Result.Formula = new Formula(provider, consumer);
 
                         break;
                 }

@@ -7,7 +7,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
     using System;
     using System.Diagnostics.CodeAnalysis;
 
-    using FrameworkMatrixType = Lanrotor.Protocol.Framework.Gadgets.MatrixType;
+    using FrameworkMatrixType = Lanrotor.Protocol.Drivers.MatrixType;
 
     /// <summary>
     /// Provides converter methods for primitive types and simple structures.
@@ -46,23 +46,24 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
             // have a value to test. The null case itself is caught by the HasValue check.
             var value = mask ?? default(DirFieldMask);
 
-            var result = Property.Undefined;
+            var result = Property.None;
 
             // All and undefined properties means in this case all
             // properties:
             if (mask == DirFieldMask.All || !mask.HasValue)
             {
                 // A missing mask requests the full default property set, the same as an explicit
-                // All.
-                result = Property.AllDefaults;
+                // All. Property.All leaves out the matrix connections, which a matrix directory
+                // carries as well.
+                result = Property.All | Property.MatrixConnections;
             }
             else if (value == DirFieldMask.Default)
             {
-                result |= Property.Contents;
+                result |= Property.All | Property.MatrixConnections;
             }
             else if (value == DirFieldMask.Connections)
             {
-                result |= Property.Connections;
+                result |= Property.MatrixConnections;
             }
             else if (value == DirFieldMask.Description)
             {
@@ -70,7 +71,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
             }
             else if (value == DirFieldMask.Identifier)
             {
-                result |= Property.Name;
+                result |= Property.Identifier;
             }
             else if (value == DirFieldMask.Value)
             {
@@ -216,7 +217,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
         {
             // XY addressing is the only mode that maps to NonLinear. Every other framework mode,
             // including unknown ones, becomes Linear.
-            if (value == MatrixAddressMode.XY)
+            if (value == MatrixAddressMode.NonLinear)
             {
                 return MatrixAddressingMode.NonLinear;
             }
@@ -235,7 +236,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
             // back to Linear.
             if (value == MatrixAddressingMode.NonLinear)
             {
-                return MatrixAddressMode.XY;
+                return MatrixAddressMode.NonLinear;
             }
 
             return MatrixAddressMode.Linear;
@@ -259,7 +260,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                 return Ember.Dtd.Glow.MatrixType.OneToN;
             }
 
-            if (value == FrameworkMatrixType.NToN)
+            if (value == FrameworkMatrixType.NxN)
             {
                 return Ember.Dtd.Glow.MatrixType.NToN;
             }
@@ -282,7 +283,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
 
             if (value == Ember.Dtd.Glow.MatrixType.NToN)
             {
-                return FrameworkMatrixType.NToN;
+                return FrameworkMatrixType.NxN;
             }
 
             return FrameworkMatrixType.OneToOne;

@@ -35,9 +35,9 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transport
 
         private static Writer<ElementRoot, Writer<Encoder>> NewWriter()
         {
-            // Universal DTD type with the default Glow version; every outgoing message is framed
+            // Glow DTD type with the default Glow version; every outgoing message is framed
             // with these.
-            return new Writer<ElementRoot, Writer<Encoder>>(Ember.Dtd.Type.Universal, Ember.Dtd.Glow.Version.Default, encoder => new Writer<Encoder>(encoder));
+            return new Writer<ElementRoot, Writer<Encoder>>(Ember.Dtd.Type.Glow, Ember.Dtd.Glow.Version.Default, encoder => new Writer<Encoder>(encoder));
         }
     }
 }

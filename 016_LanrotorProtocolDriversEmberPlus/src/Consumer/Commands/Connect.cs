@@ -10,6 +10,9 @@ using Lanrotor.Protocol.Drivers.EmberPlus.Transport;
 
 namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Commands
 {
+    using Matrix = Ember.Dtd.Glow.Matrix;
+    using Connection = Ember.Dtd.Glow.Connection;
+
     /// <summary>
     /// Encodes a matrix connection request once at construction, so every call to Encode hands out
     /// the same buffer.

@@ -8,6 +8,9 @@ using Lanrotor.Protocol.Drivers.EmberPlus.Transport;
 
 namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Commands
 {
+    using Function = Ember.Dtd.Glow.Function;
+    using Matrix = Ember.Dtd.Glow.Matrix;
+
     /// <summary>
     /// Contract used to send a GetDirectory command to a node on the provider.
     /// </summary>
@@ -110,7 +113,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Commands
                     element = new Function(path, new Command(CommandType.GetDirectory, mask));
                     break;
 
-                case EntityType.Matrix:
+                case EntityType.MatrixNode:
                     element = new Matrix(path, new Command(CommandType.GetDirectory, mask));
                     break;
 

@@ -9,6 +9,8 @@ using Lanrotor.Protocol.Drivers.EmberPlus.Transport;
 
 namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Commands
 {
+    using Function = Ember.Dtd.Glow.Function;
+
     /// <summary>
     /// Contract used to invoke a Function.
     /// </summary>

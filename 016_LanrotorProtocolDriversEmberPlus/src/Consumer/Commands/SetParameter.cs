@@ -11,6 +11,8 @@ using Lanrotor.Protocol.Drivers.EmberPlus.Transport;
 
 namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Commands
 {
+    using Parameter = Ember.Dtd.Glow.Parameter;
+
     /// <summary>
     /// Contract used to set the value of a <see cref="IParameter"/> on the provider.
     /// </summary>

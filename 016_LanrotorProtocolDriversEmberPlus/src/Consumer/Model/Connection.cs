@@ -40,7 +40,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
                 IsDirty = true;
             }
 
-            existing.Accept(parameter, queue);
+            existing.Accept(parameter, queue, EntityAcceptContext.Default);
         }
         #region IConnection Members
 
@@ -71,7 +71,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
                 queue.Enqueue(
                     new GetDirectory(
                         path: _matrix.GetPathFor(this),
-                        properties: Property.All
+                        flags: Property.All
                     )
                 );
             }

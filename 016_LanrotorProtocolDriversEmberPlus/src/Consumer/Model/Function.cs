@@ -24,7 +24,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
         private readonly InvocationCache<Function> _invocations;
 
         public Function(INode parent, Ember.Dtd.Glow.Function glow, InvocationCache<Function> cache)
-          : base(parent, new Identifier(glow.Number, glow.Identifier), displayable: true, description: null)
+          : base(parent, new Identifier(glow.Number, glow.Identifier), dirty: true, description: null)
         {
             _path = glow.Path;
             _invocations = cache;

@@ -194,7 +194,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
                 ProxyWithType.AssumeTargetIndices( from target in targets 
                                                    select (int)target.Number );
 
-                MarkDirty( Property.ObjectSet, true );
+                MarkDirty( Property.MatrixProperties, true );
             }
 
             HandleMatrixConnectionList( matrix );
@@ -286,7 +286,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
                 _labelBasePath = new Int32[ 0 ];
             }
 
-            MarkDirty( Property.ObjectSet | Property.TargetCount | Property.SourceCount, true );
+            MarkDirty( Property.MatrixProperties, true );
         }
 
         #endregion
@@ -296,7 +296,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
         protected override void RequestGetDirectory( IMessageQueue queue
                                                    , GetDirectoryContext context )
         {
-            var command = new GetDirectory( EntityType.Matrix
+            var command = new GetDirectory( EntityType.MatrixNode
                                           , _path );
             queue.Enqueue( command );
 
@@ -315,9 +315,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
                                                             sourceLabelBasePath
                                                             ,targetLabelBasePath
                                                         }
-                                                   ,Property.ObjectSet
-                                                   |Property.TargetCount
-                                                   |Property.SourceCount );
+                                                   ,Property.MatrixProperties );
                 queue.Enqueue( labelCommand );
             }
         }

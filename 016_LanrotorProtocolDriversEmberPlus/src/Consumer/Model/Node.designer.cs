@@ -9,6 +9,7 @@ using Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Commands;
 using Lanrotor.Protocol.Framework;
 using Lanrotor.Protocol.Framework.Gadgets;
 using Lanrotor.Protocol.Framework.Gadgets.Model;
+using SubscriptionManager = Lanrotor.Protocol.Framework.Routing.SubscriptionManager;
 using EntityBase = Lanrotor.Protocol.Framework.Gadgets.Model.Node<Ember.Dtd.Glow.Node, Lanrotor.Protocol.Framework.Gadgets.Model.EntityAcceptContext>;
 
 namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
@@ -42,7 +43,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
                                   ,entity.Identifier )
                   , manager
                   , true
-                  , Property.Identifier | Property.ObjectSet )
+                  , Property.Identifier | Property.MatrixProperties )
         {
             _path = entity.Path;
         }
@@ -154,7 +155,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
                                                    , GetDirectoryContext context )
         {
             var command = new GetDirectory( _path
-                                          , Property.ObjectSet
+                                          , Property.MatrixProperties
                                           | Property.Identifier );
             queue.Enqueue( command );
         }

@@ -9,6 +9,7 @@ using Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Commands;
 using Lanrotor.Protocol.Framework;
 using Lanrotor.Protocol.Framework.Gadgets.Model;
 using PFX = Lanrotor.Protocol.Framework.Gadgets;
+using SubscriptionManager = Lanrotor.Protocol.Framework.Routing.SubscriptionManager;
 
 namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
 {
@@ -25,19 +26,28 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
         /// unsubscribe commands.
         /// </summary>
         private readonly int[] _path;
-        private readonly Framework.Binding.Identifier _identifier;
+        private readonly Identifier _identifier;
         private readonly Dictionary<Property, PropertyDataSet> _properties = new Dictionary<Property, PropertyDataSet>();
+        private long? _streamIdentifier;
 
         public Parameter(INode parent, Ember.Dtd.Glow.Parameter glow, SubscriptionManager manager)
-            : base(parent, manager, true, UpdateProperties.GetAll)
+            : base(parent, manager, true, Property.All)
         {
-            _identifier = new Framework.Binding.Identifier(glow.Number, glow.Identifier);
+            _identifier = new Identifier(glow.Number, glow.Identifier);
             _path = glow.Path;
         }
 
         public Int32[] Path
         {
             get { return _path; }
+        }
+
+        /// <summary>
+        /// The identifier the provider sends this parameter's stream values under, if any.
+        /// </summary>
+        public long? StreamIdentifier
+        {
+            get { return _streamIdentifier; }
         }
 
         /// <summary>
@@ -50,7 +60,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
             return property.Property;
         }
 
-        public override Framework.Binding.Identifier Identifier
+        public override Identifier Identifier
         {
             get { return _identifier; }
         }
@@ -83,33 +93,33 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
             if (enumeration != null)
             {
                 // Each enumeration entry is turned around into (integer value, text) pairs.
-                properties |= Set(PropertyDataSet.Create((Property.Enumeration), from tuple in enumeration select Tuple.Create((Int32)tuple.Second.Value, tuple.First)));
+                properties |= Set(PropertyDataSet.Create((Property.ValueEnumeration), from tuple in enumeration select Tuple.Create((Int32)tuple.Second.Value, tuple.First)));
             }
 
             var factor = state.Factor;
             if (factor != null)
             {
-                properties |= Set(PropertyDataSet.Create((Property.Factor), factor.Value));
+                properties |= Set(PropertyDataSet.Create((Property.ValueFactor), factor.Value));
             }
 
             var format = state.Format;
             if (format != null)
             {
-                properties |= Set(PropertyDataSet.Create((Property.Format), format));
+                properties |= Set(PropertyDataSet.Create((Property.ValueFormat), format));
             }
 
             var isOnline = state.IsOnline;
             if (isOnline != null)
             {
-                properties |= Set(PropertyDataSet.Create((Property.Online), isOnline.Value));
+                properties |= Set(PropertyDataSet.Create((Property.IsOnline), isOnline.Value));
             }
 
             var streamIdentifier = state.StreamIdentifier;
             if (streamIdentifier != null)
             {
-                // Only records that the parameter is streamed; the stream identifier number itself
-                // is not kept.
-                properties |= Set(PropertyDataSet.Create((Property.Stream), true));
+                // The stream identifier is kept so that stream collections reach this parameter.
+                _streamIdentifier = streamIdentifier;
+                properties |= Set(PropertyDataSet.Create((Property.IsStream), true));
             }
 
             // Minimum, maximum and value carry their own type tag, so they are converted per
@@ -139,19 +149,19 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
             var maximum = state.Maximum;
             if (maximum != null)
             {
-                properties |= Set(converter(Property.Maximum, maximum));
+                properties |= Set(converter(Property.ValueMax, maximum));
             }
 
             var minimum = state.Minimum;
             if (minimum != null)
             {
-                properties |= Set(converter(Property.Minimum, minimum));
+                properties |= Set(converter(Property.ValueMin, minimum));
             }
 
             var schemaIdentifiers = state.SchemaIdentifiers;
             if (schemaIdentifiers != null)
             {
-                properties |= Set(PropertyDataSet.Create((Property.Schema), schemaIdentifiers));
+                properties |= Set(PropertyDataSet.Create((Property.SchemaIdentifier), schemaIdentifiers));
             }
 
             var formula = state.Formula;
@@ -161,12 +171,12 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
                 // its own property flag.
                 if (formula.Value.ProviderToConsumer.IsVisible())
                 {
-                    properties |= Set(PropertyDataSet.Create((Property.FormulaProviderToConsumer), formula.Value.ProviderToConsumer));
+                    properties |= Set(PropertyDataSet.Create((Property.FormulaRx), formula.Value.ProviderToConsumer));
                 }
 
                 if (formula.Value.ConsumerToProvider.IsVisible())
                 {
-                    properties |= Set(PropertyDataSet.Create((Property.FormulaConsumerToProvider), formula.Value.ConsumerToProvider));
+                    properties |= Set(PropertyDataSet.Create((Property.FormulaTx), formula.Value.ConsumerToProvider));
                 }
             }
 

@@ -295,9 +295,32 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
             return a.Concat(b).Concat(c).Concat(d);
         }
 
+        /// <summary>
+        /// Each stream value is applied as the value of the parameters announced with its stream
+        /// identifier.
+        /// </summary>
         Unit IElementVisitor<IMessageQueue, Unit>.Visit(StreamCollection entity, IMessageQueue state)
         {
+            if (entity.Entries == null)
+            {
+                return Unit.Ignore;
+            }
+
+            var parameters = ParametersOf(this).Where(parameter => parameter.StreamIdentifier.HasValue).ToArray();
+            foreach (var entry in entity.Entries)
+            {
+                foreach (var parameter in parameters.Where(parameter => parameter.StreamIdentifier == entry.Identifier))
+                {
+                    parameter.Accept(new Ember.Dtd.Glow.Parameter(parameter.Path) { Value = entry.Value }, state, EntityAcceptContext.Default);
+                }
+            }
+
             return Unit.Ignore;
+        }
+
+        private static IEnumerable<Parameter> ParametersOf(INode node)
+        {
+            return node.Children.SelectMany(child => child is Parameter ? new[] { (Parameter)child } : child is INode ? ParametersOf((INode)child) : Enumerable.Empty<Parameter>());
         }
 
         Unit IElementVisitor<IMessageQueue, Unit>.Visit(Ember.Dtd.Glow.Parameter entity, IMessageQueue state)

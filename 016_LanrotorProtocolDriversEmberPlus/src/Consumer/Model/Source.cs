@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Ember.Dtd.Glow;
 using Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Commands;
 using Lanrotor.Protocol.Framework;
+using Lanrotor.Protocol.Framework.Gadgets.Model;
 using PFX = Lanrotor.Protocol.Framework.Routing;
 
 namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model

@@ -90,7 +90,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
                      var countMatched = 0;
                      // The lookup stops at the first qualified entity, so countMatched may be less
                      // than the identifier length; the unmatched rest becomes Tail.
-                     var entity = context.Lookup.LookupWhile(model.Root, _identifier, (e, _) => e.GetEntityType() != EntityType.Qualified, out countMatched);
+                     var entity = context.Lookup.LookupWhile(model.Root, _identifier, (e, _) => e.GetEntityType() != EntityType.MatrixNode, out countMatched);
 
                      if (entity == null)
                      {

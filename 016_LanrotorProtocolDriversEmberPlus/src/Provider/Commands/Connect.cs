@@ -5,10 +5,11 @@ using Lanrotor.Protocol.Drivers.EmberPlus.Transform;
 using Lanrotor.Protocol.Framework.Binding;
 using System.Collections.Generic;
 using System.Linq;
-using ConnectionOperation = Lanrotor.Protocol.Framework.Connectivity.ConnectionOperation;
 
 namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
 {
+    using Connection = Ember.Dtd.Glow.Connection;
+
     /// <summary>
     /// Turns a consumer's matrix connection list into crosspoint operations and asks the matrix to
     /// apply them.
@@ -62,20 +63,20 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
                         {
                             // Absolute with no sources is sent as an empty source set rather than
                             // null.
-                            yield return new ConnectionOperation(target, System.Linq.Enumerable.Empty<int>(), Lanrotor.Protocol.Framework.Connectivity.ConnectionOperationType.Absolute);
+                            yield return new ConnectionOperation(target, System.Linq.Enumerable.Empty<int>(), ConnectionOperationType.Absolute);
                         }
                         else
                         {
-                            yield return new ConnectionOperation(target, connection.Sources, Lanrotor.Protocol.Framework.Connectivity.ConnectionOperationType.Absolute);
+                            yield return new ConnectionOperation(target, connection.Sources, ConnectionOperationType.Absolute);
                         }
                     }
                     else if (operation == Ember.Dtd.Glow.ConnectionOperation.Connect)
                     {
-                        yield return new ConnectionOperation(target, connection.Sources, Lanrotor.Protocol.Framework.Connectivity.ConnectionOperationType.Connect);
+                        yield return new ConnectionOperation(target, connection.Sources, ConnectionOperationType.Connect);
                     }
                     else if (operation == Ember.Dtd.Glow.ConnectionOperation.Disconnect)
                     {
-                        yield return new ConnectionOperation(target, connection.Sources, Lanrotor.Protocol.Framework.Connectivity.ConnectionOperationType.Disconnect);
+                        yield return new ConnectionOperation(target, connection.Sources, ConnectionOperationType.Disconnect);
                     }
                 }
             }

@@ -20,7 +20,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
         private readonly Property _properties;
         private readonly StreamCache _cache;
 
-        public GetDirectory(Command glow, CodecStream consumer, IdentifierBinding<T> binding, ObjectIdentifier identifier, StreamCache cache)
+        public GetDirectory(Ember.Dtd.Glow.Command glow, CodecStream consumer, IdentifierBinding<T> binding, ObjectIdentifier identifier, StreamCache cache)
             : base(consumer, binding, identifier)
         {
             _cache = cache;
@@ -34,7 +34,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
             // The request is queued before the reply is built, so the device model is asked for
             // fresh content even though the reply reflects what is known now.
             model.Root.RequestGetDirectory(context.Queue, GetDirectoryContext.Default);
-            context.Append(Node.Create(context.BasePathWithBinding, model.Root, Property.Content));
+            context.Append(Node.Create(context.BasePathWithBinding, model.Root, Property.All));
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
             // A flag is used instead of Any() so that Children is enumerated only once.
             foreach (var child in entity.Children)
             {
-                child.Accept(this, context);
+                child.Accept<CommandContext, Boolean>(this, context);
                 hasElements = true;
             }
 
@@ -168,7 +168,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
 
                     // Every source index is listed under a target, whatever that target's actual
                     // connections are.
-                    context.Append(entity.Matrix.SourceIndices.Select(index => new GlowNode(basePath.Append(index).AsArray, null) {Identifier = "Source - " + index}));
+                    context.Append(entity.Matrix.SourceIndices.Select(index => new GlowNode(basePath.Append(index).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "Source - " + index}));
                 }
             }
             else if (operation == 1000 && indexOfOperation == 1)
@@ -210,22 +210,22 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
             
             if (operation == 1000 && index == 1)
             {
-                context.Append(new GlowNode(basePath.Append(1).AsArray, null) {Identifier = "targets"});
-                context.Append(new GlowNode(basePath.Append(2).AsArray, null) {Identifier = "sources"});
+                context.Append(new GlowNode(basePath.Append(1).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "targets"});
+                context.Append(new GlowNode(basePath.Append(2).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "sources"});
             }
             else if (operation == 2000)
             {
                 if (index == 1)
                 {
-                    context.Append(entity.Matrix.TargetIndices.Select(i => new GlowNode(basePath.Append(i).AsArray, null) {Identifier = "target - " + i}));
+                    context.Append(entity.Matrix.TargetIndices.Select(i => new GlowNode(basePath.Append(i).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "target - " + i}));
                 }
                 else if (index == 2)
                 {
-                    context.Append(entity.Matrix.SourceIndices.Select(i => new GlowNode(basePath.Append(i).AsArray, null) {Identifier = "source - " + i}));
+                    context.Append(entity.Matrix.SourceIndices.Select(i => new GlowNode(basePath.Append(i).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "source - " + i}));
                 }
                 else if (index == 3)
                 {
-                    context.Append(entity.Matrix.TargetIndices.Select(i => new GlowNode(basePath.Append(i).AsArray, null) {Identifier = "target - " + i}));
+                    context.Append(entity.Matrix.TargetIndices.Select(i => new GlowNode(basePath.Append(i).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "target - " + i}));
                 }
             }
         }
@@ -242,19 +242,19 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
 
             if (operation == (Int32) entity.Matrix.Properties.Layer)
             {
-                entity.Matrix.RequestGetDirectory(context.Queue, GetDirectoryContext.Default);
+                ((INode)entity.Matrix).RequestGetDirectory(context.Queue, GetDirectoryContext.Default);
                 context.Append(Transform.Matrix.Create(basePath, entity.Matrix, _properties));
             }
             else if (operation == 1000)
             {
                 // Only one label layer is offered, at 1000/1.
-                context.Append(new GlowNode(basePath.Append(new[] {operation, 1}).AsArray, null) {Identifier = "Primary"});
+                context.Append(new GlowNode(basePath.Append(new[] {operation, 1}).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "Primary"});
             }
             else if (operation == 2000)
             {
-                context.Append(new GlowNode(basePath.Append(new[] {operation, 1}).AsArray, null) {Identifier = "targets"});
-                context.Append(new GlowNode(basePath.Append(new[] {operation, 2}).AsArray, null) {Identifier = "sources"});
-                context.Append(new GlowNode(basePath.Append(new[] {operation, 3}).AsArray, null) {Identifier = "connections"});
+                context.Append(new GlowNode(basePath.Append(new[] {operation, 1}).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "targets"});
+                context.Append(new GlowNode(basePath.Append(new[] {operation, 2}).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "sources"});
+                context.Append(new GlowNode(basePath.Append(new[] {operation, 3}).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "connections"});
             }
         }
 
@@ -264,35 +264,35 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
         /// </summary>
         private void HandleMatrixWithTailLength0(IMatrixNode entity, CommandContext context)
         {
-            const Property properties = Property.Content | Property.IsOnline | Property.Address | Property.Children | Property.Identifier | Property.Description | Property.Type;
+            const Property properties = Property.All | Property.IsOnline | Property.MatrixProperties | Property.Children | Property.Identifier | Property.Description;
 
             var basePath = context.BasePathWithBinding;
             context.Append(Transform.Matrix.Create(basePath, entity.Matrix, properties));
-            context.Append(new GlowNode(basePath.Append(1000).AsArray, null) {Identifier = "labels"});
-            context.Append(new GlowNode(basePath.Append(2000).AsArray, null) {Identifier = "parameters"});
+            context.Append(new GlowNode(basePath.Append(1000).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "labels"});
+            context.Append(new GlowNode(basePath.Append(2000).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "parameters"});
         }
 
         bool IEntityVisitor<CommandContext, Boolean>.Visit(INode entity, CommandContext state)
         {
-            state.Append(Node.Create(state.BasePathWithBinding, entity, Property.Content));
+            state.Append(Node.Create(state.BasePathWithBinding, entity, Property.All));
             return true;
         }
 
         bool IEntityVisitor<CommandContext, Boolean>.Visit(IMatrixNode entity, CommandContext state)
         {
-            state.Append(Transform.MatrixNode.Create(state.BasePathWithBinding, entity, Property.Content));
+            state.Append(Transform.MatrixNode.Create(state.BasePathWithBinding, entity, Property.All));
             return true;
         }
 
         bool IEntityVisitor<CommandContext, Boolean>.Visit(IParameter entity, CommandContext state)
         {
-            state.Append(Transform.Parameter.Create(state.BasePathWithBinding, entity, Property.Content, _cache));
+            state.Append(Transform.Parameter.Create(state.BasePathWithBinding, entity, Property.All, _cache));
             return true;
         }
 
         bool IEntityVisitor<CommandContext, Boolean>.Visit(IFunction entity, CommandContext state)
         {
-            state.Append(Transform.Function.Create(state.BasePathWithBinding, entity, Property.Content));
+            state.Append(Transform.Function.Create(state.BasePathWithBinding, entity, Property.All));
             return true;
         }
     }

@@ -18,7 +18,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
         /// An invocation with no identifier is sent as 0. An invocation with no arguments gets an
         /// empty array, so the argument list is never null.
         /// </summary>
-        public Invoke(Command glow, CodecStream consumer, IdentifierBinding<T> binding, ObjectIdentifier identifier)
+        public Invoke(Ember.Dtd.Glow.Command glow, CodecStream consumer, IdentifierBinding<T> binding, ObjectIdentifier identifier)
             : base(consumer, binding, identifier)
         {
             _invocationId = glow.Invocation != null ? (Int32) (glow.Invocation.Identifier ?? 0) : 0;

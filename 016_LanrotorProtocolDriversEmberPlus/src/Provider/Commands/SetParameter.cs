@@ -5,7 +5,6 @@ using Lanrotor.Common.Extensions;
 using Lanrotor.Common.Types;
 using Lanrotor.Protocol;
 using Lanrotor.Protocol.Framework.Binding;
-using Entity = Lanrotor.Protocol.Drivers.EmberPlus.Transform.Entity;
 using Parameter = Lanrotor.Protocol.Drivers.EmberPlus.Transform.Parameter;
 using Primitive = Lanrotor.Protocol.Drivers.EmberPlus.Transform.Primitive;
 
@@ -103,9 +102,9 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
 
             void IEntityPropertyVisitor.AddProperty(Property property, Byte[] value)
             {
-                // Byte values are compared only when the variant's type is String. Two null values
+                // Byte values are compared only when the variant holds octets. Two null values
                 // count as equal.
-                if (DismissProperty(property) || _value.Type != VariantType.String)
+                if (DismissProperty(property) || _value.Type != VariantType.Octets)
                 {
                     return;
                 }
@@ -153,7 +152,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
 
             void IEntityPropertyVisitor.AddProperty(Property property, Boolean value)
             {
-                if (DismissProperty(property) || _value.Type != VariantType.Boolean)
+                if (DismissProperty(property) || _value.Type != VariantType.Bool)
                 {
                     return;
                 }
@@ -163,7 +162,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
 
             void IEntityPropertyVisitor.AddProperty(Property property, System.String value)
             {
-                if (DismissProperty(property) || _value.Type != VariantType.UTF8String)
+                if (DismissProperty(property) || _value.Type != VariantType.String)
                 {
                     return;
                 }

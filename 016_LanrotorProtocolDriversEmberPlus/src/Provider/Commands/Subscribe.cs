@@ -7,7 +7,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
 {
     internal sealed class Subscribe<T> : Command<T>
     {
-        public Subscribe(Command glow, CodecStream consumer, IdentifierBinding<T> binding, ObjectIdentifier identifier)
+        public Subscribe(Ember.Dtd.Glow.Command glow, CodecStream consumer, IdentifierBinding<T> binding, ObjectIdentifier identifier)
             : base(consumer, binding, identifier)
         {
         }

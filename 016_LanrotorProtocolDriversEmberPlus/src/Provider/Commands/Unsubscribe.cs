@@ -7,7 +7,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
 {
     internal sealed class Unsubscribe<T> : Command<T>
     {
-        public Unsubscribe(Command glow, CodecStream consumer, IdentifierBinding<T> binding, ObjectIdentifier identifier)
+        public Unsubscribe(Ember.Dtd.Glow.Command glow, CodecStream consumer, IdentifierBinding<T> binding, ObjectIdentifier identifier)
             : base(consumer, binding, identifier)
         {
         }
