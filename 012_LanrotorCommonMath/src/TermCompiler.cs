@@ -18,11 +18,6 @@ namespace Lanrotor.Common.Math
 
     public Term Compile(string formula)
     {
-      if (formula == null)
-      {
-        throw new TermCompileException("No formula given.");
-      }
-
       _text = formula;
       _position = 0;
 

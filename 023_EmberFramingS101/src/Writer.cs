@@ -25,9 +25,6 @@ namespace Ember.Framing.S101
 
         public Writer(Dtd.Type type, Dtd.Version version, Func<Encoder, TWriter> writerFactory)
         {
-            if(writerFactory == null)
-                throw new ArgumentNullException(nameof(writerFactory));
-
             _type = type;
             _version = version;
             _writer = writerFactory(_encoder);

@@ -19,7 +19,7 @@ namespace Tests.EmberDtdGlow
                     Identifier = "gain", Description = "Gain", Type = ParameterType.Integer, Value = new Value(-20L),
                     Minimum = new Value(-128L), Maximum = new Value(15L), Access = Access.ReadWrite, Format = "%d dB",
                     Factor = 10, IsOnline = true, Default = new Value(0L), Formula = new Formula("$*2", "$/2"),
-                    SchemaIdentifiers = "de.l-s-b.emberplus.gain", TemplateReference = new[] { 2, 1 },
+                    SchemaIdentifiers = "example.gain", TemplateReference = new[] { 2, 1 },
                 },
                 new Parameter(n, 2) { Type = ParameterType.Real, Value = new Value(-1.5), Minimum = new Value(-96.0), Maximum = new Value(0.25), Access = Access.Read },
                 new Parameter(n, 3) { Type = ParameterType.String, Value = new Value("läuft"), Access = Access.Write },

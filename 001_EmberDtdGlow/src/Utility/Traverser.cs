@@ -1,5 +1,3 @@
-using System;
-
 namespace Ember.Dtd.Glow.Utility
 {
     /// <summary>
@@ -19,11 +17,8 @@ namespace Ember.Dtd.Glow.Utility
         /// Visits <paramref name="root"/> and all of its descendants.
         /// </summary>
         /// <param name="root">A root (element collection, stream collection or invocation result), or a single element.</param>
-        /// <exception cref="ArgumentNullException"><paramref name="root"/> is <c>null</c>.</exception>
         public void Walk(Element root)
         {
-            if (root == null) throw new ArgumentNullException("root");
-
             root.Accept(new Dispatcher(this), null);
         }
 

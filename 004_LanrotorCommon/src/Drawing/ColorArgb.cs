@@ -17,11 +17,6 @@ namespace Lanrotor.Common.Drawing
 
         public uint Argb => _argb;
 
-        public byte A => (byte)(_argb >> 24);
-        public byte R => (byte)(_argb >> 16);
-        public byte G => (byte)(_argb >> 8);
-        public byte B => (byte)_argb;
-
         /// <summary>
         /// Combines alpha with a 0xRRGGBB value.
         /// </summary>
