@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Lanrotor.Protocol
 {
@@ -12,12 +11,8 @@ namespace Lanrotor.Protocol
         protected DecodedMessage(bool isSynchronizedResponse, IEnumerable<byte> raw)
         {
             IsSynchronizedResponse = isSynchronizedResponse;
-            // A copy is kept, so the decoder may reuse its buffer.
-            Raw = raw != null ? raw.ToArray() : new byte[0];
         }
 
         public bool IsSynchronizedResponse { get; private set; }
-
-        public byte[] Raw { get; private set; }
     }
 }

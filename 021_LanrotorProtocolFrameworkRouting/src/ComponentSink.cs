@@ -39,7 +39,7 @@ namespace Lanrotor.Protocol.Framework.Routing
 
     public T AccessDirtyComponents<T>(Func<IEnumerable<Target>, IEnumerable<Source>, IEnumerable<Connection>, IEnumerable<ConnectionOperation>, T> callback)
     {
-      // Every collected target becomes one Set operation that carries that target's index and its
+      // Every collected target becomes one Absolute operation that carries that target's index and its
       // sources.
       var operations = _operations.Select(state => new ConnectionOperation(state.Index, state.Sources, ConnectionOperationType.Absolute)).ToArray();
       // Copies are passed so the callback can call Discard without changing what it is

@@ -39,7 +39,7 @@ namespace Lanrotor.Protocol.Framework.Routing
             // overrides an earlier one.
             foreach (var operation in connections)
             {
-                // A salvo take with no sources clears the target, unlike Connect, which does
+                // An absolute operation with no sources clears the target, unlike Connect, which does
                 // nothing when no source is given.
                 if (operation.Type == ConnectionOperationType.Absolute)
                 {

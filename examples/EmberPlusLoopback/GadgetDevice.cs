@@ -93,7 +93,7 @@ namespace EmberPlusLoopback
             Parameter<long, EntityAcceptContext, long> gain = null;
             Parameter<double, EntityAcceptContext, double> level = null;
             Parameter<bool, EntityAcceptContext, bool> mute = null;
-            Name = name = Add(ParameterFactory.CreateString(this, new Identifier(1, "name"), manager)
+            name = Add(ParameterFactory.CreateString(this, new Identifier(1, "name"), manager)
                 .With("Gadget").With((queue, value) => name.Value = value.AsString()).Finish());
             Gain = gain = Add(ParameterFactory.CreateLong(this, new Identifier(2, "gain"), manager)
                 .With(PropertyDataSet.Create(Property.ValueMin, -64L)).With(PropertyDataSet.Create(Property.ValueMax, 64L))
@@ -101,7 +101,7 @@ namespace EmberPlusLoopback
                 .With(0L).With((queue, value) => gain.Value = value.AsInt64()).Finish());
             Level = level = Add(ParameterFactory.CreateReal(this, new Identifier(3, "level"), manager)
                 .With(0.5).With((queue, value) => level.Value = value.AsDouble()).Finish());
-            Mute = mute = Add(ParameterFactory.CreateBool(this, new Identifier(4, "mute"), manager)
+            mute = Add(ParameterFactory.CreateBool(this, new Identifier(4, "mute"), manager)
                 .With(false).With((queue, value) => mute.Value = value.AsBool()).Finish());
             Meter = Add(ParameterFactory.CreateLongStream(this, new Identifier(5, "meter"), manager).Finish());
 
@@ -141,13 +141,9 @@ namespace EmberPlusLoopback
             Add(new MatrixNode<OneToNMatrix>(new Identifier(7, "router"), Router));
         }
 
-        public Parameter<string, EntityAcceptContext, string> Name { get; }
-
         public Parameter<long, EntityAcceptContext, long> Gain { get; }
 
         public Parameter<double, EntityAcceptContext, double> Level { get; }
-
-        public Parameter<bool, EntityAcceptContext, bool> Mute { get; }
 
         public Parameter<long, EntityAcceptContext, long> Meter { get; }
 

@@ -10,6 +10,7 @@ using Lanrotor.Protocol.Framework;
 using Lanrotor.Protocol.Framework.Gadgets;
 using Lanrotor.Protocol.Framework.Gadgets.Model;
 using Xunit;
+using Mirror = EmberPlusLoopback.Mirror;
 using Function = Lanrotor.Protocol.Framework.Gadgets.Model.Function;
 
 namespace Tests.LanrotorProtocolFramework
@@ -53,14 +54,14 @@ namespace Tests.LanrotorProtocolFramework
                 .With((parameter, queue, value) => parameter.AddOrUpdate(PropertyDataSet.Create(Property.Value, value.AsString())))
                 .Finish());
 
-            Assert.Equal(5L, PropertyBag.Of(number).Values[Property.Value]);
-            Assert.Equal(0.5, PropertyBag.Of(real).Values[Property.Value]);
-            Assert.Equal(true, PropertyBag.Of(flag).Values[Property.Value]);
-            Assert.Equal(new byte[] { 1, 2 }, PropertyBag.Of(octets).Values[Property.Value]);
-            var enumeration = (IEnumerable<Tuple<int, string>>)PropertyBag.Of(choice).Values[Property.ValueEnumeration];
+            Assert.Equal(5L, Mirror.PropertiesOf(number)[Property.Value]);
+            Assert.Equal(0.5, Mirror.PropertiesOf(real)[Property.Value]);
+            Assert.Equal(true, Mirror.PropertiesOf(flag)[Property.Value]);
+            Assert.Equal(new byte[] { 1, 2 }, Mirror.PropertiesOf(octets)[Property.Value]);
+            var enumeration = (IEnumerable<Tuple<int, string>>)Mirror.PropertiesOf(choice)[Property.ValueEnumeration];
             Assert.Equal(new[] { "off", "on" }, enumeration.Select(entry => entry.Item2));
-            Assert.Equal(true, PropertyBag.Of(stream).Values[Property.IsStream]);
-            Assert.Equal("dynamic", PropertyBag.Of(dynamic).Values[Property.Identifier]);
+            Assert.Equal(true, Mirror.PropertiesOf(stream)[Property.IsStream]);
+            Assert.Equal("dynamic", Mirror.PropertiesOf(dynamic)[Property.Identifier]);
 
             var published = new List<INode>();
             _model.ModelDataChanged += (sender, e) => published.Add(((EntityChangedEventData)e.EventData.MakeImmutable()).Entity);
@@ -76,8 +77,8 @@ namespace Tests.LanrotorProtocolFramework
             Assert.False(snapshot.IsMutable);
             var changed = snapshot.Children.ToDictionary(child => child.Identifier.Name);
             Assert.Equal(new[] { "dynamic", "text" }, changed.Keys.OrderBy(name => name));
-            Assert.Equal("b", PropertyBag.Of(changed["text"]).Values[Property.Value]);
-            Assert.Equal("y", PropertyBag.Of(changed["dynamic"]).Values[Property.Value]);
+            Assert.Equal("b", Mirror.PropertiesOf(changed["text"])[Property.Value]);
+            Assert.Equal("y", Mirror.PropertiesOf(changed["dynamic"])[Property.Value]);
             Assert.False(((IEntity)Root).IsDirty);
         }
 

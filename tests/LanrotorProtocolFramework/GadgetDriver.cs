@@ -122,35 +122,6 @@ namespace Tests.LanrotorProtocolFramework
         }
     }
 
-    /// <summary>
-    /// Collects the properties an entity reports.
-    /// </summary>
-    internal sealed class PropertyBag : IEntityPropertyVisitor
-    {
-        public readonly Dictionary<Property, object> Values = new Dictionary<Property, object>();
-
-        public static PropertyBag Of(IEntity entity, Property required = Property.All)
-        {
-            var bag = new PropertyBag();
-            entity.Visit(bag, required);
-            return bag;
-        }
-
-        public void AddProperty(Property property, string value) => Values[property] = value;
-
-        public void AddProperty(Property property, bool value) => Values[property] = value;
-
-        public void AddProperty(Property property, long value) => Values[property] = value;
-
-        public void AddProperty(Property property, double value) => Values[property] = value;
-
-        public void AddProperty(Property property, byte[] value) => Values[property] = value;
-
-        public void AddProperty(Property property, IEnumerable<string> enumeration) => Values[property] = enumeration;
-
-        public void AddProperty(Property property, IEnumerable<Tuple<int, string>> enumeration) => Values[property] = enumeration;
-    }
-
     internal sealed class Subscriber : ISubscriber
     {
     }

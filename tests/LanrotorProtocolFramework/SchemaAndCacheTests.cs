@@ -15,6 +15,7 @@ using Lanrotor.Protocol.Framework.Gadgets.Extensions;
 using Lanrotor.Protocol.Framework.Gadgets.Model;
 using Lanrotor.Protocol.Framework.Routing;
 using Xunit;
+using Mirror = EmberPlusLoopback.Mirror;
 using Function = Lanrotor.Protocol.Framework.Gadgets.Model.Function;
 
 namespace Tests.LanrotorProtocolFramework
@@ -91,7 +92,7 @@ namespace Tests.LanrotorProtocolFramework
         [Fact]
         public void SchemaDetectionCompletesOnceTheRequiredEntriesArePresentAndThenReportsChanges()
         {
-            var device = Root.Add(new SchemaNode(Root, new Identifier(1, "device"), Root.Manager, "de.l-s-b.emberplus.identity"));
+            var device = Root.Add(new SchemaNode(Root, new Identifier(1, "device"), Root.Manager, SchemaDefinitions.Identity.Identifier));
             var product = device.Add(Text(device, 1, "product"));
             device.Add(Text(device, 2, "company"));
             var completed = 0;
@@ -131,7 +132,7 @@ namespace Tests.LanrotorProtocolFramework
 
             var document = System.Xml.Linq.XDocument.Parse(xml.ToString());
             var identifiers = document.Descendants().Where(element => element.Name.LocalName == "Identifier").Select(element => element.Value);
-            Assert.Equal(new[] { "de.l-s-b.emberplus.identity", "product", "company", "version", "serial", "role" }, identifiers.OrderBy(name => name == "de.l-s-b.emberplus.identity" ? 0 : 1));
+            Assert.Equal(new[] { SchemaDefinitions.Identity.Identifier, "product", "company", "version", "serial", "role" }, identifiers.OrderBy(name => name == SchemaDefinitions.Identity.Identifier ? 0 : 1));
         }
 
         private sealed class Mixer
@@ -146,7 +147,7 @@ namespace Tests.LanrotorProtocolFramework
             var sets = new Mixer().GetPropertyDataSets(nameof(Mixer.Gain));
             var gain = ParameterFactory.CreateLong(Root, new Identifier(1, "gain"), Root.Manager).With(sets).Finish();
 
-            var reported = PropertyBag.Of(gain).Values;
+            var reported = Mirror.PropertiesOf(gain);
             Assert.Equal("Gain", reported[Property.Description]);
             Assert.Equal(-10L, reported[Property.ValueMin]);
             Assert.Equal(0.5, reported[Property.ValueMax]);

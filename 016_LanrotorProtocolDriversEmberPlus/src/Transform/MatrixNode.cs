@@ -74,7 +74,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                 }
                 else if (property == Property.SchemaIdentifier)
                 {
-                    // The Enumerables string is stored as schema identifiers.
+                    // The schema identifier string is stored as schema identifiers.
                     Result.SchemaIdentifiers = value;
                 }
             }

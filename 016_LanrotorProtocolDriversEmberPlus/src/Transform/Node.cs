@@ -76,7 +76,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                 }
                 else if (property == Property.SchemaIdentifier)
                 {
-                    // The Enumerables string property is written as the node's schema identifiers.
+                    // The SchemaIdentifier string property is written as the node's schema identifiers.
                     Result.SchemaIdentifiers = value;
                 }
             }

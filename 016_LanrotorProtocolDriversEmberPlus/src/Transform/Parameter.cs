@@ -186,7 +186,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                     return;
                 }
 
-                // The passed value is ignored here. Any call for IsControl, including a false one,
+                // The passed value is ignored here. Any call for IsCommand, including a false one,
                 // turns the parameter into a Trigger.
                 if (property == Property.IsCommand)
                 {

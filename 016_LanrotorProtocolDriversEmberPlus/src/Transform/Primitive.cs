@@ -215,7 +215,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
         /// <returns>transformed value.</returns>
         public static MatrixAddressingMode AddressMode(MatrixAddressMode value)
         {
-            // XY addressing is the only mode that maps to NonLinear. Every other framework mode,
+            // Only NonLinear addressing maps to NonLinear. Every other framework mode,
             // including unknown ones, becomes Linear.
             if (value == MatrixAddressMode.NonLinear)
             {
@@ -232,7 +232,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
         /// <returns>transformed value.</returns>
         public static MatrixAddressMode AddressMode(MatrixAddressingMode value)
         {
-            // Only NonLinear maps to XY. Every other protocol mode, including unknown ones, maps
+            // Only NonLinear maps to NonLinear. Every other protocol mode, including unknown ones, maps
             // back to Linear.
             if (value == MatrixAddressingMode.NonLinear)
             {

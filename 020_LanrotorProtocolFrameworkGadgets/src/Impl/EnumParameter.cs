@@ -25,7 +25,7 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model.Impl
         }
 
         /// <summary>
-        /// Handles EnumList itself and returns it, so the base Visit removes that flag before the
+        /// Handles ValueEnumeration itself and returns it, so the base Visit removes that flag before the
         /// generic property set is visited.
         /// </summary>
         protected override Property OnVisit(IEntityPropertyVisitor node, Property required)
@@ -42,7 +42,7 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model.Impl
 
         private void Provider_EnumerationChanged(object sender, EventArgs e)
         {
-            // Value is marked together with EnumList because a list change may alter how the
+            // Value is marked together with ValueEnumeration because a list change may alter how the
             // current value maps to an entry.
             MarkDirty(Property.ValueEnumeration | Property.Value, true);
         }

@@ -54,7 +54,7 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model.Impl
 
         protected sealed override void Visit(IEntityPropertyVisitor node, Property required)
         {
-            // Clears the flags reported by OnVisit, so an override such as EnumList is not also
+            // Clears the flags reported by OnVisit, so an override such as ValueEnumeration is not also
             // emitted from the property set.
             required &= ~OnVisit(node, required);
             _properties.Visit(node, required);

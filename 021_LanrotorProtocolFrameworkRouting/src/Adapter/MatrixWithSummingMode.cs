@@ -8,7 +8,7 @@ using Lanrotor.Protocol.Drivers;
 namespace Lanrotor.Protocol.Framework.Routing.Adapter 
 {
 	/// <summary>
-	/// Sends requests to the wrapped matrix as Set operations on the first source given.
+	/// Sends requests to the wrapped matrix as Absolute operations on the first source given.
 	/// </summary>
 	public sealed class MatrixWithSummingMode : MatrixAdapter
 	{
@@ -43,7 +43,7 @@ namespace Lanrotor.Protocol.Framework.Routing.Adapter
 							GetTargetWithType(operation.Target).MarkPendingWithDisconnect();
 						}
 						break;
-					// Set with an empty list is dropped rather than treated as a disconnect.
+					// Absolute with an empty list is dropped rather than treated as a disconnect.
 					case ConnectionOperationType.Absolute:
 						if (newSources.Any())
 						{

@@ -22,7 +22,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
 
         public override void Accept(EmBerMessage state, EntityAcceptContext context, Lanrotor.Protocol.IMessageQueue queue)
         {
-            // Each incoming message enters at the root with initial set to true.
+            // Each incoming message enters at the root with notify set to true.
             Root.Accept(state, queue, context, notify: true);
         } // End of Accept Method
 
