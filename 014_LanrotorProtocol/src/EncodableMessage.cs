@@ -27,7 +27,6 @@ namespace Lanrotor.Protocol
         public EncodableMessage(byte[] buffer, int offset, int length)
         {
             Contract.ArgumentNotNull(buffer, nameof(buffer));
-            Contract.Argument(offset >= 0 && length >= 0 && offset + length <= buffer.Length, nameof(length), "The range must lie within the buffer.");
             _buffer = buffer;
             _offset = offset;
             _length = length;

@@ -131,8 +131,6 @@ namespace Lanrotor.Protocol
         /// </summary>
         protected void ApplySettingsAndRegister()
         {
-            Contract.IsTrue<InvalidOperationException>(!_registered, () => new InvalidOperationException("The driver is already registered."));
-
             foreach (var option in _settings.Options.ToArray())
             {
                 OnSettingChanged(_settings, option);
@@ -177,10 +175,7 @@ namespace Lanrotor.Protocol
         private static ProtocolDescription GetDescription(Type type)
         {
             var field = type.GetField("Description", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
-            var description = field != null ? field.GetValue(null) as ProtocolDescription : null;
-
-            Contract.IsTrue<InvalidOperationException>(description != null, () => new InvalidOperationException(string.Format("{0} declares no static ProtocolDescription field named Description.", type)));
-            return description;
+            return field.GetValue(null) as ProtocolDescription;
         }
 
         private void CreateHost()

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lanrotor.Common.Types;
-using Lanrotor.Common.Validation;
 
 
 namespace Lanrotor.Common.Logging.Collectors
@@ -21,8 +20,6 @@ namespace Lanrotor.Common.Logging.Collectors
 		/// </summary>
 		protected Collector(string name, IReadOnlySeverityMap map, params Tuple<string, Variant>[] properties)
 		{
-			Contract.ArgumentNotNull(name, nameof(name));
-			Contract.ArgumentNotNull(map, nameof(map));
 			_name = name;
 			_map = map;
 

@@ -7,7 +7,6 @@ namespace Lanrotor.Protocol.Extensions
     using System.Runtime.CompilerServices;
     using System.Security.Cryptography;
     using System.Text;
-    using System.Threading.Tasks;
 
     public static class CryptographyExtensions
     {
@@ -20,9 +19,7 @@ namespace Lanrotor.Protocol.Extensions
             {
                 // Blocks on the async call. Any failure, or a result that IsVisible rejects,
                 // returns the plain text unchanged.
-                // Run on the thread pool, so a caller with a synchronization context (a UI thread)
-                // does not wait on a continuation queued to itself.
-                var result = Task.Run(() => Symmetric<UTF8Encoding>.EncryptAsStringAsync<AesManaged>(plain)).Result;
+                var result = Symmetric<UTF8Encoding>.EncryptAsStringAsync<AesManaged>(plain).Result;
 
                 if (result.IsVisible())
                 {
@@ -48,7 +45,7 @@ namespace Lanrotor.Protocol.Extensions
 
                 // Only format and aggregate failures are swallowed; other exceptions propagate to
                 // the caller.
-                var result = Task.Run(() => Symmetric<UTF8Encoding>.DecryptAsStringAsync<AesManaged>(block, 0, block.Length)).Result;
+                var result = Symmetric<UTF8Encoding>.DecryptAsStringAsync<AesManaged>(block, 0, block.Length).Result;
 
                 if (result.IsVisible())
                 {
