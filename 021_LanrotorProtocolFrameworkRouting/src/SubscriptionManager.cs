@@ -23,9 +23,10 @@ namespace Lanrotor.Protocol.Framework.Routing
     public void Subscribe(IMessageQueue queue, EventHandler<MatrixCommittedEventArgs> listener)
     {
       Contract.ArgumentNotNull(listener, "listener");
-      // The handler is wrapped with the queue and held weakly, so the subscription does not keep
-      // the listener alive.
-      MatrixCommitted += listener.With(queue).MakeWeak();
+      // The handler is wrapped with the queue, and the wrapper is kept so Unsubscribe removes it;
+      // MakeWeak returns that closure as it is, so the listener stays held until then.
+      _listeners[listener] = listener.With(queue).MakeWeak();
+      MatrixCommitted += _listeners[listener];
     }
 
     /// <summary>
@@ -35,9 +36,11 @@ namespace Lanrotor.Protocol.Framework.Routing
     public void Unsubscribe(EventHandler<MatrixCommittedEventArgs> listener)
     {
       Contract.ArgumentNotNull(listener, "listener");
-      // Unsubscribing relies on MakeWeak producing an equal wrapper; this one is made without the
-      // queue.
-      MatrixCommitted -= listener.MakeWeak();
+      EventHandler<MatrixCommittedEventArgs> handler;
+      if (_listeners.Remove(listener, out handler))
+      {
+        MatrixCommitted -= handler;
+      }
     }
 
     /// <summary>
@@ -125,6 +128,12 @@ namespace Lanrotor.Protocol.Framework.Routing
     /// </summary>
     private readonly Dictionary<ISubscribable, HashSet<Tuple<ISubscriber, SubscriptionContext>>> _subscriptions =
       new Dictionary<ISubscribable, HashSet<Tuple<ISubscriber, SubscriptionContext>>>();
+
+    /// <summary>
+    /// The wrapper Subscribe added for each listener.
+    /// </summary>
+    private readonly Dictionary<EventHandler<MatrixCommittedEventArgs>, EventHandler<MatrixCommittedEventArgs>> _listeners =
+      new Dictionary<EventHandler<MatrixCommittedEventArgs>, EventHandler<MatrixCommittedEventArgs>>();
 
     #endregion
   }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -20,12 +21,13 @@ namespace Tests.LanrotorCommon
             Assert.NotEqual(first, second);
             Assert.DoesNotContain("Passwort", first);
 
-            var cipher = Convert.FromBase64String(first);
-            Assert.Equal(plain, await Symmetric<UTF8Encoding>.DecryptAsStringAsync<AesManaged>(cipher, 0, cipher.Length));
+            // Both decryptions read the cipher from an offset within a larger buffer.
+            var cipher = new byte[] { 9, 9 }.Concat(Convert.FromBase64String(first)).ToArray();
+            Assert.Equal(plain, await Symmetric<UTF8Encoding>.DecryptAsStringAsync<AesManaged>(cipher, 2, cipher.Length - 2));
 
             var key = Encoding.ASCII.GetBytes("another key");
-            var bytes = await Symmetric<UTF8Encoding>.EncryptAsync<AesManaged>(new MemoryStream(new byte[] { 1, 2, 3 }), key);
-            using (var stream = await Symmetric<UTF8Encoding>.DecryptAsStreamAsync<AesManaged>(bytes, 0, bytes.Length, key))
+            var bytes = new byte[] { 9 }.Concat(await Symmetric<UTF8Encoding>.EncryptAsync<AesManaged>(new MemoryStream(new byte[] { 1, 2, 3 }), key)).ToArray();
+            using (var stream = await Symmetric<UTF8Encoding>.DecryptAsStreamAsync<AesManaged>(bytes, 1, bytes.Length - 1, key))
             {
                 Assert.Equal(new byte[] { 1, 2, 3 }, ((MemoryStream)stream).ToArray());
             }

@@ -47,14 +47,19 @@ namespace Tests.LanrotorCommon
                 agent.UnhandledException += (sender, e) => reported = (Exception)e.ExceptionObject;
                 var ran = false;
 
-                agent.InvokeAsync(() => throw new InvalidOperationException("boom"));
+                // The busy task holds the agent, so the throwing task and the later one are taken
+                // together; the agent survives the exception and still runs the later one.
+                using (var busy = new ManualResetEventSlim())
+                {
+                    agent.InvokeAsync(() => busy.Wait(TimeSpan.FromSeconds(5)));
+                    agent.InvokeAsync(() => throw new InvalidOperationException("boom"));
+                    var last = agent.InvokeAsyncWithWaitHandle(() => ran = true);
+                    busy.Set();
+                    Assert.True(last.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(5)));
+                }
+                Assert.True(ran);
                 Assert.True(SpinWait.SpinUntil(() => reported != null, TimeSpan.FromSeconds(5)));
                 Assert.Equal("boom", reported.Message);
-
-                // The agent thread survives the exception and runs work queued afterwards.
-                var last = agent.InvokeAsyncWithWaitHandle(() => ran = true);
-                Assert.True(last.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(5)));
-                Assert.True(ran);
             }
             finally
             {
@@ -86,6 +91,19 @@ namespace Tests.LanrotorCommon
             finally
             {
                 agent.Dispose();
+            }
+        }
+
+        [Fact]
+        public void Timers_RefusingANullArgument_LeaveNothingThatFailsWhenFinalized()
+        {
+            using (var agent = Agent.CreateThreadBasedAgent(TaskExecutionStrategy.Default))
+            {
+                Assert.Throws<ArgumentNullException>(() => new AgentTimer(agent, null, TimeSpan.Zero, TimeSpan.Zero, now => { }));
+                Assert.Throws<ArgumentNullException>(() => new MultiTimer<object>(null, MultiTimer<object>.CallbackInvocationMode.Sequential));
+                // The half-built timers' finalizers run here; a throw in one ends the process.
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
             }
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 using System.Net.Sockets;
 using Lanrotor.Common.Io;
@@ -38,6 +39,19 @@ namespace Tests.LanrotorCommonIo
                     Assert.Equal("reply", Loopback.Take(received));
                 }
             }
+        }
+
+        [Fact]
+        public void RefusedBroadcastAddressLeavesNoStreamForTheReconnectTimer()
+        {
+            var context = new StreamCreateContext
+            {
+                ConfigurationOfUdpSocket = new UdpConfiguration(null, 0, UdpConfigurationFlags.UseBroadcastOnWrite, "300.1.2.3")
+            };
+            Assert.Throws<ArgumentException>(() => StreamFactory.CreateUdpStream("127.0.0.1", LogWriter.Default, context));
+            // The reconnect timer ticks each second; connecting a half-built stream would end the
+            // process.
+            System.Threading.Thread.Sleep(TimeSpan.FromSeconds(2.5));
         }
     }
 }

@@ -8,6 +8,7 @@ using Lanrotor.Common.Threading;
 using Lanrotor.Common.Types;
 using Lanrotor.Protocol;
 using Lanrotor.Protocol.Drivers;
+using Lanrotor.Protocol.Drivers.Extensions;
 using Xunit;
 
 namespace Tests.LanrotorProtocolDrivers
@@ -55,6 +56,8 @@ namespace Tests.LanrotorProtocolDrivers
                 new[] { "1.2.1", "1.2", "9", "1.1" }.Select(ObjectIdentifier.Parse).OrderBy(id => id).Select(id => id.ToString()));
             Assert.True(ObjectIdentifier.Parse("1.2").IsParentOf(path));
             Assert.False(path.IsParentOf(path));
+            Assert.True(path.IsDirectChildOf(ObjectIdentifier.Parse("1.2")));
+            Assert.False(path.IsDirectChildOf(ObjectIdentifier.Parse("1")));
 
             Assert.Same(model.Sum, path.Lookup(model.Root));
             Assert.Equal(path, new ObjectIdentifier(model.Sum));

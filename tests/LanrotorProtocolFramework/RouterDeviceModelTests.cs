@@ -21,6 +21,7 @@ namespace Tests.LanrotorProtocolFramework
         private readonly RouterDeviceModel<Matrix> _model;
         private readonly OneToNMatrix _matrix;
         private readonly IMessageQueue _queue = MessageQueue.Default;
+        private SubscriptionManager _manager;
 
         public RouterDeviceModelTests()
         {
@@ -43,7 +44,7 @@ namespace Tests.LanrotorProtocolFramework
             _matrix = (OneToNMatrix)_model.Register(Layer.DefaultAt(0), (parent, manager) =>
                 OneToNMatrixFactory.Create(Layer.DefaultAt(0), 4, 4)
                     .With(router)
-                    .With(manager)
+                    .With(_manager = manager)
                     .With(SignalType.Target, signal => Label.Create(signal))
                     .Create(parent));
         }
@@ -87,10 +88,25 @@ namespace Tests.LanrotorProtocolFramework
         }
 
         [Fact]
+        public void UnsubscribedListenerHearsNoLaterCommit()
+        {
+            var heard = 0;
+            EventHandler<MatrixCommittedEventArgs> listener = (sender, e) => heard++;
+            _manager.Subscribe(_queue, listener);
+
+            Connect(_matrix, ConnectionOperationType.Connect, 2, 1);
+            _manager.Unsubscribe(listener);
+            Connect(_matrix, ConnectionOperationType.Disconnect, 2, 1);
+
+            Assert.Equal(1, heard);
+        }
+
+        [Fact]
         public void ExclusiveAndSummingAdaptersConnectAndDisconnectThroughTheWrappedMatrix()
         {
             var exclusive = _model.Register(Layer.DefaultAt(1), (parent, manager) => new MatrixWithExclusiveMode(parent, Layer.DefaultAt(1), _matrix));
             var summing = _model.Register(Layer.DefaultAt(2), (parent, manager) => new MatrixWithSummingMode(parent, Layer.DefaultAt(2), _matrix));
+            Assert.Equal("Layer 00 [Exclusive]", exclusive.Properties.Description);
 
             // Exclusive mode keeps the first source only.
             Connect(exclusive, ConnectionOperationType.Connect, 0, 3, 1);

@@ -201,9 +201,9 @@ namespace Lanrotor.Common.Cryptography
                     var keybytes = GetKeyBytes(key, algorithm.KeySize);
 
                     byte[] iv;
-                    offset += GetIv(cipher, offset, out iv);
+                    var ivLength = GetIv(cipher, offset, out iv);
 
-                    using (var inputStream = new MemoryStream(cipher, offset, length - offset))
+                    using (var inputStream = new MemoryStream(cipher, offset + ivLength, length - ivLength))
                     using (var decryptor = algorithm.CreateDecryptor(keybytes, iv))
                     using (var crypto = new CryptoStream(inputStream, decryptor, CryptoStreamMode.Read))
                     using (var decryptStream = new StreamReader(crypto, _encoding))
@@ -249,9 +249,9 @@ namespace Lanrotor.Common.Cryptography
                     var keybytes = GetKeyBytes(key, algorithm.KeySize);
 
                     byte[] iv;
-                    offset += GetIv(cipher, offset, out iv);
+                    var ivLength = GetIv(cipher, offset, out iv);
 
-                    using (var inputStream = new MemoryStream(cipher, offset, length - offset))
+                    using (var inputStream = new MemoryStream(cipher, offset + ivLength, length - ivLength))
                     using (var decryptor = algorithm.CreateDecryptor(keybytes, iv))
                     using (var crypto = new CryptoStream(inputStream, decryptor, CryptoStreamMode.Read))
                     {

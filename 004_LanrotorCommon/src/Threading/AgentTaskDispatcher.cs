@@ -67,30 +67,26 @@ namespace Lanrotor.Common.Threading
                 {
                     var length = chunk._length;
                     var buffer = chunk._buffer;
-                    var index = 0;
 
-                    try
+                    for (var index = 0; index < length; ++index)
                     {
-                        for (; index < length; ++index)
+                        try
                         {
                             buffer[index]();
-                            // Clearing each slot drops the reference to the action before the
-                            // chunk is recycled.
-                            buffer[index] = null;
                         }
-                    }
-                    catch (Exception e)
-                    {
-                        // After a throw, the rest of this chunk is cleared but not run. Later
-                        // chunks still run, and only the last exception caught is kept.
-                        for (; index < length; ++index)
-                            buffer[index] = null;
-
-                        exception = e;
+                        catch (Exception e)
+                        {
+                            // A throw does not stop the rest of the chunk or later chunks; only
+                            // the last exception caught is kept.
+                            exception = e;
+                        }
+                        // Clearing each slot drops the reference to the action before the
+                        // chunk is recycled.
+                        buffer[index] = null;
                     }
 
                     chunk = chunk._next;
-                    // Counts every slot in the chunk, including ones skipped after an exception.
+                    // Counts every slot in the chunk, including ones that threw.
                     invocationCount += length;
                 }
 

@@ -67,7 +67,7 @@ namespace Lanrotor.Common.Threading
                 // ObjectDisposedException thrown by the agent is ignored, so disposal still
                 // completes.
                 _disposed = true;
-                _agent.UnregisterTimer(this);
+                _agent?.UnregisterTimer(this);
             }
             catch (ObjectDisposedException)
             { }

@@ -92,7 +92,7 @@ namespace Lanrotor.Common.Threading
                 return;
 
             _disposed = true;
-            _timer.Dispose();
+            _timer?.Dispose();
 
             lock (_sync)
             {

@@ -52,6 +52,7 @@ namespace Lanrotor.Common.Io.Impl
                 }
                 catch (Exception e)
                 {
+                    Dispose();
                     throw new ArgumentException($"Unable to parse broadcast address ({configuration.BroadcastAddress})", nameof(configuration), e);
                 }
             }

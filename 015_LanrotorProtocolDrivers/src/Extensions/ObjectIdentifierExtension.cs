@@ -12,7 +12,7 @@ namespace Lanrotor.Protocol.Drivers.Extensions
         /// </summary>
         public static bool IsDirectChildOf(this ObjectIdentifier other, ObjectIdentifier parent)
         {
-            return parent.Count == other.Count + 1 && other.IsChildOf(parent);
+            return other.Count == parent.Count + 1 && other.IsChildOf(parent);
         }
         #endregion
     }

@@ -75,7 +75,7 @@ namespace Lanrotor.Protocol.Framework.Routing.Adapter
 			// Without an explicit description, "Main" with suffix "Summing" gives "Main
 			// [Summing]"; without a wrapped description either, layer 3 gives "Layer 03
 			// [Summing]".
-			return description ?? $"{properties.Description ?? $"Layer {properties.Layer:D2}"} [{suffix}]";
+			return description ?? $"{properties.Description ?? $"Layer {properties.Layer.Index:D2}"} [{suffix}]";
 		}
 
 		#region Matrix (Override | Proxy)
