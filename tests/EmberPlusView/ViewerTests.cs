@@ -1,5 +1,8 @@
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Resources;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Ember.Dtd.Glow;
@@ -121,6 +124,20 @@ namespace Tests.EmberPlusView
             var text = Encoding.UTF8.GetString(xml.ToArray());
             Assert.Contains("device", text);
             Assert.Contains("mute", text);
+        }
+
+        [Fact]
+        public void ThemesAndArgumentTemplatesCompileUnderTheNamesWpfLoads()
+        {
+            // WPF reads default styles from themes/generic.xaml; the argument template selector
+            // loads Controls/ArgumentTemplates.xaml.
+            string[] Names(Assembly assembly) => new ResourceReader(assembly.GetManifestResourceStream(assembly.GetName().Name + ".g.resources"))
+                .Cast<DictionaryEntry>().Select(entry => (string)entry.Key).ToArray();
+
+            var viewer = Names(typeof(VolatileApplicationSettings).Assembly);
+            Assert.Contains("themes/generic.baml", viewer);
+            Assert.Contains("controls/argumenttemplates.baml", viewer);
+            Assert.Contains("themes/generic.baml", Names(Assembly.Load("LanrotorCommonGuiWpf")));
         }
 
         [Fact]

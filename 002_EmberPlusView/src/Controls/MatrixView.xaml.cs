@@ -1126,9 +1126,11 @@ namespace EmberPlusView.Controls
 
 								if (targetOps != null && sourceOps != null)
 								{
-									// Each pair toggles: a connected crosspoint is disconnected,
-									// an open one connected.
-									ConnectionOperationType type = targetOps.ConnectedSources.Contains(sourceOps.Number) ?
+									// The connect-or-disconnect choice comes from the clicked
+									// cell, not from each pair, so the whole batch goes one way.
+									// If the clicked crosspoint is connected, every pair in the
+									// batch is sent as a disconnect.
+									ConnectionOperationType type = target.ConnectedSources.Contains(source.Number) ?
 													ConnectionOperationType.Disconnect : ConnectionOperationType.Connect;
 
 									_matrix.Endpoint.RequestConnect(

@@ -22,7 +22,7 @@ namespace EmberPlusView.Model
 		public ArgumentItem(ElementProperty argument)
 		{
 			Name = argument.Name;
-			Type = EnumType.Parse(argument.ValueAsString, false, VariantType.Int32);
+			Type = ParseType(argument);
 
 			if (Type == VariantType.Bool)
 			{
@@ -36,6 +36,8 @@ namespace EmberPlusView.Model
 			Type = argumentValue.Type;
 			ValueAsString = argumentValue.AsString();
 		}
+
+		public static VariantType ParseType(ElementProperty argument) => EnumType.Parse(argument.ValueAsString, false, VariantType.Int32);
 
 		public string Name { get; }
 

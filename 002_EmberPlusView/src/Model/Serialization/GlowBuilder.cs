@@ -228,12 +228,12 @@ namespace EmberPlusView.Model.Serialization
             if (element.Arguments != null)
             {
                 // Each argument carries its type's name as its value (see Function).
-                result.Arguments = element.Arguments.Select(arg => new TupleItemDescription() { Name = arg.Name, Type = ValueConverters.Converter.Type(Lanrotor.Common.EnumType.Parse(arg.ValueAsString, false, Lanrotor.Common.Types.VariantType.Int32)) }).ToArray();
+                result.Arguments = element.Arguments.Select(arg => new TupleItemDescription() { Name = arg.Name, Type = ValueConverters.Converter.Type(ArgumentItem.ParseType(arg)) }).ToArray();
             }
 
             if (element.Result != null)
             {
-                result.Result = element.Result.Select(arg => new TupleItemDescription() { Name = arg.Name, Type = ValueConverters.Converter.Type(Lanrotor.Common.EnumType.Parse(arg.ValueAsString, false, Lanrotor.Common.Types.VariantType.Int32)) }).ToArray();
+                result.Result = element.Result.Select(arg => new TupleItemDescription() { Name = arg.Name, Type = ValueConverters.Converter.Type(ArgumentItem.ParseType(arg)) }).ToArray();
             }
 
             return result;

@@ -1,5 +1,3 @@
-namespace EmberPlusView.Model.Serialization
-{
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,13 +8,15 @@ using Ember.Dtd.Glow;
 using Lanrotor.Common;
 using Lanrotor.Common.Extensions;
 
+namespace EmberPlusView.Model.Serialization
+{
     /// <summary>
     /// Visits each element type and writes it as XML. Every Visit ignores its state and returns
     /// Unit.Ignore. Optional fields are read through Try and are written only when present, so a
     /// missing field leaves no element or attribute behind. Child elements are written through
     /// Accept in the order they are enumerated.
     /// </summary>
-    internal sealed class GlowXmlExporter : IElementVisitor<Unit, Unit>
+    internal sealed class GlowXmlExporter : Ember.Dtd.Glow.IElementVisitor<Unit, Unit>
     {
         private readonly XmlWriter _writer;
 
@@ -166,7 +166,7 @@ using Lanrotor.Common.Extensions;
         /// A collection of top-level elements is written under a Root element tagged with its type.
         /// Each element is then written in place as its own element.
         /// </summary>
-        Unit IElementVisitor<Unit, Unit>.Visit(ElementCollection entity, Unit state)
+        Unit Ember.Dtd.Glow.IElementVisitor<Unit, Unit>.Visit(ElementCollection entity, Unit state)
         {
             WriteElement(
                 "Root",
@@ -189,7 +189,7 @@ using Lanrotor.Common.Extensions;
         /// The identifier is written as an attribute. The result values are written as children of
         /// a Result element, and any value with an unmapped type is left out.
         /// </summary>
-        Unit IElementVisitor<Unit, Unit>.Visit(InvocationResult invocation, Unit state)
+        Unit Ember.Dtd.Glow.IElementVisitor<Unit, Unit>.Visit(Ember.Dtd.Glow.InvocationResult invocation, Unit state)
         {
             WriteElement(
                 "Root",
@@ -220,7 +220,7 @@ using Lanrotor.Common.Extensions;
         /// Each stream entry carries its identifier as an attribute, and its value is written
         /// through the same type-filtered Write.
         /// </summary>
-        Unit IElementVisitor<Unit, Unit>.Visit(StreamCollection collection, Unit state)
+        Unit Ember.Dtd.Glow.IElementVisitor<Unit, Unit>.Visit(StreamCollection collection, Unit state)
         {
             WriteElement(
                 "Root",
@@ -248,7 +248,7 @@ using Lanrotor.Common.Extensions;
         /// Nodes, parameters, functions and matrices all follow the same layout: a Path attribute,
         /// then a Contents element, then a Children element only when children are present.
         /// </summary>
-        Unit IElementVisitor<Unit, Unit>.Visit(Node node, Unit state)
+        Unit Ember.Dtd.Glow.IElementVisitor<Unit, Unit>.Visit(Ember.Dtd.Glow.Node node, Unit state)
         {
             WriteElement(
                 "Node",
@@ -279,7 +279,7 @@ using Lanrotor.Common.Extensions;
             return Unit.Ignore;
         }
 
-        Unit IElementVisitor<Unit, Unit>.Visit(Parameter parameter, Unit state)
+        Unit Ember.Dtd.Glow.IElementVisitor<Unit, Unit>.Visit(Ember.Dtd.Glow.Parameter parameter, Unit state)
         {
             WriteElement(
                 "Parameter",
@@ -345,7 +345,7 @@ using Lanrotor.Common.Extensions;
         /// The argument and result descriptions are written in the same way, through the
         /// TupleItemDescription writer.
         /// </summary>
-        Unit IElementVisitor<Unit, Unit>.Visit(Function function, Unit state)
+        Unit Ember.Dtd.Glow.IElementVisitor<Unit, Unit>.Visit(Ember.Dtd.Glow.Function function, Unit state)
         {
             WriteElement(
                 "Function",
@@ -388,7 +388,7 @@ using Lanrotor.Common.Extensions;
             return Unit.Ignore;
         }
 
-        Unit IElementVisitor<Unit, Unit>.Visit(Matrix matrix, Unit state)
+        Unit Ember.Dtd.Glow.IElementVisitor<Unit, Unit>.Visit(Ember.Dtd.Glow.Matrix matrix, Unit state)
         {
             WriteElement(
                 "Matrix",
@@ -520,7 +520,7 @@ using Lanrotor.Common.Extensions;
         /// The template's element is written by the matching visitor and placed inside an Element
         /// wrapper.
         /// </summary>
-        Unit IElementVisitor<Unit, Unit>.Visit(Template template, Unit state)
+        Unit Ember.Dtd.Glow.IElementVisitor<Unit, Unit>.Visit(Ember.Dtd.Glow.Template template, Unit state)
         {
             WriteElement(
                 "Template",
@@ -545,7 +545,7 @@ using Lanrotor.Common.Extensions;
         /// The invocation arguments are written as Value elements, and any argument of an unmapped
         /// type is skipped.
         /// </summary>
-        Unit IElementVisitor<Unit, Unit>.Visit(Command command, Unit state)
+        Unit Ember.Dtd.Glow.IElementVisitor<Unit, Unit>.Visit(Command command, Unit state)
         {
             WriteElement(
                 "Command",
