@@ -70,6 +70,18 @@ namespace Lanrotor.Protocol.Framework.Routing
       return this;
     }
 
+    /// <summary>
+    /// Sets the matrix identifier; without one the matrix is named after its layer.
+    /// </summary>
+    /// <param name="identifier">The identifier.</param>
+    /// <returns>A reference to this object.</returns>
+    public OneToNMatrixFactory With(Identifier identifier)
+    {
+      _properties = new MatrixProperties(identifier, _properties.Layer, _properties.Type, _properties.AddressMode,
+        _properties.TargetCount, _properties.SourceCount, _properties.Description);
+      return this;
+    }
+
     #endregion
 
     #region Construction
@@ -137,7 +149,7 @@ namespace Lanrotor.Protocol.Framework.Routing
 
     #region Members
 
-    private readonly MatrixProperties _properties;
+    private MatrixProperties _properties;
     private readonly MatrixProxyFactory<OneToNMatrix.Source, OneToNMatrix.Target, OneToNMatrix.Connection> _factory;
 
     // Optional

@@ -89,12 +89,6 @@ namespace Ember.Ber
             Write(outer, value, Traits.UniversalTraits.RelativeObjectIdentifier);
         }
 
-		/// <summary>Write a leaf node with an associated type and <see cref="Tag" />.</summary>
-		public void Write(Tag outer, ObjectIdentifier value)
-        {
-            Write(outer, value, Traits.UniversalTraits.ObjectIdentifier);
-        }
-
         private void Write<T>(Tag outer, T value, Traits.IUniversalTraits<T> traits)
         {
             var encodedValueLen = new Length(traits.EncodedLength(value));

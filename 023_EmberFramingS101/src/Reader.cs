@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
 using Ember.Ber;
 using Ember.Dtd;
 
@@ -8,8 +9,9 @@ namespace Ember.Framing.S101
     /// <summary>
     /// Unframes S101 input, which may be split anywhere across <see cref="Parse"/> calls. The
     /// events are raised synchronously from <see cref="Parse"/>. Octets outside a frame are
-    /// skipped; a frame with a wrong CRC or a foreign message type raises a
-    /// <see cref="DecodingException"/> and is dropped, and parsing resumes at the next BOF.
+    /// skipped; a frame with a wrong CRC or a foreign message type is dropped with the message
+    /// being assembled, parsing resumes at the next BOF, and once the whole input is parsed the
+    /// first such error is raised as a <see cref="DecodingException"/>.
     /// </summary>
     /// <typeparam name="TRoot">The document root type.</typeparam>
     /// <typeparam name="TReader">The DTD reader that decodes the BER payload of the packets.</typeparam>
@@ -28,10 +30,23 @@ namespace Ember.Framing.S101
 
         public void Parse(byte[] buffer, int offset, int length)
         {
+            DecodingException error = null;
             for(var i = offset; i < offset + length; ++i)
             {
-                Parse(buffer[i]);
+                try
+                {
+                    Parse(buffer[i]);
+                }
+                catch(DecodingException x)
+                {
+                    error = error ?? x;
+                    _isInMessage = false;
+                    _reader.Discard();
+                }
             }
+
+            if(error != null)
+                ExceptionDispatchInfo.Capture(error).Throw();
         }
 
         /// <summary>

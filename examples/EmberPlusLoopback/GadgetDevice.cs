@@ -128,6 +128,7 @@ namespace EmberPlusLoopback
                 }
             });
             Router = OneToNMatrixFactory.Create(Layer.DefaultAt(1), 4, 4)
+                .With(new Identifier(1, "router"))
                 .With(router)
                 .With(manager)
                 .With(SignalType.Target, signal => Label.Create(signal))

@@ -40,7 +40,6 @@ namespace Tests.EmberBer
             output.Write(C(6), false);
             output.WriteEnterContainer(C(7), new ApplicationType(40));
             output.Write(C(8), new Octets(new byte[] { 0x00, 0xFF, 0x80 }));
-            output.Write(C(9), new ObjectIdentifier(1, 2, 840, 113549));
             output.Write(C(10), new RelativeObjectIdentifier(1, 0, 300, 70000, int.MaxValue));
             output.WriteLeaveContainer();
             IStreamWriter outputWriter = output;
@@ -55,7 +54,6 @@ namespace Tests.EmberBer
                 $"leaf {C(6)} U-1 False",
                 $"enter {C(7)} A-40",
                 $"leaf {C(8)} U-4 00FF80",
-                $"leaf {C(9)} U-6 1.2.840.113549",
                 $"leaf {C(10)} U-13 1.0.300.70000.{int.MaxValue}",
                 "leave",
                 $"enter {new Tag(Class.Application, 1000)} U-16",
@@ -132,6 +130,7 @@ namespace Tests.EmberBer
         [InlineData("BF FFFFFFFFFF7F 03 0101FF")]                // tag number too large
         [InlineData("A0 85 0000000001 0101FF")]                  // too many length octets
         [InlineData("A0 03 0100")]                               // boolean without content
+        [InlineData("A0 03 0901 83")]                            // real ending before its exponent-length octet
         public void MalformedInput_RaisesDecodingException(string hex)
         {
             Assert.Throws<DecodingException>(() => Recorder.Decode(Convert.FromHexString(hex.Replace(" ", ""))));

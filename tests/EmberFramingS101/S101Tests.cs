@@ -118,15 +118,15 @@ namespace Tests.EmberFramingS101
             _reader.Parse(stray, 0, stray.Length);
             Assert.Equal(new[] { "keep-alive request 0" }, _events);
 
-            // A wrong CRC raises DecodingException, which Transport/Decoding.cs catches before
-            // discarding the reader.
-            var corrupt = message.ToArray();
-            corrupt[10] ^= 0x01;
-            Assert.Throws<DecodingException>(() => _reader.Parse(corrupt, 0, corrupt.Length));
-            _reader.Discard();
-
-            _reader.Parse(message, 0, message.Length);
+            // A frame with a wrong CRC amid the packets of a message drops that message, the rest
+            // of the input is still decoded, and then DecodingException is raised for
+            // Transport/Decoding.cs to catch.
+            var frames = Frames(write => _writer.Encode(CreateRoot(200), write));
+            frames.Insert(1, keepAlive.Select((octet, i) => i == 3 ? (byte)(octet ^ 0x01) : octet).ToArray());
+            var input = frames.SelectMany(frame => frame).Concat(message).ToArray();
+            Assert.Throws<DecodingException>(() => _reader.Parse(input, 0, input.Length));
             Assert.Equal(new[] { "keep-alive request 0", "root 0" }, _events);
+            Assert.Equal(Ber(CreateRoot(1)), Ber(Assert.Single(_roots)));
         }
     }
 }

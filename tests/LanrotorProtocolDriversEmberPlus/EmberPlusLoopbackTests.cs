@@ -237,6 +237,27 @@ namespace Tests.LanrotorProtocolDriversEmberPlus
         }
 
         [Fact]
+        public void ASetAfterACorruptFrameInTheSameWriteIsApplied()
+        {
+            // A keep-alive request with a wrong CRC, then a set of the level.
+            var input = new List<byte> { 0xFE, 0x00, 0x0E, 0x01, 0x01, 0x00, 0x00, 0xFF };
+            var level = new Ember.Dtd.Glow.Parameter(Gadget.Concat(new[] { 3 }).ToArray()) { Value = new Ember.Dtd.Glow.Value(0.25) };
+            Encoding.Encode(Ember.Dtd.Glow.Root.Create(new[] { level }), (buffer, offset, length) => input.AddRange(buffer.Skip(offset).Take(length)));
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, _port);
+
+                // As above, the write is repeated until the provider has taken the connection on.
+                WaitFor(() =>
+                {
+                    client.GetStream().Write(input.ToArray(), 0, input.Count);
+                    Thread.Sleep(200);
+                    return OnDevice(root => root.Level.Value) == 0.25;
+                });
+            }
+        }
+
+        [Fact]
         public void AnEmptyDirectoryIsAnsweredWithAnEmptyNode()
         {
             // Matrix targets of the gadget have no parameters.

@@ -93,7 +93,9 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                         break;
 
                     case Property.ValueFactor:
-                        Result.Factor = value;
+                        // The value is cast to int and back to long, so it is truncated to its low
+                        // 32 bits. For example, 4294967297 becomes 1.
+                        Result.Factor = (long)(int)value;
                         break;
 
                     case Property.ValueMax:

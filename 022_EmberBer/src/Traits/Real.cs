@@ -52,7 +52,8 @@ namespace Ember.Ber.Traits
             var remaining = length - 1;
             if(exponentLength == 4)
             {
-                exponentLength = input.Read();
+                // An exponent-length octet missing from the content fails the check below.
+                exponentLength = remaining > 0 ? input.Read() : 0;
                 --remaining;
             }
 

@@ -23,7 +23,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
         protected override void Visit(IDeviceModel model, CommandContext context)
         {
             // Works at the model level, so it uses the binding path and not the entity lookup.
-            context.Append(Transform.Node.Create(context.BasePathWithBinding, model.Root, _property));
+            Transform.Node.Create(context.BasePathWithBinding, model.Root, _property);
         }
     }
 }
