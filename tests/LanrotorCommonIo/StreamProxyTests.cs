@@ -117,7 +117,10 @@ namespace Tests.LanrotorCommonIo
                 // Later datagrams go to the node of their sender only.
                 a.Send(Loopback.Bytes("more-a"), 6, target);
                 b.Send(Loopback.Bytes("more-b"), 6, target);
-                Assert.Equal("more-a", Loopback.Take(received[first.Node]));
+                // Repeats of the first datagram may still reach node a before it.
+                string more;
+                while ((more = Loopback.Take(received[first.Node])) == "hello-a") { }
+                Assert.Equal("more-a", more);
                 Assert.Equal("more-b", Loopback.Take(received[second.Node]));
 
                 second.Node.Write(Loopback.Bytes("to-b"));
