@@ -40,8 +40,7 @@ namespace Ember.Framing.S101
                 catch(DecodingException x)
                 {
                     error = error ?? x;
-                    _isInMessage = false;
-                    _reader.Discard();
+                    Discard();
                 }
             }
 
