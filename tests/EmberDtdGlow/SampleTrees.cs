@@ -78,7 +78,7 @@ namespace Tests.EmberDtdGlow
                 },
                 invoke,
                 new Template(2) { Description = "gain template", Element = new Parameter(1) { Type = ParameterType.Integer, Minimum = new Value(0L), Maximum = new Value(9L) } },
-                new Template(new[] { 3, 4 }) { Description = "matrix template", Element = new Matrix(1) { Identifier = "m", TargetCount = 2 } },
+                new Template(new[] { 3, 4 }) { Description = "function template", Element = new Function(1) { Identifier = "f", Result = new[] { new TupleItemDescription { Type = ParameterType.Octets } } } },
                 new Command(CommandType.GetDirectory, DirFieldMask.Sparse),
             });
         }

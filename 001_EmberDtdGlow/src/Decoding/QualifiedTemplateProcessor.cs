@@ -38,9 +38,13 @@ namespace Ember.Dtd.Glow.Decoding
                 }
                 else if (type == Tags.Type.Matrix)
                 {
-                    // Application types other than Node, Parameter and Matrix are ignored, and
-                    // Element.Element stays unset.
+                    // Application types other than Node, Parameter, Matrix and Function are
+                    // ignored, and Element.Element stays unset.
                     Element.Element = new MatrixProcessor(state, null).Element;
+                }
+                else if (type == Tags.Type.Function)
+                {
+                    Element.Element = new FunctionProcessor(state, null).Element;
                 }
             }
         }

@@ -31,6 +31,10 @@ namespace Ember.Dtd.Glow.Decoding
                 {
                     Element.Element = new MatrixProcessor(state, null).Element;
                 }
+                else if (type == Tags.Type.Function)
+                {
+                    Element.Element = new FunctionProcessor(state, null).Element;
+                }
             }
         }
 
