@@ -29,6 +29,8 @@ namespace EmberPlusView.Controls
         public override DataTemplate SelectTemplate(object content)
         {
             var argument = content as ArgumentItem;
+            if (argument == null)
+                return null;
 
             switch (argument.Type)
             {
