@@ -376,20 +376,23 @@ namespace EmberPlusView.Controls
         {
             if (_buffer != null)
             {
+                _buffer.Lock();
                 try
                 {
-                    _buffer.Lock();
                     using (var bitmap = RenderBitmap.Create(_buffer.BackBuffer, _buffer.PixelWidth, _buffer.PixelHeight))
                     {
                         if (IsClearBackgroundEnabled)
-                            bitmap.FillRectangle(0, 0, clipRect.Right, clipRect.Bottom, ColorArgb.Transparent);
+                            bitmap.FillRectangle(clipRect.X, clipRect.Y, clipRect.Right, clipRect.Bottom, ColorArgb.Transparent);
                         RaisePaintEvent(bitmap, clipRect, hint);
                     }
                     _buffer.AddDirtyRect(new Int32Rect(clipRect.X, clipRect.Y, clipRect.Width, clipRect.Height));
-                    _buffer.Unlock();
                 }
                 catch (ArgumentOutOfRangeException)
                 {
+                }
+                finally
+                {
+                    _buffer.Unlock();
                 }
             }
         }
