@@ -1028,6 +1028,9 @@ namespace EmberPlusView.Controls
 
 		private void MatrixSurface_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
+			if (_matrix == null)
+				return;
+
 			Point localPoint = e.GetPosition(matrixSurface);
 			localPoint.X *= _dpiMultiplier.X;
 			localPoint.Y *= _dpiMultiplier.Y;
