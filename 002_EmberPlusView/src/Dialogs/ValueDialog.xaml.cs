@@ -76,9 +76,9 @@ namespace EmberPlusView.Dialogs
 					{
 						var caret = textbox.CaretIndex;
 						textbox.Text = textbox.Text.Insert(textbox.CaretIndex, Environment.NewLine);
-						// Moves the caret one past its old index, so it lands inside
-						// Environment.NewLine, which is two characters on Windows.
-						textbox.CaretIndex = caret + 1;
+						// Moves the caret past the inserted Environment.NewLine, which is
+						// two characters on Windows.
+						textbox.CaretIndex = caret + Environment.NewLine.Length;
 					}
 					break;
 			}
