@@ -63,6 +63,28 @@ namespace Tests.EmberPlusView
         }
 
         [Fact]
+        public void AMatrixAppliedFromATemplateGetsItsOwnSignals()
+        {
+            var root = new Root((Endpoint)RuntimeHelpers.GetUninitializedObject(typeof(Endpoint)));
+            new RootHolder(root).Walk(Glow.Root.Create(new Element[]
+            {
+                new Glow.Template(5)
+                {
+                    Element = new Glow.Node(1, n => new Element[]
+                    {
+                        new Glow.Matrix(n, 1) { Identifier = "mx", Type = MatrixType.OneToN, AddressingMode = MatrixAddressingMode.NonLinear, TargetCount = 2, SourceCount = 1, Targets = new[] { new Glow.Target(3) } },
+                    }),
+                },
+                new Glow.Node(1) { Identifier = "device", TemplateReference = new[] { 5 } },
+            }));
+
+            var device = root.Children.OfType<global::EmberPlusView.Model.Node>().Single();
+            var clone = device.Children.OfType<global::EmberPlusView.Model.Matrix>().Single();
+            Assert.Equal("mx", clone.Identifier);
+            Assert.Same(clone, clone.GetTargetByNumber(3).Matrix);
+        }
+
+        [Fact]
         public void SearchFindsIdentifiersAndDescriptionsInOrderAndWraps()
         {
             var root = MergedTree();

@@ -488,10 +488,11 @@ namespace EmberPlusView.Model
                 matrix.PropertyHolder.AddOrUpdate("TargetCount", (long)TargetCount);
                 if (_targets != null)
                 {
-                    matrix._targets = _targets;
-                    foreach (var target in matrix.Targets)
+                    matrix._targets = matrix.CreateSignals(_targets.Length);
+                    foreach (var target in Targets)
                     {
-                        ReadSignal(target.Number, matrix._targets, matrix._targetIndex);
+                        if (target != null)
+                            matrix.ReadSignal(target.Number, matrix._targets, matrix._targetIndex);
                     }
                 }
             }
@@ -501,10 +502,11 @@ namespace EmberPlusView.Model
                 matrix.PropertyHolder.AddOrUpdate("SourceCount", (long)SourceCount);
                 if (_sources != null)
                 {
-                    matrix._sources = _sources;
-                    foreach (var source in matrix.Sources)
+                    matrix._sources = matrix.CreateSignals(_sources.Length);
+                    foreach (var source in Sources)
                     {
-                        ReadSignal(source.Number, matrix._sources, matrix._sourceIndex);
+                        if (source != null)
+                            matrix.ReadSignal(source.Number, matrix._sources, matrix._sourceIndex);
                     }
                 }
             }
