@@ -373,7 +373,7 @@ namespace EmberPlusView.Model
         this.StreamDescriptor = parameter.StreamDescriptor;
 
           if (this.StreamDescriptor.Format != null)
-              this.PropertyHolder.AddOrUpdate(nameof(this.StreamDescriptor.Format), nameof(this.StreamDescriptor.Format));
+              this.PropertyHolder.AddOrUpdate("StreamFormat", this.StreamDescriptor.Format.ToString());
 
           if (this.StreamDescriptor.Offset != null)
               this.PropertyHolder.AddOrUpdate(nameof(this.StreamDescriptor.Offset), this.StreamDescriptor.Offset.Value);
@@ -514,7 +514,7 @@ namespace EmberPlusView.Model
         parameter.StreamDescriptor = this.StreamDescriptor;
           
         if (this.StreamDescriptor.Format != null)
-            parameter.PropertyHolder.AddOrUpdate(nameof(this.StreamDescriptor.Format), nameof(this.StreamDescriptor.Format));
+            parameter.PropertyHolder.AddOrUpdate("StreamFormat", this.StreamDescriptor.Format.ToString());
 
         if (this.StreamDescriptor.Offset != null)
             parameter.PropertyHolder.AddOrUpdate(nameof(this.StreamDescriptor.Offset), this.StreamDescriptor.Offset.Value); 
