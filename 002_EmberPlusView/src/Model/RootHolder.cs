@@ -323,10 +323,11 @@ namespace EmberPlusView.Model
 
         protected override void EndVisitChildren(ElementWithChildren parent)
         {
-            // The check only looks at whether the stack is non-empty, not whether
-            // BeginVisitChildren pushed for this parent, so a skipped push can pop an outer
-            // element.
-            if (parent.Children.Any() && _parents.Any())
+            // Pops under the same condition BeginVisitChildren pushed under, so a skipped push
+            // never pops an outer element.
+            ElementBase parentOfExisting;
+            var existing = GetElementAt(parent.Path, out parentOfExisting);
+            if (parent.Children.Any() && existing != null)
             {
                 var element = _parents.Pop();
                 element.NotifyCollection();
@@ -435,7 +436,7 @@ namespace EmberPlusView.Model
         void IParameterUpdateDispatcher.RegisterSink(int[] basePath, IParameterUpdateSink sink)
         {
             var exists = _parameterUpdateSinks
-                .Any(item => item.Item1.StartsWith(basePath) && item.Item2 == sink);
+                .Any(item => basePath.StartsWith(item.Item1) && item.Item2 == sink);
             if (!exists)
             {
                 _parameterUpdateSinks.AddLast(Tuple.Create(basePath, sink));
