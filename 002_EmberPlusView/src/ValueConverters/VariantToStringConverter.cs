@@ -111,8 +111,8 @@ namespace EmberPlusView.ValueConverters
             long? factor,
             Action<string> logger)
         {
-            // The type is captured before decoding, so a value decoded from octets still counts as
-            // Octets below: it goes through a formula as Int64 and is never divided by the factor.
+            // The type is refreshed after decoding, so a value decoded from octets counts as its
+            // decoded type below.
             var valueType = value.Type;
 
             if (streamDescription != null && streamDescription.Format.HasValue && streamDescription != null &&
@@ -122,6 +122,7 @@ namespace EmberPlusView.ValueConverters
                 // make BitConverter throw.
                 value = ValueFromOctets(value.AsOctets(), streamDescription.Format.Value,
                     (int)streamDescription.Offset.Value);
+                valueType = value?.Type ?? valueType;
             }
 
             // A formula, when present on a numeric value, replaces the factor; the two are never
@@ -136,13 +137,13 @@ namespace EmberPlusView.ValueConverters
                 {
                     var scope = new Dictionary<string, double> { { "$", value.AsDouble() } };
 
-                    if (valueType == VariantType.Double)
+                    if (valueType == VariantType.Double || valueType == VariantType.Single)
                     {
                         value = new Variant(term.Execute(scope));
                     }
                     else
                     {
-                        // Results for non-Double types are truncated toward zero by the cast, e.g.
+                        // Results for non-floating types are truncated toward zero by the cast, e.g.
                         // 2.9 becomes 2.
                         value = new Variant((Int64)term.Execute(scope));
                     }
