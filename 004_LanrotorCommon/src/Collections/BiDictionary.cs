@@ -112,6 +112,7 @@ namespace Lanrotor.Common.Collections
                     _reverse.Remove(oldValue);
                 }
 
+                _reverse.Remove(value);
                 _map[key] = value;
                 _reverse._map[value] = key;
             }
