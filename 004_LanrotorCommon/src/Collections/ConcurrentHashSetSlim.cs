@@ -35,7 +35,7 @@ namespace Lanrotor.Common.Collections
         {
             Contract.ArgumentNotNull(collection, nameof(collection));
             // A duplicate in the source collection keeps a single entry, with no exception raised.
-            _innerHash = new ConcurrentDictionary<T, Unit>(Transform(collection));
+            _innerHash = new ConcurrentDictionary<T, Unit>(Transform(collection.Distinct()));
         }
 
         public ConcurrentHashSetSlim( IEqualityComparer<T> comparer, IEnumerable<T> collection )
@@ -44,7 +44,7 @@ namespace Lanrotor.Common.Collections
             Contract.ArgumentNotNull(collection, nameof(collection));
             // The comparer governs duplicate detection both for the initial items and for later
             // lookups.
-            _innerHash = new ConcurrentDictionary<T, Unit>(Transform(collection), comparer);
+            _innerHash = new ConcurrentDictionary<T, Unit>(Transform(collection.Distinct(comparer)), comparer);
         }
         
         /// <summary>
