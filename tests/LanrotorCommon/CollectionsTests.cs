@@ -159,6 +159,11 @@ namespace Tests.LanrotorCommon
             Assert.False(tree.Contains("gch"));
             Assert.Null(tree.GetNodeOrDefault("ch"));
             Assert.True(root.IsLeaf);
+
+            // A removed subtree inserted at another depth takes depths from its new place.
+            var other = tree.Insert(tree.Insert(root, "four"), "fives");
+            tree.Insert(other, child);
+            Assert.Equal(new[] { "r", "four", "fives", "ch", "gch" }, tree.GetPathWithNodeValues(grandChild));
         }
     }
 }

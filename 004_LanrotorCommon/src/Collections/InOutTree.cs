@@ -110,12 +110,12 @@ namespace Lanrotor.Common.Collections
             {
                 IsTrue<InvalidOperationException>(this._root == null, () => new InvalidOperationException("A parent is already set."));
                 IsTrue<InvalidOperationException>(successor.Predecessor == null, () => new InvalidOperationException("The new root must not have a predecessor."));
+                successor.Reparent(key, null);
                 this._root = successor;
             }
             else
             {
-                // Reparent also recomputes this node's depth, but depths of its descendants are
-                // left as they were.
+                // Reparent also recomputes the depths of this node and its descendants.
                 successor.Reparent(key, parent);
             }
 
@@ -396,15 +396,24 @@ namespace Lanrotor.Common.Collections
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             internal void Reparent(TKey key, Node predecessor)
             {
-                // Only this node's depth is updated; successors keep depths computed from the old
-                // position.
+                // This node's depth is updated, and the depths of its successors follow from it.
                 this._depth = 1 + (predecessor?.Depth ?? -1);
+                this.UpdateSuccessorDepths();
 
                 // The node is taken out of the old predecessor's successors under the same key it
                 // is added to the new one with.
                 this._predecessor?._successors.Remove(key);
                 this._predecessor = predecessor;
                 this._predecessor?._successors.Add(key, this);
+            }
+
+            private void UpdateSuccessorDepths()
+            {
+                foreach (Node successor in this._successors.Values)
+                {
+                    successor._depth = this._depth + 1;
+                    successor.UpdateSuccessorDepths();
+                }
             }
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
