@@ -89,7 +89,7 @@ namespace Lanrotor.Common.Collections
                 while (_nextFreeIndex < _values.Count)
                 {
                     var v = _values[_nextFreeIndex];
-                    if (v != null)
+                    if (v == null)
                     {
                         break;
                     }
@@ -128,7 +128,7 @@ namespace Lanrotor.Common.Collections
                 while (_nextFreeIndex < _values.Count)
                 {
                     var v = _values[_nextFreeIndex];
-                    if (v != null)
+                    if (v == null)
                     {
                         break;
                     }
