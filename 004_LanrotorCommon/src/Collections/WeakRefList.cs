@@ -358,9 +358,9 @@ namespace Lanrotor.Common.Collections
 
         void ICollection<T>.CopyTo(T[] array, int arrayIndex)
         {
-            Contract.ArgumentWithinRange(array, arrayIndex, Count - arrayIndex);
+            Contract.ArgumentWithinRange(array, arrayIndex, Count);
 
-            var ucount = Count - arrayIndex;
+            var ucount = Count;
             for (int i = 0; i < ucount; i++)
             {
                 var item = _list[i].Target;
