@@ -34,9 +34,9 @@ namespace Lanrotor.Common
                 foreach (var value in type.GetEnumValues())
                 {
                     var enumValue = (Enum)value;
-                    // The cast to int unboxes, so it throws InvalidCastException for enums whose
-                    // underlying type is not int.
-                    yield return transform((int)value, enumValue);
+                    // Convert.ToInt32 throws OverflowException when the underlying value lies
+                    // outside the int range.
+                    yield return transform(Convert.ToInt32(value), enumValue);
                 }
             }
         }
