@@ -118,13 +118,12 @@ namespace Lanrotor.Common.Extensions {
             var count = hashSet.Count;
 
             foreach (var item in rhs) {
-                if (!hashSet.Add(item)) {
+                if (hashSet.Remove(item)) {
                     count -= 1;
                     continue;
                 }
 
-                // This rhs item is not in lhs. The Add that just inserted it does not matter
-                // because the method returns at once.
+                // This rhs item is not in lhs, or it repeats an item that was already matched.
                 return false;
             }
 
