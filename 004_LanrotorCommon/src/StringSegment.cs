@@ -101,7 +101,8 @@ namespace Lanrotor.Common
 					if (tokens.Count == c)
 					{
 						//take the rest.
-						tokens.Add(new StringSegment(_source, start, end - start));
+						if (start < end)
+							tokens.Add(new StringSegment(_source, start, end - start));
 						return tokens;
 					}
 				}
@@ -147,7 +148,8 @@ namespace Lanrotor.Common
 					if (tokens.Count == c)
 					{
 						//take the rest.
-						tokens.Add(new StringSegment(_source, start, end - start));
+						if (start < end)
+							tokens.Add(new StringSegment(_source, start, end - start));
 						return tokens;
 					}
 				}
@@ -190,10 +192,9 @@ namespace Lanrotor.Common
 		}
 
 		/// <summary>
-		/// The hash depends only on offset and length, not on the text. Since * binds tighter than
-		/// ^, this is _offset ^ (7 * _length).
+		/// The hash depends only on the text, not on offset, so segments with equal text hash alike.
 		/// </summary>
-		public override int GetHashCode() => _offset ^ 7 * _length;
+		public override int GetHashCode() => AsString.GetHashCode();
 
 		public static implicit operator string(StringSegment value) => value.AsString;
 
