@@ -82,6 +82,7 @@ namespace Lanrotor.Common.Threading {
         // The flag is set in finally, so waiters are released even if the task throws; the
         // exception itself propagates to the agent.
         _isCompleted = true;
+        Thread.MemoryBarrier();
 
         // If the event was never created nobody is waiting; the handle getter covers a late
         // request.
@@ -103,10 +104,12 @@ namespace Lanrotor.Common.Threading {
     /// </summary>
     WaitHandle IAsyncResult.AsyncWaitHandle {
       get {
-        // A handle first requested after completion is created already set, so waiting on it
-        // returns at once.
-        if (_isCompleted && !_waitHandle.IsValueCreated) {
-          _waitHandle.Value.Set();
+        // The handle is created before the flag is read, so either this getter or the worker
+        // sets it and waiting on it after completion returns at once.
+        ManualResetEventSlim handle = _waitHandle.Value;
+        Thread.MemoryBarrier();
+        if (_isCompleted) {
+          handle.Set();
         }
 
         return _waitHandle.Value.WaitHandle;
