@@ -22,6 +22,7 @@ namespace Lanrotor.Common.Threading
         /// consistent snapshot through the volatile field without taking a lock.
         /// </summary>
         private volatile TimerLogic[] _timers = new TimerLogic[0];
+        private readonly object _timersLock = new object();
         private bool _disposed;
         private int _references;
 
@@ -36,7 +37,7 @@ namespace Lanrotor.Common.Threading
         /// CompareExchange with equal values reads the count atomically without changing it.
         /// </summary>
         public bool IsRunning => Interlocked.CompareExchange(ref _references, 0, 0) != 0;
-        public int ReferenceCount => Interlocked.Exchange(ref _references, _references);
+        public int ReferenceCount => Interlocked.CompareExchange(ref _references, 0, 0);
         public TaskExecutionStrategy Strategy => _strategy;
 
         public event EventHandler<UnhandledExceptionEventArgs> UnhandledException;
@@ -197,39 +198,45 @@ namespace Lanrotor.Common.Threading
         {
             AssertNotDisposed();
 
-            var existsingTimers = _timers;
-            var entry = new TimerLogic(timer, timerDelegate);
-            // The array grows by one per registration, e.g. 2 timers become 3.
-            var newTimers = new TimerLogic[existsingTimers.Length + 1];
+            lock (_timersLock)
+            {
+                var existsingTimers = _timers;
+                var entry = new TimerLogic(timer, timerDelegate);
+                // The array grows by one per registration, e.g. 2 timers become 3.
+                var newTimers = new TimerLogic[existsingTimers.Length + 1];
 
-            existsingTimers.CopyTo(newTimers, 0);
-            newTimers[existsingTimers.Length] = entry;
+                existsingTimers.CopyTo(newTimers, 0);
+                newTimers[existsingTimers.Length] = entry;
 
-            _timers = newTimers;
+                _timers = newTimers;
+            }
         }
 
         internal void UnregisterTimer(AgentTimer timer)
         {
-            var existsingTimers = _timers;
-            var length = existsingTimers.Length;
-            // The new array is one shorter. Entries are matched by reference, and the matching
-            // entry is disposed so it unsubscribes from TimerChanged.
-            var remainingTimers = new TimerLogic[length - 1];
-            var remainingTimerCount = 0;
-
-            for (var i = 0; i < length; ++i)
+            lock (_timersLock)
             {
-                var timerLogic = existsingTimers[i];
-                if (timerLogic.Timer != timer)
-                {
-                    remainingTimers[remainingTimerCount] = timerLogic;
-                    ++remainingTimerCount;
-                }
-                else
-                    timerLogic.Dispose();
-            }
+                var existsingTimers = _timers;
+                var length = existsingTimers.Length;
+                // The new array is one shorter. Entries are matched by reference, and the matching
+                // entry is disposed so it unsubscribes from TimerChanged.
+                var remainingTimers = new TimerLogic[length - 1];
+                var remainingTimerCount = 0;
 
-            _timers = remainingTimers;
+                for (var i = 0; i < length; ++i)
+                {
+                    var timerLogic = existsingTimers[i];
+                    if (timerLogic.Timer != timer)
+                    {
+                        remainingTimers[remainingTimerCount] = timerLogic;
+                        ++remainingTimerCount;
+                    }
+                    else
+                        timerLogic.Dispose();
+                }
+
+                _timers = remainingTimers;
+            }
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
