@@ -58,13 +58,13 @@ namespace Lanrotor.Common.Threading
         }
 
         /// <summary>
-        /// Exchanging the field with its own value gives a full-fence read of a reference without a
-        /// separate lock object.
+        /// A compare-exchange that never changes the field gives a full-fence read of a reference
+        /// without a separate lock object.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static T InterlockedGet<T>(ref T location) where T : class 
         {
-            return Interlocked.Exchange(ref location, location);
+            return Interlocked.CompareExchange(ref location, null, null);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -245,6 +245,8 @@ namespace Lanrotor.Common.Threading
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool operator ==(Atomic<T> x, Atomic<T> y)
         {
+            if (ReferenceEquals(x, null) || ReferenceEquals(y, null))
+                return ReferenceEquals(x, y);
             return x._value.Equals(y.Value);
         }
         
@@ -257,6 +259,8 @@ namespace Lanrotor.Common.Threading
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool operator !=(Atomic<T> x, Atomic<T> y)
         {
+            if (ReferenceEquals(x, null) || ReferenceEquals(y, null))
+                return !ReferenceEquals(x, y);
             return !(x._value.Equals(y.Value));
         }
 
