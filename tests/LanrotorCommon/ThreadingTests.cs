@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Lanrotor.Common.Threading;
+using Lanrotor.Common.Timing;
 using Xunit;
 
 namespace Tests.LanrotorCommon
@@ -105,6 +106,14 @@ namespace Tests.LanrotorCommon
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
             }
+        }
+
+        [Fact]
+        public void Span_ConvertsLongDurationsWithoutOverflow()
+        {
+            var span = Span.FromMilliseconds(1000000);
+            Assert.Equal(1000000L, span.TotalMilliseconds);
+            Assert.Equal(1000000L * Time.OneMillisecondAsNanoseconds, span.TotalNanoseconds);
         }
 
         [Fact]

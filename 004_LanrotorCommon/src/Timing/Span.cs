@@ -17,9 +17,6 @@ namespace Lanrotor.Common.Timing {
 
     public long Ticks { get { return _ticks; } }
 
-    /// <summary>
-    /// May overflow for large spans, because ticks are multiplied by 1e9 before the division.
-    /// </summary>
     public long TotalNanoseconds { get { return Time.TicksToNanoseconds(_ticks, Time.Frequency); } }
 
     public long TotalMilliseconds { get { return Time.TicksToMilliseconds(_ticks, Time.Frequency); } }

@@ -33,27 +33,26 @@ namespace Lanrotor.Common.Timing {
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     internal static long TicksToNanoseconds(long ticks, long frequency) {
-      // Multiplies before dividing to keep precision; at 10 MHz, ticks above about 9.2e9, roughly
-      // 15 minutes, overflow long.
-      return (ticks * OneSecondAsNanoseconds) / frequency;
+      // Splits into whole seconds and remainder so the intermediate products stay within long.
+      return (ticks / frequency) * OneSecondAsNanoseconds + ((ticks % frequency) * OneSecondAsNanoseconds) / frequency;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     internal static long TicksToMilliseconds(long ticks, long frequency) {
-      // Goes through nanoseconds, so it overflows at the same tick range as TicksToNanoseconds.
-      return ((ticks * OneSecondAsNanoseconds) / frequency) / OneMillisecondAsNanoseconds;
+      // Splits into whole seconds and remainder so the intermediate products stay within long.
+      return (ticks / frequency) * 1000L + ((ticks % frequency) * 1000L) / frequency;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     internal static long NanosecondsToTicks(long nanoseconds, long frequency) {
-      return (nanoseconds * frequency) / OneSecondAsNanoseconds;
+      // Splits into whole seconds and remainder so the intermediate products stay within long.
+      return (nanoseconds / OneSecondAsNanoseconds) * frequency + ((nanoseconds % OneSecondAsNanoseconds) * frequency) / OneSecondAsNanoseconds;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     internal static long MillisecondsToTicks(long milliseconds, long frequency) {
-      // The first multiplication by 1e6 then by frequency overflows for large inputs; at 10 MHz,
-      // around 922 seconds.
-      return (((milliseconds * OneMillisecondAsNanoseconds) * frequency) / OneSecondAsNanoseconds);
+      // Splits into whole seconds and remainder so the intermediate products stay within long.
+      return (milliseconds / 1000L) * frequency + ((milliseconds % 1000L) * frequency) / 1000L;
     }
   }
 }
