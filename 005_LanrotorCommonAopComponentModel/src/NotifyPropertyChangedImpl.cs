@@ -56,7 +56,7 @@ namespace Lanrotor.Common.Aop.ComponentModel
             // dependencies recurses without end and overflows the stack.
             foreach (PropertyInfo item in _propertyDependencies.GetOrAdd(propertyName, key => _targetType
                 .GetProperties()
-                .Select(property => new { property, attribs = property.GetCustomAttributes(typeof(IsDependentOnAttribute), true) })
+                .Select(property => new { property, attribs = Attribute.GetCustomAttributes(property, typeof(IsDependentOnAttribute), true) })
                 .Where(z => z.attribs != null && z.attribs.Length > 0)
                 .Select(z => new { z.property, attribs = z.attribs.Cast<IsDependentOnAttribute>() })
                 .Where(z => z.attribs.Any(attrib => attrib.PropertyName == propertyName))
