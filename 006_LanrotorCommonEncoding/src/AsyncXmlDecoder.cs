@@ -203,6 +203,7 @@ namespace Lanrotor.Common.Encoding
           Push(State.InClosingTag);
           break;
         case '?':
+        case '!':
           Push(State.InHeader);
           break;
         default:
@@ -247,6 +248,12 @@ namespace Lanrotor.Common.Encoding
         default:
           Push();
           return;
+      }
+
+      if (_tags < 0)
+      {
+        Discard();
+        return;
       }
 
       if (_tags != 0)

@@ -27,5 +27,16 @@ namespace Tests.LanrotorCommonEncoding
             Assert.Equal(next, decoded[1].Item1);
             Assert.Equal(bytes.Length - 1 - (bytes.Length - 1) % 5, decoded[1].Item2);
         }
+
+        [Fact]
+        public void CommentsAndStrayClosingTagsDoNotStallTheDecoder()
+        {
+            var bytes = Encoding.UTF8.GetBytes("</x><a><!-- note --></a><!DOCTYPE b><b/>");
+            var decoder = new AsyncXmlDecoder<int>(Encoding.UTF8);
+            var decoded = new List<string>();
+            decoder.DocumentDecoded += (sender, e) => decoded.Add(e.GetXmlString());
+            decoder.Parse(bytes, 0, bytes.Length, 0);
+            Assert.Equal(new[] { "<a><!-- note --></a>", "<!DOCTYPE b><b/>" }, decoded);
+        }
     }
 }
