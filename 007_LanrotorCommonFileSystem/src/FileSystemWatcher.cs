@@ -71,13 +71,13 @@ namespace Lanrotor.Common.FileSystem
                 throw new FileSystemException(ExceptionType.InvalidArgument, e.Message, e);
             }
 
+            // The timer is created without a due time, so it stays idle until AddOrUpdate arms it.
+            _timer = new Timer(Tick);
+
             _watcher.Changed += Watcher_Changed;
             _watcher.Created += Watcher_Created;
             _watcher.Deleted += Watcher_Deleted;
             _watcher.Renamed += Watcher_Renamed;
-
-            // The timer is created without a due time, so it stays idle until AddOrUpdate arms it.
-            _timer = new Timer(Tick);
         }
 
         public bool IsSynchronized
@@ -108,9 +108,12 @@ namespace Lanrotor.Common.FileSystem
         {
             if (!_disposed)
             {
-                _disposed = true;
+                lock (_sync)
+                {
+                    _disposed = true;
 
-                _timer.Dispose();
+                    _timer.Dispose();
+                }
 
                 _watcher.Changed -= Watcher_Changed;
                 _watcher.Created -= Watcher_Created;
@@ -187,7 +190,7 @@ namespace Lanrotor.Common.FileSystem
                 }
 
                 // Rearm the one-shot timer only while something is still queued.
-                if (_pending.Any())
+                if (_pending.Any() && !_disposed)
                 {
                     _isTimerPending = true;
                     _timer.Change(s_interval, s_infinite);
