@@ -266,7 +266,7 @@ namespace Lanrotor.Common.FileSystem
         /// </returns>
         public override string ToString()
         {
-            return _valueAsString.Value;
+            return _valueAsString != null ? _valueAsString.Value : Major + "." + Minor + "." + Build + "." + Private;
         }
 
         private VersionInfo()
