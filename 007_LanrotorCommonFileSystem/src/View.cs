@@ -112,8 +112,11 @@ namespace Lanrotor.Common.FileSystem
             if (_baseDirectory.Address.IsParentOf(e.Address))
             {
                 var relativeAddress = RelativePathOf(e.Address);
-                // A null old address means the change is not a rename, and it stays null.
-                var relativeAddressBeforeRename = e.AddressBeforeRename != null
+                // A null old address means the change is not a rename, and it stays null. An entry
+                // moved in from outside the base directory has just appeared in the view, so it is
+                // reported as created, with no old address.
+                var movedIn = e.AddressBeforeRename != null && !_baseDirectory.Address.IsParentOf(e.AddressBeforeRename);
+                var relativeAddressBeforeRename = e.AddressBeforeRename != null && !movedIn
                     ? RelativePathOf(e.AddressBeforeRename)
                     : null;
 
@@ -121,7 +124,7 @@ namespace Lanrotor.Common.FileSystem
                     this,
                     new FileSystemChangedEventArgs(
                         e.FileSystem,
-                        e.ChangeType,
+                        movedIn ? FileSystemChangeType.Created : e.ChangeType,
                         relativeAddress,
                         relativeAddressBeforeRename,
                         e.IsFile

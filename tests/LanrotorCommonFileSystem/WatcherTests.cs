@@ -39,5 +39,29 @@ namespace Tests.LanrotorCommonFileSystem
                 Assert.Equal(FileSystemChangeType.Deleted, seen["/data/gone.txt"]);
             }
         }
+
+        [Fact]
+        public void AViewReportsAFileMovedInFromOutsideItsBaseAsCreated()
+        {
+            using (var temp = new TempFolder())
+            using (var fs = FileSystem.Create())
+            {
+                Directory.CreateDirectory(temp.Combine("docs"));
+                File.WriteAllText(temp.Combine("x.txt"), "x");
+                var mount = fs.Mount(new Address(temp.Path), "data", new MountContext { Monitor = true });
+                using (var view = new View(fs, mount.GetOrCreateDirectory("docs")))
+                {
+                    var changes = new BlockingCollection<FileSystemChangedEventArgs>();
+                    view.FileSystemChanged += (s, e) => changes.Add(e);
+                    File.Move(temp.Combine("x.txt"), temp.Combine("docs", "x.txt"));
+
+                    FileSystemChangedEventArgs change;
+                    Assert.True(changes.TryTake(out change, TimeSpan.FromSeconds(10)));
+                    Assert.Equal("/x.txt", change.Address.Path);
+                    Assert.Equal(FileSystemChangeType.Created, change.ChangeType);
+                    Assert.Null(change.AddressBeforeRename);
+                }
+            }
+        }
     }
 }
