@@ -107,6 +107,27 @@ namespace Tests.LanrotorCommonFileSystem
         }
 
         [Fact]
+        public void ZipDirectoryListsEveryEntryAfterOneWasFetchedByName()
+        {
+            using (var temp = new TempFolder())
+            using (var fs = FileSystem.Create())
+            {
+                using (var zip = ZipFile.Open(temp.Combine("archive.zip"), ZipArchiveMode.Create))
+                {
+                    zip.CreateEntry("a.txt");
+                    zip.CreateEntry("b.txt");
+                }
+                var mount = fs.Mount(new Address(temp.Combine("archive.zip")), "zip", new MountContext());
+                var a = mount.GetOrCreateFile("a.txt");
+                var c = mount.GetOrCreateFile("c.txt");
+
+                Assert.Equal(new[] { "a.txt", "b.txt" }, mount.Files.Select(f => f.Address.Name).OrderBy(n => n));
+                Assert.Same(a, mount.Files.Single(f => f.Address.Name == "a.txt"));
+                System.GC.KeepAlive(c);
+            }
+        }
+
+        [Fact]
         public void ResourceMountReadsEmbeddedResourcesReadOnly()
         {
             using (var fs = FileSystem.Create())

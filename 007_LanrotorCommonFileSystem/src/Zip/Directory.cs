@@ -9,8 +9,7 @@ using Ionic.Zip;
 namespace Lanrotor.Common.FileSystem.Zip
 {
   /// <summary>
-  /// Child entries are held weakly and rebuilt from the archive when any were collected or none are
-  /// held.
+  /// Child entries are held weakly; listings are rebuilt from the archive, reusing live instances.
   /// </summary>
   internal sealed class Directory : Entry, IDirectory
   {
@@ -38,9 +37,10 @@ namespace Lanrotor.Common.FileSystem.Zip
       T[] original = null;
       lock (SyncRoot)
       {
-        // Refresh also happens when the list is merely empty, so an empty folder reads the archive
-        // on each listing.
-        refresh = entries.Shrink(out original) > 0 || entries.IsNullOrEmpty();
+        // Listings always read the archive, since the cache may hold only children fetched by
+        // name.
+        entries.Shrink(out original);
+        refresh = true;
       }
 
       if (refresh)
@@ -57,14 +57,17 @@ namespace Lanrotor.Common.FileSystem.Zip
           {
             // Entries still alive are reused so callers keep the same instances; only missing
             // addresses get new objects.
-            if (!original.Any(entry => entry.ArchiveAddress.Equals(address)))
+            var existing = original.FirstOrDefault(entry => entry.ArchiveAddress.Equals(address));
+            if (existing != null)
+              created.Add(existing);
+            else
             {
               var value = factory(address);
               entries.Insert(value);
               created.Add(value);
             }
           }
-          return original.Concat(created).ToArray();
+          return created.ToArray();
         }
       }
       return original;
