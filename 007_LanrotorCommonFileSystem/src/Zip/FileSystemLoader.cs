@@ -13,13 +13,15 @@ namespace Lanrotor.Common.FileSystem.Zip
     }
 
     /// <summary>
-    /// Accepts a path when it is a zip file or when its folder exists and is not read-only, so a
+    /// Accepts a path when it is a zip file or when no file exists there and its folder exists and is not read-only, so a
     /// new archive can be mounted at a path that does not exist yet.
     /// </summary>
     private bool IsArchive(Internal.Path path)
     {
       if (Archive.IsArchive(path))
         return true;
+      if (System.IO.File.Exists(path.Value))
+        return false;
 
       var directory = System.IO.Path.GetDirectoryName(path.Value);
       if (System.IO.Directory.Exists(directory))
