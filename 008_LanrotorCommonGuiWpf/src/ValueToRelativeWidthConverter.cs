@@ -11,7 +11,7 @@ namespace Lanrotor.Common.Gui.Wpf
         {
             // Needs value, minimum, maximum and width. The fifth value, the margin, is optional
             // and defaults to zero.
-            if (values.Length >= 4)
+            if (values.Length >= 4 && values[0] is double && values[1] is double && values[2] is double && values[3] is double)
             {
                 var currentValue = (double)values[0];
                 var minimum = (double)values[1];
@@ -31,7 +31,7 @@ namespace Lanrotor.Common.Gui.Wpf
                     return actualWidth * k;
                 }
             }
-            // Returned for infinite limits or too few values, which leaves the bar empty.
+            // Returned for infinite limits, unresolved values or too few values, which leaves the bar empty.
             return 0.0;
         }
 
