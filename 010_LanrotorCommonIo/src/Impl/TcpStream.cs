@@ -120,8 +120,8 @@ namespace Lanrotor.Common.Io.Impl
 
         private Socket SocketAtomic
         {
-            // Exchanging the field with itself serves as a fenced read of the current socket.
-            get => Interlocked.Exchange(ref _socket, _socket);
+            // A volatile read serves as a fenced read of the current socket.
+            get => Volatile.Read(ref _socket);
             set => Interlocked.Exchange(ref _socket, value);
         }
 
