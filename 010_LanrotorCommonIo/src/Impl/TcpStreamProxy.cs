@@ -69,9 +69,9 @@ namespace Lanrotor.Common.Io.Impl
         #region Private
         private Socket SocketAtomic
         {
-            // Exchanging the field with itself reads it with a full fence, so a socket set on
-            // another thread is seen.
-            get => Interlocked.Exchange(ref _socket, _socket);
+            // A compare-exchange against null never changes the field and reads it with a full
+            // fence, so a socket set on another thread is seen.
+            get => Interlocked.CompareExchange(ref _socket, null, null);
             set => Interlocked.Exchange(ref _socket, value);
         }
 
