@@ -35,7 +35,10 @@ namespace Tests.LanrotorCommonIo
                     var from = new IPEndPoint(IPAddress.Any, 0);
                     Assert.Equal("datagram", System.Text.Encoding.ASCII.GetString(peer.Receive(ref from)));
 
+                    // An empty datagram is data too, and leaves the shared socket open.
+                    peer.Send(new byte[0], 0, from);
                     peer.Send(Loopback.Bytes("reply"), 5, from);
+                    Assert.Equal("", Loopback.Take(received));
                     Assert.Equal("reply", Loopback.Take(received));
                 }
             }

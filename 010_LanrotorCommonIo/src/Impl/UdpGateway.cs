@@ -135,6 +135,11 @@ namespace Lanrotor.Common.Io.Impl
                 // Never goes below zero; extra calls to Release only repeat the dispose, which has
                 // no effect once _disposed is set.
                 references = _references <= 0 ? 0 : --_references;
+
+                if (references == 0)
+                {
+                    UnregisterGateway(this);
+                }
             }
 
             if (references == 0)
@@ -196,6 +201,8 @@ namespace Lanrotor.Common.Io.Impl
         {
             if (!_disposed)
             {
+                _disposed = true;
+
                 try { _socket.Shutdown(SocketShutdown.Both); } catch { }
                 try { _socket.Close(); } catch { }
 
@@ -249,8 +256,8 @@ namespace Lanrotor.Common.Io.Impl
 
         void ISocketHolder.ReceiveFromCompleted(SocketTask task, byte[] buffer, int count, IPEndPoint endpoint, SocketError error)
         {
-            // A receive error or an empty datagram closes the gateway instead of reading again.
-            if (error == SocketError.Success && count > 0)
+            // A receive error closes the gateway instead of reading again.
+            if (error == SocketError.Success)
             {
                 Receive.Raise(this, new ReceiveEventArgs(this, buffer, 0, count, endpoint));
                 ReceiveFromAsync(task);
