@@ -40,7 +40,7 @@ namespace Lanrotor.Common.Io.Impl
                 try
                 {
                     // The all-ones address is mapped to IPAddress.Broadcast directly so that
-                    // UpdateFilter's reference comparison with IPAddress.Broadcast matches.
+                    // UpdateFilter's comparison with IPAddress.Broadcast matches.
                     if (configuration.BroadcastAddress == "255.255.255.255")
                     {
                         endpointAddress = IPAddress.Broadcast;
@@ -89,8 +89,9 @@ namespace Lanrotor.Common.Io.Impl
             var endpoint = _endpoints.Peek;
 
             // Each connect takes the next endpoint from the ring, so reconnecting rotates through
-            // the endpoints; the broadcast address chosen in the constructor is replaced here.
-            _currentEndpoint = new IPEndPoint(endpoint.Address, _configuration.OverrideTxPort.GetValueOrDefault(endpoint.Port));
+            // the endpoints; the broadcast address chosen in the constructor is kept here.
+            var address = (_configuration.Flags & UdpConfigurationFlags.UseBroadcastOnWrite) != 0 ? _currentEndpoint.Address : endpoint.Address;
+            _currentEndpoint = new IPEndPoint(address, _configuration.OverrideTxPort.GetValueOrDefault(endpoint.Port));
             _currentEndpointAsString = _currentEndpoint.ToString();
             _endpoints.Move();
 
@@ -135,7 +136,7 @@ namespace Lanrotor.Common.Io.Impl
             {
                 _filter = localAddresses.ToArray();
             }
-            else if (_currentEndpoint.Address == IPAddress.Broadcast)
+            else if (IPAddress.Broadcast.Equals(_currentEndpoint.Address))
             {
                 // An empty filter accepts every sender.
                 _filter = Enumerable.Empty<IPAddress>().ToArray();
@@ -157,7 +158,7 @@ namespace Lanrotor.Common.Io.Impl
 
         private UdpGateway GatewayAtomic
         {
-            get => Interlocked.Exchange(ref _gateway, _gateway);
+            get => Interlocked.CompareExchange(ref _gateway, null, null);
             set => Interlocked.Exchange(ref _gateway, value);
         }
 
