@@ -168,7 +168,7 @@ namespace Lanrotor.Common.Io.Impl
         /// </summary>
         private UdpGateway GatewayAtomic
         {
-            get { return Interlocked.Exchange(ref _gateway, _gateway); }
+            get { return Interlocked.CompareExchange(ref _gateway, null, null); }
             set { Interlocked.Exchange(ref _gateway, value); }
         }
 
@@ -448,6 +448,15 @@ namespace Lanrotor.Common.Io.Impl
             // once ConnectCompleted drains the queue.
             if (sock != null && _connecting == false)
             {
+                lock (_sync)
+                {
+                    if (_packets.Count > 0)
+                    {
+                        _packets.Enqueue(buffer);
+                        return;
+                    }
+                }
+
                 Write(sock, buffer);
             }
             else
@@ -476,6 +485,8 @@ namespace Lanrotor.Common.Io.Impl
             _currentEndpointAsString = _currentEndpoint.ToString();
             _endpoints.Move();
 
+            _connecting = true;
+
             try
             {
                 SocketAtomic = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
@@ -490,6 +501,7 @@ namespace Lanrotor.Common.Io.Impl
             catch (System.Net.Sockets.SocketException e)
             {
                 Log(Severity.Critical, "Connect failed (Message = {0})", e.Message);
+                _connecting = false;
                 Close(notifyAndMarkDisconnected: true);
                 return;
             }
@@ -532,7 +544,7 @@ namespace Lanrotor.Common.Io.Impl
 
         private System.Net.Sockets.Socket SocketAtomic
         {
-            get { return Interlocked.Exchange(ref _socket, _socket); }
+            get { return Interlocked.CompareExchange(ref _socket, null, null); }
             set { Interlocked.Exchange(ref _socket, value); }
         }
 
