@@ -66,7 +66,7 @@ namespace Lanrotor.Common.Io
          Contract.ArgumentNotNull(value, nameof(value));
          // Dots, colons and spaces are skipped, and the remaining digits pair into bytes. i counts
          // digits and j counts completed bytes.
-         Contract.Argument(count == 17 || count == 15, nameof(value), "The address string has an invalid length.");
+         Contract.Argument(count == 17 || count == 14, nameof(value), "The address string has an invalid length.");
          Int32 i = 0;
          Int32 j = 0;
          Byte[] d = new Byte[6];
