@@ -291,6 +291,7 @@ namespace Lanrotor.Common.Logging.Collectors
           if (old != null)
           {
             stream.Dispose();
+            stream = old;
           }
         }
         catch (ArgumentException) { }
