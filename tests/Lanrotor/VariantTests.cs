@@ -104,6 +104,8 @@ namespace Tests.Lanrotor
                 sorted.Select(value => value.AsString()).ToArray());
             Assert.True(new Variant(1).CompareTo(new Variant(2)) < 0);
             Assert.True(new Variant("b").CompareTo(new Variant("a")) > 0);
+            Assert.True(comparer.Compare(new Variant(double.NaN), new Variant(1.0)) < 0);
+            Assert.Equal(0, comparer.Compare(new Variant(double.NaN), new Variant(double.NaN)));
         }
     }
 }

@@ -25,12 +25,12 @@ namespace Lanrotor.Common.Types
                         return x.AsInt64().CompareTo(y.AsInt64());
 
                     case VariantType.Single:
-                        // Sign of the difference maps any gap to -1, 0 or 1; a NaN operand makes
-                        // Math.Sign throw.
-                        return Math.Sign(x.AsSingle() - y.AsSingle());
+                        // CompareTo maps any gap to -1, 0 or 1; a NaN operand sorts before every
+                        // other value.
+                        return x.AsSingle().CompareTo(y.AsSingle());
 
                     case VariantType.Double:
-                        return Math.Sign(x.AsDouble() - y.AsDouble());
+                        return x.AsDouble().CompareTo(y.AsDouble());
 
                     case VariantType.Bool:
                         int num;
