@@ -51,9 +51,9 @@ namespace Lanrotor.Protocol.Scheduling
         {
             Contract.ArgumentNotNull(message, nameof(message));
 
-            // A message is sent at once only if no reply is awaited and the transfer delay has
-            // passed since the last send or reply.
-            if (_isOperationPending || !_stamp.Expired(TransferDelay))
+            // A message is sent at once only if no reply is awaited, no older message is queued
+            // and the transfer delay has passed since the last send or reply.
+            if (_isOperationPending || _commands.Count > 0 || !_stamp.Expired(TransferDelay))
             {
                 _commands.Enqueue(message);
             }
