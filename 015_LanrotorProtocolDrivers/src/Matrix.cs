@@ -71,7 +71,7 @@ namespace Lanrotor.Protocol.Drivers
             });
             if (discard)
             {
-                this.IsDirty = false;
+                ((IEntity)this).IsDirty = false;
             }
             return state;
         }
