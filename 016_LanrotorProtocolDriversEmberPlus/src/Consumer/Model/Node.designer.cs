@@ -139,6 +139,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
             _matrices.Clear();
             _children.Clear();
             _functions.Clear();
+            _parameters.Clear();
             _properties.Clear();
         }
 
