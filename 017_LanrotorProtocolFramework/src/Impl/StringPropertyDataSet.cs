@@ -26,7 +26,7 @@ namespace Lanrotor.Protocol.Framework.Impl
 		/// Serves as the default hash function.
 		/// </summary>
 		/// <returns>A hash code for the current object.</returns>
-		public override int GetHashCode() => _value.GetHashCode();
+		public override int GetHashCode() => _value?.GetHashCode() ?? 0;
 
 		/// <summary>
 		/// Visits the specified visitor with the encapsulates value.
