@@ -175,7 +175,15 @@ namespace Lanrotor.Protocol.Framework
             _metaDataDictionary.Value;
 
          #region PRIVATE INVARIANTS
-         private readonly Lazy<MetaDataDictionary> _metaDataDictionary;
+         private Lazy<MetaDataDictionary> _metaDataDictionary;
+
+         [OnDeserializing]
+         private void OnDeserializing( StreamingContext context ) =>
+            _metaDataDictionary = new Lazy<MetaDataDictionary>(
+               () => MetaData == null ?
+                  new MetaDataDictionary() :
+                  new MetaDataDictionary(MetaData.Select( meta => meta.ToMetaData() ).ToArray())
+            );
          #endregion
       }
 
