@@ -131,7 +131,16 @@ namespace Lanrotor.Protocol.Framework
             // Recording the base path lets later AcceptFromBasePath calls start from this entity.
             _basePath = new ObjectIdentifier( entity );
 
+            var wasComplete = _root.IsComplete;
             _root.Accept( entity, null, context.State );
+
+            // Raised only when this visit completes the schema, so it is raised once, as in
+            // AcceptFromBasePath.
+            if ( !wasComplete && _root.IsComplete )
+            {
+               context.State.IsComplete = true;
+               SchemaComplete.Raise( this, new SchemaCompleteEventArgs( this ) );
+            }
 
             return true;
          }
