@@ -107,6 +107,10 @@ namespace Lanrotor.Protocol.Framework.Binding
         {
             _identifierToBinding.Remove(binding.Identifier.Name);
             _numberToBinding.Remove(binding.Identifier.Number);
+            if (IsSingleNodeBinding && binding.IsVisibleAsSingleNode && _numberToBinding.Any())
+            {
+                _numberToBinding.First().Value.IsVisibleAsSingleNode = true;
+            }
             // Dropping the cached identifier means a later binding with this name gets a fresh
             // number, e.g. removing "B"=2 of {A=1,B=2,C=3} and re-adding "B" yields 4.
             _identifierCache.Remove(binding.Identifier.Name);
