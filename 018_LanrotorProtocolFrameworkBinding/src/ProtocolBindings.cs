@@ -234,7 +234,7 @@ namespace Lanrotor.Protocol.Framework.Binding
         private void Dispose(bool disposing)
         {
             // Dispose can run more than once; only the first call detaches from the table.
-            // Existing bindings keep their provider subscriptions.
+            // Existing bindings are detached from their providers as well.
             if (!_disposed)
             {
                 _disposed = true;
@@ -242,6 +242,17 @@ namespace Lanrotor.Protocol.Framework.Binding
                 _table.ProtocolUnregistered -= Table_ProtocolUnregistered;
                 _table.ProtocolLoaded -= Table_ProtocolLoaded;
                 _table.ProtocolUnloaded -= Table_ProtocolUnloaded;
+                foreach (var binding in _bindings.Values)
+                {
+                    var provider = binding.Protocol.QueryInterface<IDeviceModelProvider>();
+                    if (provider != null)
+                    {
+                        provider.ModelDataChanged -= DeviceModelProvider_ModelDataChangedSynchronized;
+                        provider.OperationStateChanged -= DeviceModelProvider_OperationStateChangedSynchronized;
+                        provider.ModelDataChanged -= DeviceModelProvider_ModelDataChangedAsync;
+                        provider.OperationStateChanged -= DeviceModelProvider_OperationStateChangedAsync;
+                    }
+                }
             }
         }
 
