@@ -124,14 +124,15 @@ namespace Lanrotor.Protocol.Framework.Gadgets
                 Contract.ArgumentNotNull(value, "value");
 
                 // Assigning a sequence equal to the current one, element by element, rebuilds
-                // nothing and raises no event. The value is enumerated here and again by AddRange.
+                // nothing and raises no event. The value is enumerated here and again when copied.
                 if (!_values.SequenceEqual(value))
                 {
                     // Unlike the constructor, a repeated Index does not throw here; the later
                     // entry's position overwrites the earlier one.
+                    var entries = value.ToList();
                     _map.Clear();
                     _values.Clear();
-                    _values.AddRange(value);
+                    _values.AddRange(entries);
 
                     for (var i = 0; i < _values.Count; i++)
                     {

@@ -217,6 +217,9 @@ namespace Tests.LanrotorProtocolFramework
             Assert.False(provider.TryGet(3, out entry));
             Assert.Equal(new[] { "-", "-", "low", "-", "-", "high" }, provider.ToConsecutiveCollection("-"));
             Assert.Equal(new EnumerationEntry("Auto", 3), EnumerationEntry.Parse("3,Auto"));
+            IEnumerationProvider extended = provider;
+            extended.Enumeration = extended.Enumeration.Concat(new[] { new EnumerationEntry("auto", 3) });
+            Assert.Equal(new[] { "high", "low", "auto" }, provider.Select(e => e.Name));
 
             var identifiers = new IdentifierCache<string>(name => name.ToUpperInvariant());
             bool isNew;
