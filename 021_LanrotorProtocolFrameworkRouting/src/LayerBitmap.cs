@@ -20,9 +20,9 @@ namespace Lanrotor.Protocol.Framework.Routing
 
         public static LayerBitmap FromMatrixLayer(IEnumerable<Layer> layers)
         {
-            // Bits are added, not OR-ed, so a duplicate layer carries into the next bit; layers 1
-            // and 1 give 4, as if layer 2.
-            long bitmap = layers.Aggregate(0L, (bits, layer) => bits += 1 << layer.Index);
+            // Bits are OR-ed, so a duplicate layer leaves its bit set once; layers 1 and 1 give 2,
+            // as if layer 1 alone.
+            long bitmap = layers.Aggregate(0L, (bits, layer) => bits | (long)(1 << layer.Index));
 
             return new LayerBitmap(bitmap);
         }
