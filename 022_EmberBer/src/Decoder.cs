@@ -307,10 +307,11 @@ namespace Ember.Ber
             }
 
             ++_bytesParsed;
-            // The counter starts at zero when the first zero octet switches into this state, so it
-            // reaches 3 after that byte plus two more, which matches the 4-byte terminator the
-            // encoder writes (one for each of the two headers).
-            if(_bytesParsed == 3)
+            // The counter starts at zero when the first zero octet switches into this state. In
+            // explicit mode it reaches 3 after three more bytes, which matches the 4-byte terminator
+            // the encoder writes (one for each of the two headers). In implicit mode there is a
+            // single header, so its 2-byte terminator ends when the counter reaches 1.
+            if(_bytesParsed == (Ber.Tagging.Implicit == Tagging ? 1 : 3))
             {
                 // Fixing the length at the current cursor turns the indefinite container into a
                 // finished definite one, which IsEndOfFile then reports.
@@ -500,9 +501,10 @@ namespace Ember.Ber
             InnerLength, // Explicit only.
             Value,
             /// <summary>
-            /// The terminator uses the same zero octets in both tagging modes.
+            /// End of an indefinite container: four zero octets in explicit mode (outer and inner
+            /// header), two in implicit mode (one header).
             /// </summary>
-            Terminator // End of container, uses implicit anyway.
+            Terminator
         }
 	}
 }

@@ -124,6 +124,16 @@ namespace Tests.EmberBer
             Assert.Equal(expected, Assert.Single(Recorder.Decode(Convert.FromHexString(hex.Replace(" ", "")))));
         }
 
+        [Fact]
+        public void ImplicitTagging_IndefiniteContainerEndsOnOneEndOfContents()
+        {
+            // One header per container in implicit mode, so two zero octets close it.
+            var input = Convert.FromHexString("3080 3080 020105 0000 0000 020107".Replace(" ", ""));
+            var log = new List<string>();
+            new Decoder<List<string>>(new Recorder(), Tagging.Implicit).Parse(input, 0, input.Length, log);
+            Assert.Equal(new[] { "enter Tag (U-16) U-16", "enter Tag (U-16) U-16", "leaf Tag (U-2) U-2 5", "leave", "leave", "leaf Tag (U-2) U-2 7" }, log);
+        }
+
         [Theory]
         [InlineData("A1 80 31 03 A0 04 0202 0001 00000000")]     // definite container shorter than its content
         [InlineData("0000")]                                     // end-of-contents where no container is open
