@@ -176,8 +176,9 @@ namespace Lanrotor.Common.Io.Impl
         /// </summary>
         private Socket SocketAtomic
         {
-            // Exchanging the field with its own value acts as a fenced read of the current socket.
-            get { return Interlocked.Exchange(ref _socket, _socket); }
+            // A compare-exchange that never changes the field acts as a fenced read of the current
+            // socket.
+            get { return Interlocked.CompareExchange(ref _socket, null, null); }
             set { Interlocked.Exchange(ref _socket, value); }
         }
 
