@@ -34,10 +34,10 @@ namespace Lanrotor.Common.Collections
         {
             get
             {
-                // Exchanging _cursor with its own value serves as an atomic read. The modulo keeps
-                // the result in [0, Count), for example cursor 7 with Count 5 gives 2. An empty
-                // buffer yields 0, so Peek then throws IndexOutOfRangeException.
-                return _count <= 0 ? 0 : Interlocked.Exchange(ref _cursor, _cursor) % _count;
+                // A compare-exchange that never changes _cursor serves as an atomic read. The
+                // modulo keeps the result in [0, Count), for example cursor 7 with Count 5 gives 2.
+                // An empty buffer yields 0, so Peek then throws IndexOutOfRangeException.
+                return _count <= 0 ? 0 : Interlocked.CompareExchange(ref _cursor, 0, 0) % _count;
             }
         }
 
