@@ -1,33 +1,81 @@
 namespace Lanrotor.Common
 {
     using System;
+
     using Lanrotor.Common.Validation;
 
-    /// <summary>
-    /// Provides typesafe support for a scope guard.
-    /// </summary>
-    /// <typeparam name="T">The type of the disposable resource.</typeparam>
-    public sealed class ScopeGuard<T> : ScopeGuard where T : IDisposable
+    public class ScopeGuard : IDisposable
     {
-        private readonly T _resource;
+        private readonly Action _disposeCallback;
+        
+        private bool _dismissed;
+        private bool _disposed;
 
-
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ScopeGuard{T}"/> sealed class.
-        /// </summary>
-        /// <param name="resource">The resource to dispose on exiting the scope.</param>
-        internal ScopeGuard(T resource) : base(() => resource.Dispose())
+        protected internal ScopeGuard(Action disposeCallback)
         {
-            _resource = resource;
+            Contract.ArgumentNotNull(disposeCallback, "disposeCallback");
+            _disposeCallback = disposeCallback;
+        }
+        
+        ~ScopeGuard()
+        {
+            Dispose(false);
         }
 
-
-        /// <summary>
-        /// Gets the guarded resource.
-        /// </summary>
-        public T Resource
+        public static ScopeGuard Create(Action disposeCallback)
         {
-            get { return _resource; }
+            return new ScopeGuard(disposeCallback);
+        }
+
+        public static ScopeGuard<T> Create<T>(T resource) 
+            where T : IDisposable
+        {
+            return new ScopeGuard<T>(resource);
+        }
+
+        public void Dismiss()
+        {
+            Contract.NotDisposed(_disposed, this);
+            _dismissed = true;
+        }
+        
+        public override string ToString()
+        {
+            return string.Format("ScopeGuard (Dismissed = {0}, Disposed = {1})", _dismissed, _disposed);
+        }
+
+        private void Dispose(bool disposing)
+        {
+            // A dismissed guard never runs the callback and is never marked disposed.
+            if (_disposed || _dismissed)
+            {
+                return;
+            }
+
+            try
+            {
+                // The finalizer path never invokes the callback, since the objects it touches may
+                // already be finalized; it only marks the guard disposed.
+                if (disposing)
+                {
+                    _disposeCallback();
+                }
+            }
+            catch
+            {
+                // ignored
+            }
+            finally
+            {
+                // Set even when the callback throws, so the callback runs at most once.
+                _disposed = true;
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
         }
     }
 }
