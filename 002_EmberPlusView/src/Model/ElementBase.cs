@@ -152,7 +152,7 @@ namespace EmberPlusView.Model
 
 		public abstract ElementBase Clone(ElementBase parent);
 
-		public abstract void AssignPropertiesFrom(ElementBase element);
+		public abstract void AssignPropertiesTo(ElementBase element);
 
 		public abstract TResult Accept<TState, TResult>(IElementVisitor<TState, TResult> visitor, TState state);
 

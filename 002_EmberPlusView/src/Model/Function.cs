@@ -121,7 +121,7 @@ namespace EmberPlusView.Model
         /// <summary>
         /// Empty: a cloned function's data is copied by Initialize in Clone, not here.
         /// </summary>
-        public override void AssignPropertiesFrom(ElementBase element)
+        public override void AssignPropertiesTo(ElementBase element)
         {
         }
 

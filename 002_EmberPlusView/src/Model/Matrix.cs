@@ -420,7 +420,7 @@ namespace EmberPlusView.Model
             return Initialize(new Matrix(parent.Endpoint, parent, Number, UpdateDispatcher));
         }
 
-        public override void AssignPropertiesFrom(ElementBase element)
+        public override void AssignPropertiesTo(ElementBase element)
         {
             var otherMatrix = element as Matrix;
             if (otherMatrix != null)

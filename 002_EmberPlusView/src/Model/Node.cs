@@ -92,7 +92,7 @@ namespace EmberPlusView.Model
             return Initialize(new Node(parent.Endpoint, parent, Number));
         }
 
-        public override void AssignPropertiesFrom(ElementBase element)
+        public override void AssignPropertiesTo(ElementBase element)
         {
             var otherNode = element as Node;
             if (otherNode != null)

@@ -417,7 +417,7 @@ namespace EmberPlusView.Model
       return this.Initialize(new Parameter(parent.Endpoint, parent, this.Number));
     }
 
-    public override void AssignPropertiesFrom(ElementBase element)
+    public override void AssignPropertiesTo(ElementBase element)
     {
       // Anything that is not a Parameter is ignored without error.
       var parameter = element as Parameter;

@@ -34,7 +34,7 @@ namespace EmberPlusView.Model
       throw new InvalidOperationException(string.Format("{0} must not be copied.", nameof(Root)));
     }
 
-    public override void AssignPropertiesFrom(ElementBase element)
+    public override void AssignPropertiesTo(ElementBase element)
     {
       throw new InvalidOperationException(string.Format("{0} must not be copied.", nameof(Root)));
     }

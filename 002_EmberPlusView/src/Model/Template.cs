@@ -51,7 +51,7 @@ namespace EmberPlusView.Model
       var templateElement = this.Children.First();
       if (templateElement.GetType() == element.GetType())
       {
-        templateElement.AssignPropertiesFrom(element);
+        templateElement.AssignPropertiesTo(element);
         this.ApplyToElementRecursive(templateElement, element);
       }
     }
@@ -61,7 +61,7 @@ namespace EmberPlusView.Model
       throw new InvalidOperationException(string.Format("{0} must not be copied.", nameof(Template)));
     }
 
-    public override void AssignPropertiesFrom(ElementBase element)
+    public override void AssignPropertiesTo(ElementBase element)
     {
       throw new InvalidOperationException(string.Format("{0} must not be copied.", nameof(Template)));
     }
