@@ -46,10 +46,10 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                     element.Targets = matrix.TargetIndices.Select(i => new Ember.Dtd.Glow.Target(i)).ToArray();
                 }
                 // Parameters sit under child 2000 and labels under 1000.1 of the base path.
-                element.ParametersLocation = new ParametersLocation(basePath.Append(2000).AsArray);
+                element.ParametersLocation = new ParametersLocation(basePath.Append(NumberOf.Matrix.ParametersNode).AsArray);
                 element.Labels = new[]
                 {
-                    new Label {BasePath = basePath.Append(1000, 1).AsArray, Description = "Primary"}
+                    new Label {BasePath = basePath.Append(NumberOf.Matrix.LabelsNode, 1).AsArray, Description = "Primary"}
                 };
             }
             if (IsProperty.Set(properties, Property.MatrixConnections))

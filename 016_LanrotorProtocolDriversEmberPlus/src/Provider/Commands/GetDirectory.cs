@@ -128,7 +128,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
             var sourceTarget = context.Tail[3];
             var bathPath = context.BasePathWithBinding.Append(context.Tail.AsArray);
 
-            if (operation == 2000 && indexOfOperation == 3)
+            if (operation == Transform.NumberOf.Matrix.ParametersNode && indexOfOperation == 3)
             {
                 // GetConnection takes the source first and the target second, which is the reverse
                 // of their order in the path.
@@ -147,7 +147,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
             var target = context.Tail[2];
 
             var basePath = context.BasePathWithBinding.Append(context.Tail.AsArray);
-            if (operation == 2000)
+            if (operation == Transform.NumberOf.Matrix.ParametersNode)
             {
                 if (indexOfOperation == 1)
                 {
@@ -171,7 +171,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
                     context.Append(entity.Matrix.SourceIndices.Select(index => new GlowNode(basePath.Append(index).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "Source - " + index}));
                 }
             }
-            else if (operation == 1000 && indexOfOperation == 1)
+            else if (operation == Transform.NumberOf.Matrix.LabelsNode && indexOfOperation == 1)
             {
                 if (target == 1)
                 {
@@ -208,12 +208,12 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
             var index = context.Tail[1];
             var basePath = context.BasePathWithBinding.Append(context.Tail.AsArray);
             
-            if (operation == 1000 && index == 1)
+            if (operation == Transform.NumberOf.Matrix.LabelsNode && index == 1)
             {
                 context.Append(new GlowNode(basePath.Append(1).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "targets"});
                 context.Append(new GlowNode(basePath.Append(2).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "sources"});
             }
-            else if (operation == 2000)
+            else if (operation == Transform.NumberOf.Matrix.ParametersNode)
             {
                 if (index == 1)
                 {
@@ -245,12 +245,12 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
                 ((INode)entity.Matrix).RequestGetDirectory(context.Queue, GetDirectoryContext.Default);
                 context.Append(Transform.Matrix.Create(basePath, entity.Matrix, _properties));
             }
-            else if (operation == 1000)
+            else if (operation == Transform.NumberOf.Matrix.LabelsNode)
             {
                 // Only one label layer is offered, at 1000/1.
                 context.Append(new GlowNode(basePath.Append(new[] {operation, 1}).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "Primary"});
             }
-            else if (operation == 2000)
+            else if (operation == Transform.NumberOf.Matrix.ParametersNode)
             {
                 context.Append(new GlowNode(basePath.Append(new[] {operation, 1}).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "targets"});
                 context.Append(new GlowNode(basePath.Append(new[] {operation, 2}).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "sources"});
@@ -268,8 +268,8 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
 
             var basePath = context.BasePathWithBinding;
             context.Append(Transform.Matrix.Create(basePath, entity.Matrix, properties));
-            context.Append(new GlowNode(basePath.Append(1000).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "labels"});
-            context.Append(new GlowNode(basePath.Append(2000).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "parameters"});
+            context.Append(new GlowNode(basePath.Append(Transform.NumberOf.Matrix.LabelsNode).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "labels"});
+            context.Append(new GlowNode(basePath.Append(Transform.NumberOf.Matrix.ParametersNode).AsArray, (Ember.Dtd.Glow.Command)null) {Identifier = "parameters"});
         }
 
         bool IEntityVisitor<CommandContext, Boolean>.Visit(INode entity, CommandContext state)

@@ -12,7 +12,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
         /// </summary>
         public static IParameter GetAssociatedParameterOrNull(IMatrixNode node, ObjectIdentifier tail)
         {
-            if (tail.Count == 4 && tail[0] == 1000 && tail[1] == 1)
+            if (tail.Count == 4 && tail[0] == Transform.NumberOf.Matrix.LabelsNode && tail[1] == 1)
             {
                 if (tail[2] == 1)
                 {
@@ -23,7 +23,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
                     return GetSignalLabelParameterOrNull(node.Matrix.GetSource(tail[3]));
                 }
             }
-            else if (tail.Count == 4 && tail[0] == 2000)
+            else if (tail.Count == 4 && tail[0] == Transform.NumberOf.Matrix.ParametersNode)
             {
                 if (tail[1] == 1)
                 {
@@ -34,7 +34,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
                     return GetParameterOrNull(node.Matrix.GetSource(tail[2]), tail[3]);
                 }
             }
-            else if (tail.Count == 5 && tail[0] == 2000 && tail[1] == 3)
+            else if (tail.Count == 5 && tail[0] == Transform.NumberOf.Matrix.ParametersNode && tail[1] == 3)
             {
                 // The source is passed first and the target second, the reverse of their order in
                 // the path.
