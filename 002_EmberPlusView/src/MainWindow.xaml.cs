@@ -464,7 +464,7 @@ namespace EmberPlusView
 			copyValueMenuTreeItem.IsEnabled = selectedItem is Parameter;
 		}
 
-		private void ClearEndPointTreeMenuItem_Click(object sende, RoutedEventArgs e)
+		private void ClearEndPointTreeMenuItem_Click(object sender, RoutedEventArgs e)
 		{
 			if (_selectedTreeItem != null)
 			{
@@ -481,17 +481,17 @@ namespace EmberPlusView
 			}
 		}
 
-		private void ExportTreeMenuItemAsBER_Click(object sende, RoutedEventArgs e)
+		private void ExportTreeMenuItemAsBER_Click(object sender, RoutedEventArgs e)
 		{
 			ExportGlowTree((element, stream) => GlowBerExporter.ToBer(element, stream), "EmBER");
 		}
 
-		private void ExportTreeMenuItemAsXML_Click(object sende, RoutedEventArgs e)
+		private void ExportTreeMenuItemAsXML_Click(object sender, RoutedEventArgs e)
 		{
 			ExportGlowTree((element, stream) => GlowXmlExporter.ToXml(element, stream), "xml");
 		}
 
-		private void DisconnectEndPointTreeMenuItem_Click(object sende, RoutedEventArgs e)
+		private void DisconnectEndPointTreeMenuItem_Click(object sender, RoutedEventArgs e)
 		{
 			if (glowTree.SelectedItem is Endpoint)
 			{
@@ -502,7 +502,7 @@ namespace EmberPlusView
 			}
 		}
 
-		private void RemoveEndPointMenuItem_Click(object sende, RoutedEventArgs e)
+		private void RemoveEndPointMenuItem_Click(object sender, RoutedEventArgs e)
 		{
 			if (glowTree.SelectedItem is Endpoint)
 			{

@@ -124,15 +124,15 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
         {
             var operation = context.Tail[0];
             var indexOfOperation = context.Tail[1];
-            var targetTarget = context.Tail[2];
-            var sourceTarget = context.Tail[3];
-            var bathPath = context.BasePathWithBinding.Append(context.Tail.AsArray);
+            var target = context.Tail[2];
+            var source = context.Tail[3];
+            var basePath = context.BasePathWithBinding.Append(context.Tail.AsArray);
 
             if (operation == Transform.NumberOf.Matrix.ParametersNode && indexOfOperation == 3)
             {
                 // GetConnection takes the source first and the target second, which is the reverse
                 // of their order in the path.
-                ReportParametersOf(context, bathPath, entity.Matrix.GetConnection(sourceTarget, targetTarget), e => e.Parameters, _properties);
+                ReportParametersOf(context, basePath, entity.Matrix.GetConnection(source, target), e => e.Parameters, _properties);
             }
         }
 
