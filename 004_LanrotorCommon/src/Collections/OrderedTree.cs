@@ -131,22 +131,22 @@ namespace Lanrotor.Common.Collections
         /// </summary>
         private bool InsertInternal(T[] path, int offset, int length, V value)
         {
-            bool _ = false;
+            bool isNewHeapNode = false;
 
             HeapNode node = this._root;
 
             int i = 0;
             for (; i < length - 1; i++)
             {
-                node = node.GetOrAdd(path[offset + i], out _);
+                node = node.GetOrAdd(path[offset + i], out isNewHeapNode);
             }
 
             // An existing last node is returned unchanged here, so its value has to be set below.
-            HeapNode last = node.GetOrAdd(path[offset + i], out _, value);
+            HeapNode last = node.GetOrAdd(path[offset + i], out isNewHeapNode, value);
 
             // If the last node already existed before (as an intermediate node or
             // with an earlier value), we need to set its value
-            if(!_)
+            if(!isNewHeapNode)
             {
                 // Nodes are immutable, so setting a value means replacing the node with a copy
                 // that shares the same children dictionary.
@@ -159,7 +159,7 @@ namespace Lanrotor.Common.Collections
             }
 
             // Here true means the last node was newly created.
-            return _;
+            return isNewHeapNode;
         }
 
         /// <summary>
