@@ -41,14 +41,14 @@ namespace Lanrotor.Common.Timing
 		{
 			var seconds = milliseconds / 1000;
 			// 1500 ms gives 1 s and 500000000 ns; for negative input both parts come out negative.
-			var nanoseconds = milliseconds % 1000 * 1000000;
+			var nanoseconds = milliseconds % 1000 * Time.OneMillisecondAsNanoseconds;
 			return new PreciseTime(seconds, nanoseconds);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static PreciseTime FromNanoseconds(long nanoseconds)
 		{
-			return new PreciseTime(nanoseconds/1000000000, nanoseconds%1000000000);
+			return new PreciseTime(nanoseconds/Time.OneSecondAsNanoseconds, nanoseconds%Time.OneSecondAsNanoseconds);
 		}
 
 		public static PreciseTime operator +(PreciseTime x, PreciseTime y)
@@ -57,15 +57,15 @@ namespace Lanrotor.Common.Timing
 			var nanoseconds = x._nanoseconds + y._nanoseconds;
 			// Carries whole seconds out of the summed nanoseconds: 700000000 + 600000000 adds 1 s
 			// and leaves 300000000.
-			var nanoSeconds = nanoseconds / 1000000000;
-			var microsToAdd = nanoseconds % 1000000000;
-			return new PreciseTime(seconds + nanoSeconds, microsToAdd);
+			var carriedSeconds = nanoseconds / Time.OneSecondAsNanoseconds;
+			var remainingNanoseconds = nanoseconds % Time.OneSecondAsNanoseconds;
+			return new PreciseTime(seconds + carriedSeconds, remainingNanoseconds);
 		}
 
 		public override string ToString()
 		{
 			// D9 zero-pads, so 5 ns prints as "2.000000005", the form Parse reads back.
-			return $"{string.Empty}{_seconds}.{_nanoseconds.ToString("D9")}";
+			return $"{_seconds}.{_nanoseconds.ToString("D9")}";
 		}
 
 		public override int GetHashCode()

@@ -28,36 +28,36 @@ namespace Lanrotor.Common.Timing {
       long period = s_period[(int)frequency];
       // The delay is converted from milliseconds to nanoseconds; at 60 fps with 999,000,000 ns and
       // 10 ms delay, cycles is 1,009,000,000 / 16,666,666 = 60.
-      long cycles = (now.Nanoseconds + (minimumDelay * 1000000)) / period;
+      long cycles = (now.Nanoseconds + (minimumDelay * Time.OneMillisecondAsNanoseconds)) / period;
       long offset = s_offset[(int)frequency];
       // Adds one whole period, then half a period, to land mid-frame; 61 * 16,666,666 + 8,333,333
       // = 1,025,000,000 ns.
       long nanos = (cycles + 1) * period + offset;
       // Carries overflow past one second into Seconds, so 1,025,000,000 becomes one second plus
       // 25,000,000 ns.
-      long secAdjust = nanos / 1000000000;
-      long nanosRemainder = nanos % 1000000000;
-      long sec2 = now.Seconds + secAdjust;
-      return PreciseTime.From(sec2, nanosRemainder);
+      long secAdjust = nanos / Time.OneSecondAsNanoseconds;
+      long nanosRemainder = nanos % Time.OneSecondAsNanoseconds;
+      long seconds = now.Seconds + secAdjust;
+      return PreciseTime.From(seconds, nanosRemainder);
     }
 
     public static PreciseTime GetPreferredSwitchTimeExact(PreciseTime now, Frequency frequency, long minimumDelay) {
       long period = s_period[(int)frequency];
       // Rounds down to a frame boundary, which can still fall on or after now even with no added
       // delay.
-      long cycles = ((now.Nanoseconds + (minimumDelay * 1000000)) / period) * period;
+      long boundary = ((now.Nanoseconds + (minimumDelay * Time.OneMillisecondAsNanoseconds)) / period) * period;
 
       // Ensures the boundary is not earlier than now; for a non-negative delay the loop runs at
       // most once.
-      while (cycles < now.Nanoseconds) {
-        cycles += period;
+      while (boundary < now.Nanoseconds) {
+        boundary += period;
       }
 
       // Moves to mid-frame, half a period after the boundary.
-      cycles += s_offset[(int)frequency];
+      boundary += s_offset[(int)frequency];
 
-      long sec = now.Seconds + (cycles / 1000000000);
-      long nanos = cycles % 1000000000;
+      long sec = now.Seconds + (boundary / Time.OneSecondAsNanoseconds);
+      long nanos = boundary % Time.OneSecondAsNanoseconds;
 
       return PreciseTime.From(sec, nanos);
     }
@@ -67,13 +67,13 @@ namespace Lanrotor.Common.Timing {
     #region Private Methods
 
     private static long FramesPerSecondToPeriodInNanoseconds(long fps) {
-      return 1000000000 / fps;
+      return Time.OneSecondAsNanoseconds / fps;
     }
 
     private static long FramesPerSecondToOffsetInNanoseconds(long fps) {
       // Half a period: 10,000,000 ns at 50 fps and 8,333,333 ns at 60 fps, the latter truncated by
       // integer division.
-      return (1000000000 / fps) / 2;
+      return (Time.OneSecondAsNanoseconds / fps) / 2;
     }
 
     /// <summary>
