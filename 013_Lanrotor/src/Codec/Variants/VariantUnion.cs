@@ -1,4 +1,5 @@
 using System;
+using Lanrotor.Common.Types;
 using Microsoft.FSharp.Core;
 
 namespace Codec.Variants
@@ -12,9 +13,9 @@ namespace Codec.Variants
     {
         internal readonly int _tag;
 
-        internal VariantUnion(int _tag)
+        internal VariantUnion(int tag)
         {
-            this._tag = _tag;
+            this._tag = tag;
         }
 
         internal int Tag
@@ -30,7 +31,7 @@ namespace Codec.Variants
         {
             internal readonly int item;
 
-            internal Int32(int item) : base(0)
+            internal Int32(int item) : base((int)VariantType.Int32)
             {
                 this.item = item;
             }
@@ -41,7 +42,7 @@ namespace Codec.Variants
         {
             internal readonly long item;
 
-            internal Int64(long item) : base(1)
+            internal Int64(long item) : base((int)VariantType.Int64)
             {
                 this.item = item;
             }
@@ -52,7 +53,7 @@ namespace Codec.Variants
         {
             internal readonly float item;
 
-            internal Single(float item) : base(2)
+            internal Single(float item) : base((int)VariantType.Single)
             {
                 this.item = item;
             }
@@ -63,7 +64,7 @@ namespace Codec.Variants
         {
             internal readonly double item;
 
-            internal Double(double item) : base(3)
+            internal Double(double item) : base((int)VariantType.Double)
             {
                 this.item = item;
             }
@@ -74,7 +75,7 @@ namespace Codec.Variants
         {
             internal readonly bool item;
 
-            internal Bool(bool item) : base(4)
+            internal Bool(bool item) : base((int)VariantType.Bool)
             {
                 this.item = item;
             }
@@ -85,7 +86,7 @@ namespace Codec.Variants
         {
             internal readonly string item;
 
-            internal String(string item) : base(5)
+            internal String(string item) : base((int)VariantType.String)
             {
                 this.item = item;
             }
@@ -96,7 +97,7 @@ namespace Codec.Variants
         {
             internal readonly byte[] item;
 
-            internal Octets(byte[] item) : base(6)
+            internal Octets(byte[] item) : base((int)VariantType.Octets)
             {
                 this.item = item;
             }
@@ -110,7 +111,7 @@ namespace Codec.Variants
         {
             internal readonly Unit item;
 
-            internal Void() : base(7)
+            internal Void() : base((int)VariantType.Void)
             {
                 this.item = null;
             }
