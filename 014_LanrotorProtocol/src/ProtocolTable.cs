@@ -54,7 +54,7 @@ namespace Lanrotor.Protocol
         }
 
         /// <summary>Key-value pairs that contain the map</summary>
-        private readonly ConcurrentDictionary<Variant, Guid> _dic = new ConcurrentDictionary<Variant, Guid>(new VariantEqualityComparer());
+        private readonly ConcurrentDictionary<Variant, Guid> _handles = new ConcurrentDictionary<Variant, Guid>(new VariantEqualityComparer());
 
         /// <summary>Initializes a new instance of the <see cref="ProtocolTable"/> class that is empty</summary>
         public ProtocolTable()
@@ -76,7 +76,7 @@ namespace Lanrotor.Protocol
             var result = false;
 
             // protocol handles must not be used more than once
-            if (_dic.Values.Contains(handle))
+            if (_handles.Values.Contains(handle))
             {
                 // This also rejects registering a pair that is already present, so the call
                 // returns false and raises no event.
@@ -88,12 +88,12 @@ namespace Lanrotor.Protocol
                 // AddOrUpdate returns the handle now stored under the key, replacing any earlier
                 // one. If K maps to H1, Register(K, H2) leaves K mapped to H2 and raises
                 // ProtocolRegistered for H2 only. No ProtocolUnregistered is raised for H1.
-                result = _dic.AddOrUpdate(key, handle, (_1, _2) => handle) == handle;
+                result = _handles.AddOrUpdate(key, handle, (_1, _2) => handle) == handle;
             }
             else
             {
                 // TryAdd fails when the key already exists, and the existing mapping is kept.
-                result = _dic.TryAdd(key, handle);
+                result = _handles.TryAdd(key, handle);
             }
 
             if (result)
@@ -113,7 +113,7 @@ namespace Lanrotor.Protocol
         public bool Unregister(Variant key)
         {
             Guid handle = default(Guid);
-            var result = _dic.TryRemove(key, out handle);
+            var result = _handles.TryRemove(key, out handle);
 
             if (result)
             {
@@ -141,7 +141,7 @@ namespace Lanrotor.Protocol
 
                 // Both sides are copied up front, so the comparisons in both loops see the table
                 // as it was before any change made here.
-                Tuple<Variant, Guid>[] source = (from pair in _dic
+                Tuple<Variant, Guid>[] source = (from pair in _handles
                                                  select Tuple.Create(pair.Key, pair.Value)).ToArray();
 
                 Tuple<Variant, Guid>[] target = (from mapping in contract.Mappings
@@ -180,7 +180,7 @@ namespace Lanrotor.Protocol
             Guid value = default(Guid);
             // A missing key gives false even when the handle passed in is the default Guid,
             // because TryGetValue must succeed first.
-            return _dic.TryGetValue(key, out value) && value == handle;
+            return _handles.TryGetValue(key, out value) && value == handle;
         }
 
         /// <summary>Releases or resets unmanaged and - optionally - managed resources</summary>
@@ -225,11 +225,11 @@ namespace Lanrotor.Protocol
         {
             // A null contract or null mapping list never equals the table, even when the table is
             // empty.
-            if (contract != null && contract.Mappings != null && _dic.Count == contract.Mappings.Length)
+            if (contract != null && contract.Mappings != null && _handles.Count == contract.Mappings.Length)
             {
                 var matches = 0;
 
-                foreach (var pair in _dic)
+                foreach (var pair in _handles)
                 {
                     var currentKey = pair.Key.AsString();
                     var currentValueType = pair.Key.Type;
@@ -248,7 +248,7 @@ namespace Lanrotor.Protocol
                     }
                 }
 
-                return matches == _dic.Count;
+                return matches == _handles.Count;
             }
             else
             {
@@ -264,7 +264,7 @@ namespace Lanrotor.Protocol
             // Register keeps each handle on at most one key, so the first match is the only one.
             // When nothing matches, FirstOrDefault yields a pair whose Key is null, and the event
             // is skipped.
-            var affectedMapping = this._dic.FirstOrDefault(pair => pair.Value == e.Protocol.Handle);
+            var affectedMapping = this._handles.FirstOrDefault(pair => pair.Value == e.Protocol.Handle);
 
             if (affectedMapping.Key != null)
             {
@@ -278,7 +278,7 @@ namespace Lanrotor.Protocol
         /// <param name="e">Event args containing information about the event</param>
         private void ProtocolManager_ProtocolUnregistered(object sender, ProtocolManagerEventArgs e)
         {
-            var affectedMapping = this._dic.FirstOrDefault(pair => pair.Value == e.Protocol.Handle);
+            var affectedMapping = this._handles.FirstOrDefault(pair => pair.Value == e.Protocol.Handle);
 
             if (affectedMapping.Key != null)
             {
@@ -369,7 +369,7 @@ namespace Lanrotor.Protocol
         {
             // ToArray takes a snapshot, so callers can enumerate while other threads change the
             // table.
-            return (from pair in _dic
+            return (from pair in _handles
                     select new ProtocolTableEntry(pair.Key, pair.Value)).ToArray();
         }
 

@@ -10,7 +10,7 @@ namespace Lanrotor.Common.Threading {
         private readonly ThreadPipe<T> _pipe;
         private readonly ThreadPipeChunk<T> _head;
         private readonly ThreadPipeChunk<T> _tail;
-        private ThreadPipeChunk<T> _this;
+        private ThreadPipeChunk<T> _current;
         private bool _disposed;
 
         private int _index;
@@ -20,7 +20,7 @@ namespace Lanrotor.Common.Threading {
             // All chunks are taken from the pipe here. Dispose, or the finalizer, returns this
             // same head-to-tail chain through Recycle.
             _pipe.ReceiveOrDefault(out _head, out _tail);
-            _this = _head;
+            _current = _head;
 
             _index = -1;
         }
@@ -33,8 +33,8 @@ namespace Lanrotor.Common.Threading {
             get {
                 // Reading clears the slot, so the recycled buffer holds no reference to the value.
                 // A second read at the same position yields default(T).
-                var value = _this._buffer[_index];
-                _this._buffer[_index] = default(T);
+                var value = _current._buffer[_index];
+                _current._buffer[_index] = default(T);
                 return value;
             }
         }
@@ -76,12 +76,12 @@ namespace Lanrotor.Common.Threading {
 
             // Past the end of a chunk, iteration moves to index 0 of the next chunk. It ends when
             // there is no next chunk or that chunk is empty.
-            if(_index == _this._length) {
+            if(_index == _current._length) {
                 _index = 0;
-                _this = _this._next;
+                _current = _current._next;
             }
 
-            return _this != null && _index < _this._length;
+            return _current != null && _index < _current._length;
         }
 
         void IEnumerator.Reset() {
