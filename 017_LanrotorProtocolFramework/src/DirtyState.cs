@@ -19,7 +19,7 @@ namespace Lanrotor.Protocol.Framework
         /// Every bit except the dirty bit, so a Property value that sets bit 31 is never read back
         /// as a property.
         /// </summary>
-        private const uint PropertyFlagMask = unchecked((uint)~0x80000000);
+        private const uint PropertyFlagMask = ~IsDirtyBit;
         private const uint IsDirtyBit = 0x80000000;
 
         public DirtyState(bool isDirty = default(bool), Property dirtyFlags = default(Property))

@@ -98,7 +98,7 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model
         /// <b>true</b> to notify the parent entity, otherwise false.
         /// </param>
         protected void MarkDirty(
-            Property property = (Property)0U, bool notify = true)
+            Property property = Property.None, bool notify = true)
         {
             // The property bits are recorded even when notify is false, so a quiet change is still
             // reported at the next visit.

@@ -114,7 +114,7 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model
         /// <b>true</b> to notify the parent entity, otherwise false.
         /// </param>
         protected void MarkDirty(
-            Property property = (Property)0U, bool notify = true)
+            Property property = Property.None, bool notify = true)
         {
             // The bits are recorded even with notify false, so a later reset or visit still sees
             // which properties changed.
@@ -558,14 +558,14 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model
                 if (_value == null || !_value.Equals(value))
                 {
                     TValue oldValue = _value;
-                    Property property = (Property)0;
+                    Property property = Property.None;
                     // The value is stored before OnValueChanged runs, so the override already sees
                     // the new value through Value.
                     _value = value;
                     property = OnValueChanged(oldValue, value);
                     // Returning zero from OnValueChanged keeps the change quiet: the value is
                     // updated but nothing is marked dirty.
-                    if (property != (Property)0)
+                    if (property != Property.None)
                     {
                         MarkDirty(property);
                     }

@@ -122,7 +122,7 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model
                     // properties.
                     if (!_dirty)
                     {
-                        _dirtyFlags = (Property)0;
+                        _dirtyFlags = Property.None;
                     }
                     OnDirtyStateChanged(_dirty);
                 }

@@ -11,7 +11,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
         /// <summary>
         /// The default mask selects a fixed set of Property flags to request from the entity.
         /// </summary>
-        public static Ember.Dtd.Glow.Function Create(ObjectIdentifier basePath, IFunction entity, Property properties = (Property)0x213FC3F)
+        public static Ember.Dtd.Glow.Function Create(ObjectIdentifier basePath, IFunction entity, Property properties = Property.All)
         {
             var visitor = new Visitor(basePath.Append(entity.Identifier.Number), entity, properties);
             return visitor.Result;

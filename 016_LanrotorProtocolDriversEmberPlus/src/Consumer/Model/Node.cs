@@ -182,7 +182,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
                 return;
             }
 
-            var flags = (Property)0;
+            var flags = Property.None;
             var description = state.Description;
 
             if( description != null )
