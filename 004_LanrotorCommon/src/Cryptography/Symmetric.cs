@@ -201,15 +201,14 @@ namespace Lanrotor.Common.Cryptography
                     var keybytes = GetKeyBytes(key, algorithm.KeySize);
 
                     byte[] iv;
-                    var ivLength = GetIv(cipher, offset, out iv);
+                    var ivBlockLength = GetIv(cipher, offset, out iv);
 
-                    using (var inputStream = new MemoryStream(cipher, offset + ivLength, length - ivLength))
+                    using (var inputStream = new MemoryStream(cipher, offset + ivBlockLength, length - ivBlockLength))
                     using (var decryptor = algorithm.CreateDecryptor(keybytes, iv))
                     using (var crypto = new CryptoStream(inputStream, decryptor, CryptoStreamMode.Read))
                     using (var decryptStream = new StreamReader(crypto, _encoding))
                     {
-                        var result = await decryptStream.ReadToEndAsync();
-                        return result;
+                        return await decryptStream.ReadToEndAsync();
                     }
                 }
             }
@@ -249,9 +248,9 @@ namespace Lanrotor.Common.Cryptography
                     var keybytes = GetKeyBytes(key, algorithm.KeySize);
 
                     byte[] iv;
-                    var ivLength = GetIv(cipher, offset, out iv);
+                    var ivBlockLength = GetIv(cipher, offset, out iv);
 
-                    using (var inputStream = new MemoryStream(cipher, offset + ivLength, length - ivLength))
+                    using (var inputStream = new MemoryStream(cipher, offset + ivBlockLength, length - ivBlockLength))
                     using (var decryptor = algorithm.CreateDecryptor(keybytes, iv))
                     using (var crypto = new CryptoStream(inputStream, decryptor, CryptoStreamMode.Read))
                     {
@@ -288,8 +287,8 @@ namespace Lanrotor.Common.Cryptography
 
         private static async Task WriteVectorAsync(Stream stream, byte[] iv)
         {
-            var ivLength = BitConverter.GetBytes(iv.Length);
-            await stream.WriteAsync(ivLength.Concat(iv).ToArray(), 0, ivLength.Length + iv.Length);
+            var lengthPrefix = BitConverter.GetBytes(iv.Length);
+            await stream.WriteAsync(lengthPrefix.Concat(iv).ToArray(), 0, lengthPrefix.Length + iv.Length);
         }
 
         private static byte[] GetKeyBytes(byte[] key, int keySize)
