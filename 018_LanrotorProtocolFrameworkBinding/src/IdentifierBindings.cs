@@ -85,8 +85,7 @@ namespace Lanrotor.Protocol.Framework.Binding
         {
             var name = value.AsString();
             var identifier = GetIdentifier(name);
-            var binding = new IdentifierBinding<TContext>(identifier, protocol, default(TContext));
-            return binding;
+            return new IdentifierBinding<TContext>(identifier, protocol, default(TContext));
         }
 
         protected override void OnAddBinding(IdentifierBinding<TContext> binding)

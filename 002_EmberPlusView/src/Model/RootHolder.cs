@@ -325,8 +325,7 @@ namespace EmberPlusView.Model
         {
             // Pops under the same condition BeginVisitChildren pushed under, so a skipped push
             // never pops an outer element.
-            ElementBase parentOfExisting;
-            var existing = GetElementAt(parent.Path, out parentOfExisting);
+            var existing = GetElementAt(parent.Path, out _);
             if (parent.Children.Any() && existing != null)
             {
                 var element = _parents.Pop();
