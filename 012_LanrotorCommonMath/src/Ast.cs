@@ -22,47 +22,47 @@ namespace Lanrotor.Common.Math
     /// Ordering is lexicographic: item1 decides unless it ties, then item2 decides. A
     /// ProductExpression compares its single item.
     /// </summary>
-    internal static int CompareTerms(global::Lanrotor.Common.Math.Ast.term @this, global::Lanrotor.Common.Math.Ast.term obj, Unit unitVar)
+    internal static int CompareTerms(global::Lanrotor.Common.Math.Ast.term @this, global::Lanrotor.Common.Math.Ast.term obj, Unit unused)
     {
-      global::Lanrotor.Common.Math.Ast.term ast = @this;
-      if (ast is global::Lanrotor.Common.Math.Ast.term.SubtractExpression)
+      global::Lanrotor.Common.Math.Ast.term left = @this;
+      if (left is global::Lanrotor.Common.Math.Ast.term.SubtractExpression)
       {
-        global::Lanrotor.Common.Math.Ast.term.SubtractExpression subtractExpression1 = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) @this;
-        global::Lanrotor.Common.Math.Ast.term.SubtractExpression subtractExpression2 = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) obj;
-        IComparer genericComparer1 = LanguagePrimitives.GenericComparer;
-        ast = subtractExpression1.item1;
-        global::Lanrotor.Common.Math.Ast.term right1 = subtractExpression2.item1;
+        global::Lanrotor.Common.Math.Ast.term.SubtractExpression leftSubtractExpression = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) @this;
+        global::Lanrotor.Common.Math.Ast.term.SubtractExpression rightSubtractExpression = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) obj;
+        IComparer subtractTermComparer = LanguagePrimitives.GenericComparer;
+        left = leftSubtractExpression.item1;
+        global::Lanrotor.Common.Math.Ast.term rightSubtractTerm = rightSubtractExpression.item1;
         // The left term decides the order; the right-hand product breaks a tie only when this
         // result is 0.
-        int num1 = ast.CompareTo((object) right1, genericComparer1);
-        if (num1 < 0)
-          return num1;
-        if (num1 > 0)
-          return num1;
-        IComparer genericComparer2 = LanguagePrimitives.GenericComparer;
-        global::Lanrotor.Common.Math.Ast.product product1 = subtractExpression1.item2;
-        global::Lanrotor.Common.Math.Ast.product product2 = subtractExpression2.item2;
-        return product1.CompareTo((object) product2, genericComparer2);
+        int subtractTermOrder = left.CompareTo((object) rightSubtractTerm, subtractTermComparer);
+        if (subtractTermOrder < 0)
+          return subtractTermOrder;
+        if (subtractTermOrder > 0)
+          return subtractTermOrder;
+        IComparer subtractProductComparer = LanguagePrimitives.GenericComparer;
+        global::Lanrotor.Common.Math.Ast.product leftSubtractProduct = leftSubtractExpression.item2;
+        global::Lanrotor.Common.Math.Ast.product rightSubtractProduct = rightSubtractExpression.item2;
+        return leftSubtractProduct.CompareTo((object) rightSubtractProduct, subtractProductComparer);
       }
-      else if (ast is global::Lanrotor.Common.Math.Ast.term.ProductExpression)
+      else if (left is global::Lanrotor.Common.Math.Ast.term.ProductExpression)
       {
         global::Lanrotor.Common.Math.Ast.term.ProductExpression productExpression = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) @this;
         return productExpression.item.CompareTo((object) ((global::Lanrotor.Common.Math.Ast.term.ProductExpression) obj).item, LanguagePrimitives.GenericComparer);
       }
-      global::Lanrotor.Common.Math.Ast.term.AddExpression addExpression1 = (global::Lanrotor.Common.Math.Ast.term.AddExpression) @this;
-      global::Lanrotor.Common.Math.Ast.term.AddExpression addExpression2 = (global::Lanrotor.Common.Math.Ast.term.AddExpression) obj;
-      IComparer genericComparer3 = LanguagePrimitives.GenericComparer;
-      ast = addExpression1.item1;
-      global::Lanrotor.Common.Math.Ast.term right2 = addExpression2.item1;
-      int num2 = ast.CompareTo((object) right2, genericComparer3);
-      if (num2 < 0)
-        return num2;
-      if (num2 > 0)
-        return num2;
-      IComparer genericComparer4 = LanguagePrimitives.GenericComparer;
-      global::Lanrotor.Common.Math.Ast.product product3 = addExpression1.item2;
-      global::Lanrotor.Common.Math.Ast.product product4 = addExpression2.item2;
-      return product3.CompareTo((object) product4, genericComparer4);
+      global::Lanrotor.Common.Math.Ast.term.AddExpression leftAddExpression = (global::Lanrotor.Common.Math.Ast.term.AddExpression) @this;
+      global::Lanrotor.Common.Math.Ast.term.AddExpression rightAddExpression = (global::Lanrotor.Common.Math.Ast.term.AddExpression) obj;
+      IComparer addTermComparer = LanguagePrimitives.GenericComparer;
+      left = leftAddExpression.item1;
+      global::Lanrotor.Common.Math.Ast.term rightAddTerm = rightAddExpression.item1;
+      int addTermOrder = left.CompareTo((object) rightAddTerm, addTermComparer);
+      if (addTermOrder < 0)
+        return addTermOrder;
+      if (addTermOrder > 0)
+        return addTermOrder;
+      IComparer addProductComparer = LanguagePrimitives.GenericComparer;
+      global::Lanrotor.Common.Math.Ast.product leftAddProduct = leftAddExpression.item2;
+      global::Lanrotor.Common.Math.Ast.product rightAddProduct = rightAddExpression.item2;
+      return leftAddProduct.CompareTo((object) rightAddProduct, addProductComparer);
     }
 
     /// <summary>
@@ -70,47 +70,47 @@ namespace Lanrotor.Common.Math
     /// have matched. Both arguments must be the same subclass. The left product decides first, then
     /// the exp on the right.
     /// </summary>
-    internal static int CompareProducts(global::Lanrotor.Common.Math.Ast.product @this, global::Lanrotor.Common.Math.Ast.product obj, Unit unitVar)
+    internal static int CompareProducts(global::Lanrotor.Common.Math.Ast.product @this, global::Lanrotor.Common.Math.Ast.product obj, Unit unused)
     {
-      global::Lanrotor.Common.Math.Ast.product ast = @this;
-      if (ast is global::Lanrotor.Common.Math.Ast.product.DivideExpression)
+      global::Lanrotor.Common.Math.Ast.product left = @this;
+      if (left is global::Lanrotor.Common.Math.Ast.product.DivideExpression)
       {
-        global::Lanrotor.Common.Math.Ast.product.DivideExpression divideExpression1 = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) @this;
-        global::Lanrotor.Common.Math.Ast.product.DivideExpression divideExpression2 = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) obj;
-        IComparer genericComparer1 = LanguagePrimitives.GenericComparer;
-        ast = divideExpression1.item1;
-        global::Lanrotor.Common.Math.Ast.product right1 = divideExpression2.item1;
+        global::Lanrotor.Common.Math.Ast.product.DivideExpression leftDivideExpression = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) @this;
+        global::Lanrotor.Common.Math.Ast.product.DivideExpression rightDivideExpression = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) obj;
+        IComparer divideProductComparer = LanguagePrimitives.GenericComparer;
+        left = leftDivideExpression.item1;
+        global::Lanrotor.Common.Math.Ast.product rightDivideProduct = rightDivideExpression.item1;
         // A nonzero result from the left products ends the comparison; the right exps are never
         // looked at.
-        int num1 = ast.CompareTo((object) right1, genericComparer1);
-        if (num1 < 0)
-          return num1;
-        if (num1 > 0)
-          return num1;
-        IComparer genericComparer2 = LanguagePrimitives.GenericComparer;
-        global::Lanrotor.Common.Math.Ast.exp exp1 = divideExpression1.item2;
-        global::Lanrotor.Common.Math.Ast.exp exp2 = divideExpression2.item2;
-        return exp1.CompareTo((object) exp2, genericComparer2);
+        int divideProductOrder = left.CompareTo((object) rightDivideProduct, divideProductComparer);
+        if (divideProductOrder < 0)
+          return divideProductOrder;
+        if (divideProductOrder > 0)
+          return divideProductOrder;
+        IComparer divideExpComparer = LanguagePrimitives.GenericComparer;
+        global::Lanrotor.Common.Math.Ast.exp leftDivideExp = leftDivideExpression.item2;
+        global::Lanrotor.Common.Math.Ast.exp rightDivideExp = rightDivideExpression.item2;
+        return leftDivideExp.CompareTo((object) rightDivideExp, divideExpComparer);
       }
-      else if (ast is global::Lanrotor.Common.Math.Ast.product.ExpExpression)
+      else if (left is global::Lanrotor.Common.Math.Ast.product.ExpExpression)
       {
         global::Lanrotor.Common.Math.Ast.product.ExpExpression expExpression = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) @this;
         return expExpression.item.CompareTo((object) ((global::Lanrotor.Common.Math.Ast.product.ExpExpression) obj).item, LanguagePrimitives.GenericComparer);
       }
-      global::Lanrotor.Common.Math.Ast.product.MultiplyExpression multiplyExpression1 = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) @this;
-      global::Lanrotor.Common.Math.Ast.product.MultiplyExpression multiplyExpression2 = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) obj;
-      IComparer genericComparer3 = LanguagePrimitives.GenericComparer;
-      ast = multiplyExpression1.item1;
-      global::Lanrotor.Common.Math.Ast.product right2 = multiplyExpression2.item1;
-      int num2 = ast.CompareTo((object) right2, genericComparer3);
-      if (num2 < 0)
-        return num2;
-      if (num2 > 0)
-        return num2;
-      IComparer genericComparer4 = LanguagePrimitives.GenericComparer;
-      global::Lanrotor.Common.Math.Ast.exp exp3 = multiplyExpression1.item2;
-      global::Lanrotor.Common.Math.Ast.exp exp4 = multiplyExpression2.item2;
-      return exp3.CompareTo((object) exp4, genericComparer4);
+      global::Lanrotor.Common.Math.Ast.product.MultiplyExpression leftMultiplyExpression = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) @this;
+      global::Lanrotor.Common.Math.Ast.product.MultiplyExpression rightMultiplyExpression = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) obj;
+      IComparer multiplyProductComparer = LanguagePrimitives.GenericComparer;
+      left = leftMultiplyExpression.item1;
+      global::Lanrotor.Common.Math.Ast.product rightMultiplyProduct = rightMultiplyExpression.item1;
+      int multiplyProductOrder = left.CompareTo((object) rightMultiplyProduct, multiplyProductComparer);
+      if (multiplyProductOrder < 0)
+        return multiplyProductOrder;
+      if (multiplyProductOrder > 0)
+        return multiplyProductOrder;
+      IComparer multiplyExpComparer = LanguagePrimitives.GenericComparer;
+      global::Lanrotor.Common.Math.Ast.exp leftMultiplyExp = leftMultiplyExpression.item2;
+      global::Lanrotor.Common.Math.Ast.exp rightMultiplyExp = rightMultiplyExpression.item2;
+      return leftMultiplyExp.CompareTo((object) rightMultiplyExp, multiplyExpComparer);
     }
 
     /// <summary>
@@ -229,11 +229,11 @@ namespace Lanrotor.Common.Math
           return obj == null ? 0 : -1;
         if (obj == null)
           return 1;
-        int num1 = !(this is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2;
-        int num2 = !(obj is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(obj is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2;
+        int id = !(this is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2;
+        int other = !(obj is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(obj is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2;
         // CompareTerms is called only once the case numbers match, because it casts obj to the
         // same subclass as this.
-        return num1 == num2 ? global::Lanrotor.Common.Math.Ast.CompareTerms(this, obj, null) : num1 - num2;
+        return id == other ? global::Lanrotor.Common.Math.Ast.CompareTerms(this, obj, null) : id - other;
       }
 
       /// <summary>
@@ -259,54 +259,54 @@ namespace Lanrotor.Common.Math
           return right == null ? 0 : -1;
         if (obj == null)
           return 1;
-        int num1 = !(this is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2;
-        int num2 = !(right is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(right is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2;
+        int id = !(this is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2;
+        int other = !(right is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(right is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2;
         // Nodes of different cases never reach the field comparisons; their case numbers alone
         // decide.
-        if (num1 == num2)
+        if (id == other)
         {
-          global::Lanrotor.Common.Math.Ast.term obj1 = this;
-          if (obj1 is global::Lanrotor.Common.Math.Ast.term.AddExpression)
+          global::Lanrotor.Common.Math.Ast.term left = this;
+          if (left is global::Lanrotor.Common.Math.Ast.term.AddExpression)
           {
-            global::Lanrotor.Common.Math.Ast.term.AddExpression addExpression1 = (global::Lanrotor.Common.Math.Ast.term.AddExpression) this;
-            global::Lanrotor.Common.Math.Ast.term.AddExpression addExpression2 = (global::Lanrotor.Common.Math.Ast.term.AddExpression) right;
-            global::Lanrotor.Common.Math.Ast.term obj2 = addExpression1.item1;
-            global::Lanrotor.Common.Math.Ast.term right1 = addExpression2.item1;
-            int num3 = obj2.CompareTo(right1, comp);
-            if (num3 < 0)
-              return num3;
-            if (num3 > 0)
-              return num3;
-            global::Lanrotor.Common.Math.Ast.product product1 = addExpression1.item2;
-            global::Lanrotor.Common.Math.Ast.product product2 = addExpression2.item2;
-            return product1.CompareTo((object) product2, comp);
+            global::Lanrotor.Common.Math.Ast.term.AddExpression leftAddExpression = (global::Lanrotor.Common.Math.Ast.term.AddExpression) this;
+            global::Lanrotor.Common.Math.Ast.term.AddExpression rightAddExpression = (global::Lanrotor.Common.Math.Ast.term.AddExpression) right;
+            global::Lanrotor.Common.Math.Ast.term leftTerm = leftAddExpression.item1;
+            global::Lanrotor.Common.Math.Ast.term rightTerm = rightAddExpression.item1;
+            int termOrder = leftTerm.CompareTo(rightTerm, comp);
+            if (termOrder < 0)
+              return termOrder;
+            if (termOrder > 0)
+              return termOrder;
+            global::Lanrotor.Common.Math.Ast.product leftProduct = leftAddExpression.item2;
+            global::Lanrotor.Common.Math.Ast.product rightProduct = rightAddExpression.item2;
+            return leftProduct.CompareTo((object) rightProduct, comp);
           }
-          else if (obj1 is global::Lanrotor.Common.Math.Ast.term.SubtractExpression)
+          else if (left is global::Lanrotor.Common.Math.Ast.term.SubtractExpression)
           {
-            global::Lanrotor.Common.Math.Ast.term.SubtractExpression subtractExpression1 = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) this;
-            global::Lanrotor.Common.Math.Ast.term.SubtractExpression subtractExpression2 = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) right;
-            global::Lanrotor.Common.Math.Ast.term obj2 = subtractExpression1.item1;
-            global::Lanrotor.Common.Math.Ast.term right2 = subtractExpression2.item1;
-            int num4 = obj2.CompareTo(right2, comp);
-            if (num4 < 0)
-              return num4;
-            if (num4 > 0)
-              return num4;
-            global::Lanrotor.Common.Math.Ast.product product3 = subtractExpression1.item2;
-            global::Lanrotor.Common.Math.Ast.product product4 = subtractExpression2.item2;
-            return product3.CompareTo((object) product4, comp);
+            global::Lanrotor.Common.Math.Ast.term.SubtractExpression leftSubtractExpression = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) this;
+            global::Lanrotor.Common.Math.Ast.term.SubtractExpression rightSubtractExpression = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) right;
+            global::Lanrotor.Common.Math.Ast.term leftTerm = leftSubtractExpression.item1;
+            global::Lanrotor.Common.Math.Ast.term rightTerm = rightSubtractExpression.item1;
+            int termOrder = leftTerm.CompareTo(rightTerm, comp);
+            if (termOrder < 0)
+              return termOrder;
+            if (termOrder > 0)
+              return termOrder;
+            global::Lanrotor.Common.Math.Ast.product leftProduct = leftSubtractExpression.item2;
+            global::Lanrotor.Common.Math.Ast.product rightProduct = rightSubtractExpression.item2;
+            return leftProduct.CompareTo((object) rightProduct, comp);
           }
           else
           {
-            global::Lanrotor.Common.Math.Ast.term.ProductExpression productExpression1 = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) this;
-            global::Lanrotor.Common.Math.Ast.term.ProductExpression productExpression2 = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) right;
-            global::Lanrotor.Common.Math.Ast.product product5 = productExpression1.item;
-            global::Lanrotor.Common.Math.Ast.product product6 = productExpression2.item;
-            return product5.CompareTo((object) product6, comp);
+            global::Lanrotor.Common.Math.Ast.term.ProductExpression leftProductExpression = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) this;
+            global::Lanrotor.Common.Math.Ast.term.ProductExpression rightProductExpression = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) right;
+            global::Lanrotor.Common.Math.Ast.product leftProduct = leftProductExpression.item;
+            global::Lanrotor.Common.Math.Ast.product rightProduct = rightProductExpression.item;
+            return leftProduct.CompareTo((object) rightProduct, comp);
           }
         }
         else
-          return num1 - num2;
+          return id - other;
       }
 
       /// <summary>
@@ -318,39 +318,39 @@ namespace Lanrotor.Common.Math
       {
         if (this == null)
           return 0;
-        int num = 0;
-        global::Lanrotor.Common.Math.Ast.term obj = this;
-        if (obj is global::Lanrotor.Common.Math.Ast.term.AddExpression)
+        int hash = 0;
+        global::Lanrotor.Common.Math.Ast.term node = this;
+        if (node is global::Lanrotor.Common.Math.Ast.term.AddExpression)
         {
           global::Lanrotor.Common.Math.Ast.term.AddExpression addExpression = (global::Lanrotor.Common.Math.Ast.term.AddExpression) this;
-          num = 0;
-          // This is the hash fold for a two-child node. num is seeded with the case number, then
-          // updated twice as num = -1640531527 + (child + (num << 6) + (num >> 2)). item2 is
+          hash = 0;
+          // This is the hash fold for a two-child node. hash is seeded with the case number, then
+          // updated twice as hash = -1640531527 + (child + (hash << 6) + (hash >> 2)). item2 is
           // folded before item1, so swapping these lines changes every hash value. The seed 0 here
           // and 1 for SubtractExpression keep Add(a, b) and Subtract(a, b) apart; after the first
           // step they differ by (1 << 6) + (1 >> 2) = 64.
-          num = -1640531527 + (addExpression.item2.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (addExpression.item1.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          return num;
+          hash = -1640531527 + (addExpression.item2.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (addExpression.item1.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          return hash;
         }
-        else if (obj is global::Lanrotor.Common.Math.Ast.term.SubtractExpression)
+        else if (node is global::Lanrotor.Common.Math.Ast.term.SubtractExpression)
         {
           global::Lanrotor.Common.Math.Ast.term.SubtractExpression subtractExpression = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) this;
-          num = 1;
+          hash = 1;
           // Seed 1 adds 64 in this first step, which is what separates a difference from a sum of
           // the same children.
-          num = -1640531527 + (subtractExpression.item2.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (subtractExpression.item1.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          return num;
+          hash = -1640531527 + (subtractExpression.item2.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (subtractExpression.item1.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          return hash;
         }
         else
         {
           global::Lanrotor.Common.Math.Ast.term.ProductExpression productExpression = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) this;
-          num = 2;
-          // With num = 2 the shift terms add (2 << 6) + (2 >> 2) = 128 + 0 = 128, so a
+          hash = 2;
+          // With hash = 2 the shift terms add (2 << 6) + (2 >> 2) = 128 + 0 = 128, so a
           // ProductExpression hashes to -1640531527 + hash(item) + 128.
-          num = -1640531527 + (productExpression.item.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          return num;
+          hash = -1640531527 + (productExpression.item.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          return hash;
         }
       }
 
@@ -378,43 +378,43 @@ namespace Lanrotor.Common.Math
           return false;
         // The case numbers must match before any cast, because the casts below assume right is the
         // same subclass as this.
-        int num1 = !(this is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2;
-        if (num1 != (!(right is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(right is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2))
+        int id = !(this is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2;
+        if (id != (!(right is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(right is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2))
           return false;
-        global::Lanrotor.Common.Math.Ast.term obj1 = this;
-        if (obj1 is global::Lanrotor.Common.Math.Ast.term.AddExpression)
+        global::Lanrotor.Common.Math.Ast.term left = this;
+        if (left is global::Lanrotor.Common.Math.Ast.term.AddExpression)
         {
-          global::Lanrotor.Common.Math.Ast.term.AddExpression addExpression1 = (global::Lanrotor.Common.Math.Ast.term.AddExpression) this;
-          global::Lanrotor.Common.Math.Ast.term.AddExpression addExpression2 = (global::Lanrotor.Common.Math.Ast.term.AddExpression) right;
-          global::Lanrotor.Common.Math.Ast.term obj2 = addExpression1.item1;
-          global::Lanrotor.Common.Math.Ast.term right1 = addExpression2.item1;
+          global::Lanrotor.Common.Math.Ast.term.AddExpression leftAddExpression = (global::Lanrotor.Common.Math.Ast.term.AddExpression) this;
+          global::Lanrotor.Common.Math.Ast.term.AddExpression rightAddExpression = (global::Lanrotor.Common.Math.Ast.term.AddExpression) right;
+          global::Lanrotor.Common.Math.Ast.term leftTerm = leftAddExpression.item1;
+          global::Lanrotor.Common.Math.Ast.term rightTerm = rightAddExpression.item1;
           // item2 is compared only when item1 is equal, so unequal left operands end the check
           // early.
-          if (!obj2.Equals((object) right1, comp))
+          if (!leftTerm.Equals((object) rightTerm, comp))
             return false;
-          global::Lanrotor.Common.Math.Ast.product product1 = addExpression1.item2;
-          global::Lanrotor.Common.Math.Ast.product product2 = addExpression2.item2;
-          return product1.Equals((object) product2, comp);
+          global::Lanrotor.Common.Math.Ast.product leftProduct = leftAddExpression.item2;
+          global::Lanrotor.Common.Math.Ast.product rightProduct = rightAddExpression.item2;
+          return leftProduct.Equals((object) rightProduct, comp);
         }
-        else if (obj1 is global::Lanrotor.Common.Math.Ast.term.SubtractExpression)
+        else if (left is global::Lanrotor.Common.Math.Ast.term.SubtractExpression)
         {
-          global::Lanrotor.Common.Math.Ast.term.SubtractExpression subtractExpression1 = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) this;
-          global::Lanrotor.Common.Math.Ast.term.SubtractExpression subtractExpression2 = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) right;
-          global::Lanrotor.Common.Math.Ast.term obj2 = subtractExpression1.item1;
-          global::Lanrotor.Common.Math.Ast.term right2 = subtractExpression2.item1;
-          if (!obj2.Equals((object) right2, comp))
+          global::Lanrotor.Common.Math.Ast.term.SubtractExpression leftSubtractExpression = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) this;
+          global::Lanrotor.Common.Math.Ast.term.SubtractExpression rightSubtractExpression = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) right;
+          global::Lanrotor.Common.Math.Ast.term leftTerm = leftSubtractExpression.item1;
+          global::Lanrotor.Common.Math.Ast.term rightTerm = rightSubtractExpression.item1;
+          if (!leftTerm.Equals((object) rightTerm, comp))
             return false;
-          global::Lanrotor.Common.Math.Ast.product product3 = subtractExpression1.item2;
-          global::Lanrotor.Common.Math.Ast.product product4 = subtractExpression2.item2;
-          return product3.Equals((object) product4, comp);
+          global::Lanrotor.Common.Math.Ast.product leftProduct = leftSubtractExpression.item2;
+          global::Lanrotor.Common.Math.Ast.product rightProduct = rightSubtractExpression.item2;
+          return leftProduct.Equals((object) rightProduct, comp);
         }
         else
         {
-          global::Lanrotor.Common.Math.Ast.term.ProductExpression productExpression1 = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) this;
-          global::Lanrotor.Common.Math.Ast.term.ProductExpression productExpression2 = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) right;
-          global::Lanrotor.Common.Math.Ast.product product5 = productExpression1.item;
-          global::Lanrotor.Common.Math.Ast.product product6 = productExpression2.item;
-          return product5.Equals((object) product6, comp);
+          global::Lanrotor.Common.Math.Ast.term.ProductExpression leftProductExpression = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) this;
+          global::Lanrotor.Common.Math.Ast.term.ProductExpression rightProductExpression = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) right;
+          global::Lanrotor.Common.Math.Ast.product leftProduct = leftProductExpression.item;
+          global::Lanrotor.Common.Math.Ast.product rightProduct = rightProductExpression.item;
+          return leftProduct.Equals((object) rightProduct, comp);
         }
       }
 
@@ -429,31 +429,31 @@ namespace Lanrotor.Common.Math
           return obj == null;
         if (obj == null)
           return false;
-        int num1 = !(this is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2;
-        if (num1 != (!(obj is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(obj is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2))
+        int id = !(this is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2;
+        if (id != (!(obj is global::Lanrotor.Common.Math.Ast.term.ProductExpression) ? (!(obj is global::Lanrotor.Common.Math.Ast.term.SubtractExpression) ? 0 : 1) : 2))
           return false;
-        global::Lanrotor.Common.Math.Ast.term obj1 = this;
-        if (obj1 is global::Lanrotor.Common.Math.Ast.term.AddExpression)
+        global::Lanrotor.Common.Math.Ast.term left = this;
+        if (left is global::Lanrotor.Common.Math.Ast.term.AddExpression)
         {
-          global::Lanrotor.Common.Math.Ast.term.AddExpression addExpression1 = (global::Lanrotor.Common.Math.Ast.term.AddExpression) this;
-          global::Lanrotor.Common.Math.Ast.term.AddExpression addExpression2 = (global::Lanrotor.Common.Math.Ast.term.AddExpression) obj;
-          if (!addExpression1.item1.Equals(addExpression2.item1))
+          global::Lanrotor.Common.Math.Ast.term.AddExpression leftAddExpression = (global::Lanrotor.Common.Math.Ast.term.AddExpression) this;
+          global::Lanrotor.Common.Math.Ast.term.AddExpression rightAddExpression = (global::Lanrotor.Common.Math.Ast.term.AddExpression) obj;
+          if (!leftAddExpression.item1.Equals(rightAddExpression.item1))
             return false;
-          return addExpression1.item2.Equals(addExpression2.item2);
+          return leftAddExpression.item2.Equals(rightAddExpression.item2);
         }
-        else if (obj1 is global::Lanrotor.Common.Math.Ast.term.SubtractExpression)
+        else if (left is global::Lanrotor.Common.Math.Ast.term.SubtractExpression)
         {
-          global::Lanrotor.Common.Math.Ast.term.SubtractExpression subtractExpression1 = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) this;
-          global::Lanrotor.Common.Math.Ast.term.SubtractExpression subtractExpression2 = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) obj;
-          if (!subtractExpression1.item1.Equals(subtractExpression2.item1))
+          global::Lanrotor.Common.Math.Ast.term.SubtractExpression leftSubtractExpression = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) this;
+          global::Lanrotor.Common.Math.Ast.term.SubtractExpression rightSubtractExpression = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) obj;
+          if (!leftSubtractExpression.item1.Equals(rightSubtractExpression.item1))
             return false;
-          return subtractExpression1.item2.Equals(subtractExpression2.item2);
+          return leftSubtractExpression.item2.Equals(rightSubtractExpression.item2);
         }
         else
         {
-          global::Lanrotor.Common.Math.Ast.term.ProductExpression productExpression1 = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) this;
-          global::Lanrotor.Common.Math.Ast.term.ProductExpression productExpression2 = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) obj;
-          return productExpression1.item.Equals(productExpression2.item);
+          global::Lanrotor.Common.Math.Ast.term.ProductExpression leftProductExpression = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) this;
+          global::Lanrotor.Common.Math.Ast.term.ProductExpression rightProductExpression = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) obj;
+          return leftProductExpression.item.Equals(rightProductExpression.item);
         }
       }
 
@@ -463,9 +463,9 @@ namespace Lanrotor.Common.Math
       /// </summary>
       public sealed override bool Equals(object obj)
       {
-        global::Lanrotor.Common.Math.Ast.term obj1 = obj as global::Lanrotor.Common.Math.Ast.term;
-        if (obj1 != null)
-          return this.Equals(obj1);
+        global::Lanrotor.Common.Math.Ast.term other = obj as global::Lanrotor.Common.Math.Ast.term;
+        if (other != null)
+          return this.Equals(other);
         else
           return false;
       }
@@ -786,9 +786,9 @@ namespace Lanrotor.Common.Math
           return obj == null ? 0 : -1;
         if (obj == null)
           return 1;
-        int num1 = !(this is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2;
-        int num2 = !(obj is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(obj is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2;
-        return num1 == num2 ? global::Lanrotor.Common.Math.Ast.CompareProducts(this, obj, null) : num1 - num2;
+        int id = !(this is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2;
+        int other = !(obj is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(obj is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2;
+        return id == other ? global::Lanrotor.Common.Math.Ast.CompareProducts(this, obj, null) : id - other;
       }
 
       public int CompareTo(object obj)
@@ -808,85 +808,85 @@ namespace Lanrotor.Common.Math
           return right == null ? 0 : -1;
         if (obj == null)
           return 1;
-        int num1 = !(this is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2;
-        int num2 = !(right is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(right is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2;
-        if (num1 == num2)
+        int id = !(this is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2;
+        int other = !(right is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(right is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2;
+        if (id == other)
         {
-          global::Lanrotor.Common.Math.Ast.product obj1 = this;
-          if (obj1 is global::Lanrotor.Common.Math.Ast.product.MultiplyExpression)
+          global::Lanrotor.Common.Math.Ast.product left = this;
+          if (left is global::Lanrotor.Common.Math.Ast.product.MultiplyExpression)
           {
-            global::Lanrotor.Common.Math.Ast.product.MultiplyExpression multiplyExpression1 = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) this;
-            global::Lanrotor.Common.Math.Ast.product.MultiplyExpression multiplyExpression2 = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) right;
-            global::Lanrotor.Common.Math.Ast.product obj2 = multiplyExpression1.item1;
-            global::Lanrotor.Common.Math.Ast.product right1 = multiplyExpression2.item1;
-            int num3 = obj2.CompareTo(right1, comp);
-            if (num3 < 0)
-              return num3;
-            if (num3 > 0)
-              return num3;
-            global::Lanrotor.Common.Math.Ast.exp exp1 = multiplyExpression1.item2;
-            global::Lanrotor.Common.Math.Ast.exp exp2 = multiplyExpression2.item2;
-            return exp1.CompareTo((object) exp2, comp);
+            global::Lanrotor.Common.Math.Ast.product.MultiplyExpression leftMultiplyExpression = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) this;
+            global::Lanrotor.Common.Math.Ast.product.MultiplyExpression rightMultiplyExpression = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) right;
+            global::Lanrotor.Common.Math.Ast.product leftProduct = leftMultiplyExpression.item1;
+            global::Lanrotor.Common.Math.Ast.product rightProduct = rightMultiplyExpression.item1;
+            int productOrder = leftProduct.CompareTo(rightProduct, comp);
+            if (productOrder < 0)
+              return productOrder;
+            if (productOrder > 0)
+              return productOrder;
+            global::Lanrotor.Common.Math.Ast.exp leftExp = leftMultiplyExpression.item2;
+            global::Lanrotor.Common.Math.Ast.exp rightExp = rightMultiplyExpression.item2;
+            return leftExp.CompareTo((object) rightExp, comp);
           }
-          else if (obj1 is global::Lanrotor.Common.Math.Ast.product.DivideExpression)
+          else if (left is global::Lanrotor.Common.Math.Ast.product.DivideExpression)
           {
-            global::Lanrotor.Common.Math.Ast.product.DivideExpression divideExpression1 = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) this;
-            global::Lanrotor.Common.Math.Ast.product.DivideExpression divideExpression2 = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) right;
-            global::Lanrotor.Common.Math.Ast.product obj2 = divideExpression1.item1;
-            global::Lanrotor.Common.Math.Ast.product right2 = divideExpression2.item1;
-            int num4 = obj2.CompareTo(right2, comp);
-            if (num4 < 0)
-              return num4;
-            if (num4 > 0)
-              return num4;
-            global::Lanrotor.Common.Math.Ast.exp exp3 = divideExpression1.item2;
-            global::Lanrotor.Common.Math.Ast.exp exp4 = divideExpression2.item2;
-            return exp3.CompareTo((object) exp4, comp);
+            global::Lanrotor.Common.Math.Ast.product.DivideExpression leftDivideExpression = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) this;
+            global::Lanrotor.Common.Math.Ast.product.DivideExpression rightDivideExpression = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) right;
+            global::Lanrotor.Common.Math.Ast.product leftProduct = leftDivideExpression.item1;
+            global::Lanrotor.Common.Math.Ast.product rightProduct = rightDivideExpression.item1;
+            int productOrder = leftProduct.CompareTo(rightProduct, comp);
+            if (productOrder < 0)
+              return productOrder;
+            if (productOrder > 0)
+              return productOrder;
+            global::Lanrotor.Common.Math.Ast.exp leftExp = leftDivideExpression.item2;
+            global::Lanrotor.Common.Math.Ast.exp rightExp = rightDivideExpression.item2;
+            return leftExp.CompareTo((object) rightExp, comp);
           }
           else
           {
-            global::Lanrotor.Common.Math.Ast.product.ExpExpression expExpression1 = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) this;
-            global::Lanrotor.Common.Math.Ast.product.ExpExpression expExpression2 = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) right;
-            global::Lanrotor.Common.Math.Ast.exp exp5 = expExpression1.item;
-            global::Lanrotor.Common.Math.Ast.exp exp6 = expExpression2.item;
-            return exp5.CompareTo((object) exp6, comp);
+            global::Lanrotor.Common.Math.Ast.product.ExpExpression leftExpExpression = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) this;
+            global::Lanrotor.Common.Math.Ast.product.ExpExpression rightExpExpression = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) right;
+            global::Lanrotor.Common.Math.Ast.exp leftExp = leftExpExpression.item;
+            global::Lanrotor.Common.Math.Ast.exp rightExp = rightExpExpression.item;
+            return leftExp.CompareTo((object) rightExp, comp);
           }
         }
         else
-          return num1 - num2;
+          return id - other;
       }
 
       public int GetHashCode(IEqualityComparer comp)
       {
         if (this == null)
           return 0;
-        int num = 0;
-        global::Lanrotor.Common.Math.Ast.product obj = this;
-        if (obj is global::Lanrotor.Common.Math.Ast.product.MultiplyExpression)
+        int hash = 0;
+        global::Lanrotor.Common.Math.Ast.product node = this;
+        if (node is global::Lanrotor.Common.Math.Ast.product.MultiplyExpression)
         {
           global::Lanrotor.Common.Math.Ast.product.MultiplyExpression multiplyExpression = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) this;
-          num = 0;
+          hash = 0;
           // This uses the same fold as term. MultiplyExpression seeds with 0, DivideExpression
           // with 1 (adding 64) and ExpExpression with 2 (adding 128). item2 is folded before
           // item1.
-          num = -1640531527 + (multiplyExpression.item2.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (multiplyExpression.item1.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          return num;
+          hash = -1640531527 + (multiplyExpression.item2.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (multiplyExpression.item1.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          return hash;
         }
-        else if (obj is global::Lanrotor.Common.Math.Ast.product.DivideExpression)
+        else if (node is global::Lanrotor.Common.Math.Ast.product.DivideExpression)
         {
           global::Lanrotor.Common.Math.Ast.product.DivideExpression divideExpression = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) this;
-          num = 1;
-          num = -1640531527 + (divideExpression.item2.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (divideExpression.item1.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          return num;
+          hash = 1;
+          hash = -1640531527 + (divideExpression.item2.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (divideExpression.item1.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          return hash;
         }
         else
         {
           global::Lanrotor.Common.Math.Ast.product.ExpExpression expExpression = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) this;
-          num = 2;
-          num = -1640531527 + (expExpression.item.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          return num;
+          hash = 2;
+          hash = -1640531527 + (expExpression.item.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          return hash;
         }
       }
 
@@ -906,41 +906,41 @@ namespace Lanrotor.Common.Math
         global::Lanrotor.Common.Math.Ast.product right = obj as global::Lanrotor.Common.Math.Ast.product;
         if (right == null)
           return false;
-        int num1 = !(this is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2;
-        if (num1 != (!(right is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(right is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2))
+        int id = !(this is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2;
+        if (id != (!(right is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(right is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2))
           return false;
-        global::Lanrotor.Common.Math.Ast.product obj1 = this;
-        if (obj1 is global::Lanrotor.Common.Math.Ast.product.MultiplyExpression)
+        global::Lanrotor.Common.Math.Ast.product left = this;
+        if (left is global::Lanrotor.Common.Math.Ast.product.MultiplyExpression)
         {
-          global::Lanrotor.Common.Math.Ast.product.MultiplyExpression multiplyExpression1 = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) this;
-          global::Lanrotor.Common.Math.Ast.product.MultiplyExpression multiplyExpression2 = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) right;
-          global::Lanrotor.Common.Math.Ast.product obj2 = multiplyExpression1.item1;
-          global::Lanrotor.Common.Math.Ast.product right1 = multiplyExpression2.item1;
-          if (!obj2.Equals((object) right1, comp))
+          global::Lanrotor.Common.Math.Ast.product.MultiplyExpression leftMultiplyExpression = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) this;
+          global::Lanrotor.Common.Math.Ast.product.MultiplyExpression rightMultiplyExpression = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) right;
+          global::Lanrotor.Common.Math.Ast.product leftProduct = leftMultiplyExpression.item1;
+          global::Lanrotor.Common.Math.Ast.product rightProduct = rightMultiplyExpression.item1;
+          if (!leftProduct.Equals((object) rightProduct, comp))
             return false;
-          global::Lanrotor.Common.Math.Ast.exp exp1 = multiplyExpression1.item2;
-          global::Lanrotor.Common.Math.Ast.exp exp2 = multiplyExpression2.item2;
-          return exp1.Equals((object) exp2, comp);
+          global::Lanrotor.Common.Math.Ast.exp leftExp = leftMultiplyExpression.item2;
+          global::Lanrotor.Common.Math.Ast.exp rightExp = rightMultiplyExpression.item2;
+          return leftExp.Equals((object) rightExp, comp);
         }
-        else if (obj1 is global::Lanrotor.Common.Math.Ast.product.DivideExpression)
+        else if (left is global::Lanrotor.Common.Math.Ast.product.DivideExpression)
         {
-          global::Lanrotor.Common.Math.Ast.product.DivideExpression divideExpression1 = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) this;
-          global::Lanrotor.Common.Math.Ast.product.DivideExpression divideExpression2 = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) right;
-          global::Lanrotor.Common.Math.Ast.product obj2 = divideExpression1.item1;
-          global::Lanrotor.Common.Math.Ast.product right2 = divideExpression2.item1;
-          if (!obj2.Equals((object) right2, comp))
+          global::Lanrotor.Common.Math.Ast.product.DivideExpression leftDivideExpression = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) this;
+          global::Lanrotor.Common.Math.Ast.product.DivideExpression rightDivideExpression = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) right;
+          global::Lanrotor.Common.Math.Ast.product leftProduct = leftDivideExpression.item1;
+          global::Lanrotor.Common.Math.Ast.product rightProduct = rightDivideExpression.item1;
+          if (!leftProduct.Equals((object) rightProduct, comp))
             return false;
-          global::Lanrotor.Common.Math.Ast.exp exp3 = divideExpression1.item2;
-          global::Lanrotor.Common.Math.Ast.exp exp4 = divideExpression2.item2;
-          return exp3.Equals((object) exp4, comp);
+          global::Lanrotor.Common.Math.Ast.exp leftExp = leftDivideExpression.item2;
+          global::Lanrotor.Common.Math.Ast.exp rightExp = rightDivideExpression.item2;
+          return leftExp.Equals((object) rightExp, comp);
         }
         else
         {
-          global::Lanrotor.Common.Math.Ast.product.ExpExpression expExpression1 = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) this;
-          global::Lanrotor.Common.Math.Ast.product.ExpExpression expExpression2 = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) right;
-          global::Lanrotor.Common.Math.Ast.exp exp5 = expExpression1.item;
-          global::Lanrotor.Common.Math.Ast.exp exp6 = expExpression2.item;
-          return exp5.Equals((object) exp6, comp);
+          global::Lanrotor.Common.Math.Ast.product.ExpExpression leftExpExpression = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) this;
+          global::Lanrotor.Common.Math.Ast.product.ExpExpression rightExpExpression = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) right;
+          global::Lanrotor.Common.Math.Ast.exp leftExp = leftExpExpression.item;
+          global::Lanrotor.Common.Math.Ast.exp rightExp = rightExpExpression.item;
+          return leftExp.Equals((object) rightExp, comp);
         }
       }
 
@@ -954,31 +954,31 @@ namespace Lanrotor.Common.Math
           return obj == null;
         if (obj == null)
           return false;
-        int num1 = !(this is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2;
-        if (num1 != (!(obj is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(obj is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2))
+        int id = !(this is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(this is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2;
+        if (id != (!(obj is global::Lanrotor.Common.Math.Ast.product.ExpExpression) ? (!(obj is global::Lanrotor.Common.Math.Ast.product.DivideExpression) ? 0 : 1) : 2))
           return false;
-        global::Lanrotor.Common.Math.Ast.product obj1 = this;
-        if (obj1 is global::Lanrotor.Common.Math.Ast.product.MultiplyExpression)
+        global::Lanrotor.Common.Math.Ast.product left = this;
+        if (left is global::Lanrotor.Common.Math.Ast.product.MultiplyExpression)
         {
-          global::Lanrotor.Common.Math.Ast.product.MultiplyExpression multiplyExpression1 = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) this;
-          global::Lanrotor.Common.Math.Ast.product.MultiplyExpression multiplyExpression2 = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) obj;
-          if (!multiplyExpression1.item1.Equals(multiplyExpression2.item1))
+          global::Lanrotor.Common.Math.Ast.product.MultiplyExpression leftMultiplyExpression = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) this;
+          global::Lanrotor.Common.Math.Ast.product.MultiplyExpression rightMultiplyExpression = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) obj;
+          if (!leftMultiplyExpression.item1.Equals(rightMultiplyExpression.item1))
             return false;
-          return multiplyExpression1.item2.Equals(multiplyExpression2.item2);
+          return leftMultiplyExpression.item2.Equals(rightMultiplyExpression.item2);
         }
-        else if (obj1 is global::Lanrotor.Common.Math.Ast.product.DivideExpression)
+        else if (left is global::Lanrotor.Common.Math.Ast.product.DivideExpression)
         {
-          global::Lanrotor.Common.Math.Ast.product.DivideExpression divideExpression1 = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) this;
-          global::Lanrotor.Common.Math.Ast.product.DivideExpression divideExpression2 = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) obj;
-          if (!divideExpression1.item1.Equals(divideExpression2.item1))
+          global::Lanrotor.Common.Math.Ast.product.DivideExpression leftDivideExpression = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) this;
+          global::Lanrotor.Common.Math.Ast.product.DivideExpression rightDivideExpression = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) obj;
+          if (!leftDivideExpression.item1.Equals(rightDivideExpression.item1))
             return false;
-          return divideExpression1.item2.Equals(divideExpression2.item2);
+          return leftDivideExpression.item2.Equals(rightDivideExpression.item2);
         }
         else
         {
-          global::Lanrotor.Common.Math.Ast.product.ExpExpression expExpression1 = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) this;
-          global::Lanrotor.Common.Math.Ast.product.ExpExpression expExpression2 = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) obj;
-          return expExpression1.item.Equals(expExpression2.item);
+          global::Lanrotor.Common.Math.Ast.product.ExpExpression leftExpExpression = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) this;
+          global::Lanrotor.Common.Math.Ast.product.ExpExpression rightExpExpression = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) obj;
+          return leftExpExpression.item.Equals(rightExpExpression.item);
         }
       }
 
@@ -988,9 +988,9 @@ namespace Lanrotor.Common.Math
       /// </summary>
       public sealed override bool Equals(object obj)
       {
-        global::Lanrotor.Common.Math.Ast.product obj1 = obj as global::Lanrotor.Common.Math.Ast.product;
-        if (obj1 != null)
-          return this.Equals(obj1);
+        global::Lanrotor.Common.Math.Ast.product other = obj as global::Lanrotor.Common.Math.Ast.product;
+        if (other != null)
+          return this.Equals(other);
         else
           return false;
       }
@@ -1293,38 +1293,38 @@ namespace Lanrotor.Common.Math
           return obj == null ? 0 : -1;
         if (obj == null)
           return 1;
-        int num1 = !(this is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1;
-        int num2 = !(obj is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1;
-        if (num1 == num2)
+        int id = !(this is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1;
+        int other = !(obj is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1;
+        if (id == other)
         {
           if (this is global::Lanrotor.Common.Math.Ast.exp.PowExpression)
           {
-            global::Lanrotor.Common.Math.Ast.exp.PowExpression powExpression1 = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) this;
-            global::Lanrotor.Common.Math.Ast.exp.PowExpression powExpression2 = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) obj;
-            IComparer genericComparer1 = LanguagePrimitives.GenericComparer;
-            global::Lanrotor.Common.Math.Ast.exp right1 = powExpression1.item1;
-            global::Lanrotor.Common.Math.Ast.exp right2 = powExpression2.item1;
-            int num3 = right1.CompareTo((object) right2, genericComparer1);
-            if (num3 < 0)
-              return num3;
-            if (num3 > 0)
-              return num3;
-            IComparer genericComparer2 = LanguagePrimitives.GenericComparer;
-            global::Lanrotor.Common.Math.Ast.atom atom1 = powExpression1.item2;
-            global::Lanrotor.Common.Math.Ast.atom atom2 = powExpression2.item2;
-            return atom1.CompareTo((object) atom2, genericComparer2);
+            global::Lanrotor.Common.Math.Ast.exp.PowExpression leftPowExpression = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) this;
+            global::Lanrotor.Common.Math.Ast.exp.PowExpression rightPowExpression = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) obj;
+            IComparer powExpComparer = LanguagePrimitives.GenericComparer;
+            global::Lanrotor.Common.Math.Ast.exp leftPowExp = leftPowExpression.item1;
+            global::Lanrotor.Common.Math.Ast.exp rightPowExp = rightPowExpression.item1;
+            int powExpOrder = leftPowExp.CompareTo((object) rightPowExp, powExpComparer);
+            if (powExpOrder < 0)
+              return powExpOrder;
+            if (powExpOrder > 0)
+              return powExpOrder;
+            IComparer powAtomComparer = LanguagePrimitives.GenericComparer;
+            global::Lanrotor.Common.Math.Ast.atom leftPowAtom = leftPowExpression.item2;
+            global::Lanrotor.Common.Math.Ast.atom rightPowAtom = rightPowExpression.item2;
+            return leftPowAtom.CompareTo((object) rightPowAtom, powAtomComparer);
           }
           // Equal case numbers that are not PowExpression can only be AtomExpression here, so both
           // casts hold.
-          global::Lanrotor.Common.Math.Ast.exp.AtomExpression atomExpression1 = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) this;
-          global::Lanrotor.Common.Math.Ast.exp.AtomExpression atomExpression2 = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) obj;
-          IComparer genericComparer3 = LanguagePrimitives.GenericComparer;
-          global::Lanrotor.Common.Math.Ast.atom atom3 = atomExpression1.item;
-          global::Lanrotor.Common.Math.Ast.atom atom4 = atomExpression2.item;
-          return atom3.CompareTo((object) atom4, genericComparer3);
+          global::Lanrotor.Common.Math.Ast.exp.AtomExpression leftAtomExpression = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) this;
+          global::Lanrotor.Common.Math.Ast.exp.AtomExpression rightAtomExpression = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) obj;
+          IComparer atomComparer = LanguagePrimitives.GenericComparer;
+          global::Lanrotor.Common.Math.Ast.atom leftAtom = leftAtomExpression.item;
+          global::Lanrotor.Common.Math.Ast.atom rightAtom = rightAtomExpression.item;
+          return leftAtom.CompareTo((object) rightAtom, atomComparer);
         }
         else
-          return num1 - num2;
+          return id - other;
       }
 
       public int CompareTo(object obj)
@@ -1343,57 +1343,57 @@ namespace Lanrotor.Common.Math
           return right == null ? 0 : -1;
         if (obj == null)
           return 1;
-        int num1 = !(this is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1;
-        int num2 = !(right is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1;
-        if (num1 == num2)
+        int id = !(this is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1;
+        int other = !(right is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1;
+        if (id == other)
         {
           if (this is global::Lanrotor.Common.Math.Ast.exp.PowExpression)
           {
-            global::Lanrotor.Common.Math.Ast.exp.PowExpression powExpression1 = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) this;
-            global::Lanrotor.Common.Math.Ast.exp.PowExpression powExpression2 = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) right;
-            global::Lanrotor.Common.Math.Ast.exp obj1 = powExpression1.item1;
-            global::Lanrotor.Common.Math.Ast.exp right1 = powExpression2.item1;
-            int num3 = obj1.CompareTo(right1, comp);
-            if (num3 < 0)
-              return num3;
-            if (num3 > 0)
-              return num3;
-            global::Lanrotor.Common.Math.Ast.atom atom1 = powExpression1.item2;
-            global::Lanrotor.Common.Math.Ast.atom atom2 = powExpression2.item2;
-            return atom1.CompareTo((object) atom2, comp);
+            global::Lanrotor.Common.Math.Ast.exp.PowExpression leftPowExpression = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) this;
+            global::Lanrotor.Common.Math.Ast.exp.PowExpression rightPowExpression = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) right;
+            global::Lanrotor.Common.Math.Ast.exp leftPowExp = leftPowExpression.item1;
+            global::Lanrotor.Common.Math.Ast.exp rightPowExp = rightPowExpression.item1;
+            int powExpOrder = leftPowExp.CompareTo(rightPowExp, comp);
+            if (powExpOrder < 0)
+              return powExpOrder;
+            if (powExpOrder > 0)
+              return powExpOrder;
+            global::Lanrotor.Common.Math.Ast.atom leftPowAtom = leftPowExpression.item2;
+            global::Lanrotor.Common.Math.Ast.atom rightPowAtom = rightPowExpression.item2;
+            return leftPowAtom.CompareTo((object) rightPowAtom, comp);
           }
-          global::Lanrotor.Common.Math.Ast.exp.AtomExpression atomExpression1 = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) this;
-          global::Lanrotor.Common.Math.Ast.exp.AtomExpression atomExpression2 = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) right;
-          global::Lanrotor.Common.Math.Ast.atom atom3 = atomExpression1.item;
-          global::Lanrotor.Common.Math.Ast.atom atom4 = atomExpression2.item;
-          return atom3.CompareTo((object) atom4, comp);
+          global::Lanrotor.Common.Math.Ast.exp.AtomExpression leftAtomExpression = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) this;
+          global::Lanrotor.Common.Math.Ast.exp.AtomExpression rightAtomExpression = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) right;
+          global::Lanrotor.Common.Math.Ast.atom leftAtom = leftAtomExpression.item;
+          global::Lanrotor.Common.Math.Ast.atom rightAtom = rightAtomExpression.item;
+          return leftAtom.CompareTo((object) rightAtom, comp);
         }
         else
-          return num1 - num2;
+          return id - other;
       }
 
       public int GetHashCode(IEqualityComparer comp)
       {
         if (this == null)
           return 0;
-        int num = 0;
+        int hash = 0;
         // This test is on PowExpression, while the compare and equality code tests AtomExpression.
         // With only two subclasses, both tests split the cases the same way. AtomExpression seeds
         // with 1, adding 64; PowExpression seeds with 0.
         if (!(this is global::Lanrotor.Common.Math.Ast.exp.PowExpression))
         {
           global::Lanrotor.Common.Math.Ast.exp.AtomExpression atomExpression = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) this;
-          num = 1;
-          num = -1640531527 + (atomExpression.item.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          return num;
+          hash = 1;
+          hash = -1640531527 + (atomExpression.item.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          return hash;
         }
         else
         {
           global::Lanrotor.Common.Math.Ast.exp.PowExpression powExpression = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) this;
-          num = 0;
-          num = -1640531527 + (powExpression.item2.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (powExpression.item1.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          return num;
+          hash = 0;
+          hash = -1640531527 + (powExpression.item2.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (powExpression.item1.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+          return hash;
         }
       }
 
@@ -1413,26 +1413,26 @@ namespace Lanrotor.Common.Math
         global::Lanrotor.Common.Math.Ast.exp right = obj as global::Lanrotor.Common.Math.Ast.exp;
         if (right == null)
           return false;
-        int num1 = !(this is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1;
-        if (num1 != (!(right is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1))
+        int id = !(this is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1;
+        if (id != (!(right is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1))
           return false;
         if (this is global::Lanrotor.Common.Math.Ast.exp.PowExpression)
         {
-          global::Lanrotor.Common.Math.Ast.exp.PowExpression powExpression1 = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) this;
-          global::Lanrotor.Common.Math.Ast.exp.PowExpression powExpression2 = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) right;
-          global::Lanrotor.Common.Math.Ast.exp obj1 = powExpression1.item1;
-          global::Lanrotor.Common.Math.Ast.exp right1 = powExpression2.item1;
-          if (!obj1.Equals((object) right1, comp))
+          global::Lanrotor.Common.Math.Ast.exp.PowExpression leftPowExpression = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) this;
+          global::Lanrotor.Common.Math.Ast.exp.PowExpression rightPowExpression = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) right;
+          global::Lanrotor.Common.Math.Ast.exp leftPowExp = leftPowExpression.item1;
+          global::Lanrotor.Common.Math.Ast.exp rightPowExp = rightPowExpression.item1;
+          if (!leftPowExp.Equals((object) rightPowExp, comp))
             return false;
-          global::Lanrotor.Common.Math.Ast.atom atom1 = powExpression1.item2;
-          global::Lanrotor.Common.Math.Ast.atom atom2 = powExpression2.item2;
-          return atom1.Equals((object) atom2, comp);
+          global::Lanrotor.Common.Math.Ast.atom leftPowAtom = leftPowExpression.item2;
+          global::Lanrotor.Common.Math.Ast.atom rightPowAtom = rightPowExpression.item2;
+          return leftPowAtom.Equals((object) rightPowAtom, comp);
         }
-        global::Lanrotor.Common.Math.Ast.exp.AtomExpression atomExpression1 = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) this;
-        global::Lanrotor.Common.Math.Ast.exp.AtomExpression atomExpression2 = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) right;
-        global::Lanrotor.Common.Math.Ast.atom atom3 = atomExpression1.item;
-        global::Lanrotor.Common.Math.Ast.atom atom4 = atomExpression2.item;
-        return atom3.Equals((object) atom4, comp);
+        global::Lanrotor.Common.Math.Ast.exp.AtomExpression leftAtomExpression = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) this;
+        global::Lanrotor.Common.Math.Ast.exp.AtomExpression rightAtomExpression = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) right;
+        global::Lanrotor.Common.Math.Ast.atom leftAtom = leftAtomExpression.item;
+        global::Lanrotor.Common.Math.Ast.atom rightAtom = rightAtomExpression.item;
+        return leftAtom.Equals((object) rightAtom, comp);
       }
 
       /// <summary>
@@ -1444,27 +1444,27 @@ namespace Lanrotor.Common.Math
           return obj == null;
         if (obj == null)
           return false;
-        int num1 = !(this is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1;
-        if (num1 != (!(obj is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1))
+        int id = !(this is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1;
+        if (id != (!(obj is global::Lanrotor.Common.Math.Ast.exp.AtomExpression) ? 0 : 1))
           return false;
         if (this is global::Lanrotor.Common.Math.Ast.exp.PowExpression)
         {
-          global::Lanrotor.Common.Math.Ast.exp.PowExpression powExpression1 = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) this;
-          global::Lanrotor.Common.Math.Ast.exp.PowExpression powExpression2 = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) obj;
-          if (!powExpression1.item1.Equals(powExpression2.item1))
+          global::Lanrotor.Common.Math.Ast.exp.PowExpression leftPowExpression = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) this;
+          global::Lanrotor.Common.Math.Ast.exp.PowExpression rightPowExpression = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) obj;
+          if (!leftPowExpression.item1.Equals(rightPowExpression.item1))
             return false;
-          return powExpression1.item2.Equals(powExpression2.item2);
+          return leftPowExpression.item2.Equals(rightPowExpression.item2);
         }
-        global::Lanrotor.Common.Math.Ast.exp.AtomExpression atomExpression1 = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) this;
-        global::Lanrotor.Common.Math.Ast.exp.AtomExpression atomExpression2 = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) obj;
-        return atomExpression1.item.Equals(atomExpression2.item);
+        global::Lanrotor.Common.Math.Ast.exp.AtomExpression leftAtomExpression = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) this;
+        global::Lanrotor.Common.Math.Ast.exp.AtomExpression rightAtomExpression = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) obj;
+        return leftAtomExpression.item.Equals(rightAtomExpression.item);
       }
 
       public sealed override bool Equals(object obj)
       {
-        global::Lanrotor.Common.Math.Ast.exp obj1 = obj as global::Lanrotor.Common.Math.Ast.exp;
-        if (obj1 != null)
-          return this.Equals(obj1);
+        global::Lanrotor.Common.Math.Ast.exp other = obj as global::Lanrotor.Common.Math.Ast.exp;
+        if (other != null)
+          return this.Equals(other);
         else
           return false;
       }
@@ -1788,75 +1788,75 @@ namespace Lanrotor.Common.Math
         // Float, and Negate sorts last; Identifier against Negate gives 0 - 6 = -6. Payloads are
         // compared only when both numbers match.
         int id = this._tag;
-        int num = obj._tag;
-        if (id == num)
+        int other = obj._tag;
+        if (id == other)
         {
           // The switch casts by case number. Each cast is valid only because _tag matches the
           // subclass for both operands.
           switch (this.Tag)
           {
             case 0:
-              global::Lanrotor.Common.Math.Ast.atom.Identifier identifier1 = (global::Lanrotor.Common.Math.Ast.atom.Identifier) this;
-              global::Lanrotor.Common.Math.Ast.atom.Identifier identifier2 = (global::Lanrotor.Common.Math.Ast.atom.Identifier) obj;
+              global::Lanrotor.Common.Math.Ast.atom.Identifier leftIdentifier = (global::Lanrotor.Common.Math.Ast.atom.Identifier) this;
+              global::Lanrotor.Common.Math.Ast.atom.Identifier rightIdentifier = (global::Lanrotor.Common.Math.Ast.atom.Identifier) obj;
               // This is an ordinal comparison: names sort by UTF-16 code unit, whatever the
               // culture. "B" sorts before "a", and "x" and "X" are different names. A null name
               // sorts before any non-null name, and two null names compare as 0.
-              return string.CompareOrdinal(identifier1.item, identifier2.item);
+              return string.CompareOrdinal(leftIdentifier.item, rightIdentifier.item);
             case 1:
-              global::Lanrotor.Common.Math.Ast.atom.Float float1 = (global::Lanrotor.Common.Math.Ast.atom.Float) this;
-              global::Lanrotor.Common.Math.Ast.atom.Float float2 = (global::Lanrotor.Common.Math.Ast.atom.Float) obj;
-              IComparer genericComparer2 = LanguagePrimitives.GenericComparer;
-              double right1 = float1.item;
-              double right2 = float2.item;
-              if (right1 < right2)
+              global::Lanrotor.Common.Math.Ast.atom.Float leftFloat = (global::Lanrotor.Common.Math.Ast.atom.Float) this;
+              global::Lanrotor.Common.Math.Ast.atom.Float rightFloat = (global::Lanrotor.Common.Math.Ast.atom.Float) obj;
+              IComparer floatComparer = LanguagePrimitives.GenericComparer;
+              double leftValue = leftFloat.item;
+              double rightValue = rightFloat.item;
+              if (leftValue < rightValue)
                 return -1;
-              if (right1 > right2)
+              if (leftValue > rightValue)
                 return 1;
               // The < and > tests settle every ordered pair, and == catches equal values,
               // including 0.0 against -0.0, which give 0. Only a NaN on either side falls through
               // to FSharp.Core's generic double comparison with GenericComparer, so NaN ordering
               // is decided there.
-              return right1 == right2 ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(genericComparer2, right1, right2);
+              return leftValue == rightValue ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(floatComparer, leftValue, rightValue);
             case 2:
-              global::Lanrotor.Common.Math.Ast.atom.LogFunction logFunction1 = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) this;
-              global::Lanrotor.Common.Math.Ast.atom.LogFunction logFunction2 = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) obj;
-              IComparer genericComparer3 = LanguagePrimitives.GenericComparer;
-              global::Lanrotor.Common.Math.Ast.term term1 = logFunction1.item;
-              global::Lanrotor.Common.Math.Ast.term term2 = logFunction2.item;
-              return term1.CompareTo((object) term2, genericComparer3);
+              global::Lanrotor.Common.Math.Ast.atom.LogFunction leftLogFunction = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) this;
+              global::Lanrotor.Common.Math.Ast.atom.LogFunction rightLogFunction = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) obj;
+              IComparer logFunctionComparer = LanguagePrimitives.GenericComparer;
+              global::Lanrotor.Common.Math.Ast.term leftInnerTerm = leftLogFunction.item;
+              global::Lanrotor.Common.Math.Ast.term rightInnerTerm = rightLogFunction.item;
+              return leftInnerTerm.CompareTo((object) rightInnerTerm, logFunctionComparer);
             case 3:
-              global::Lanrotor.Common.Math.Ast.atom.SinFunction sinFunction1 = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) this;
-              global::Lanrotor.Common.Math.Ast.atom.SinFunction sinFunction2 = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) obj;
-              IComparer genericComparer4 = LanguagePrimitives.GenericComparer;
-              term1 = sinFunction1.item;
-              term2 = sinFunction2.item;
-              return term1.CompareTo((object) term2, genericComparer4);
+              global::Lanrotor.Common.Math.Ast.atom.SinFunction leftSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) this;
+              global::Lanrotor.Common.Math.Ast.atom.SinFunction rightSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) obj;
+              IComparer sinFunctionComparer = LanguagePrimitives.GenericComparer;
+              leftInnerTerm = leftSinFunction.item;
+              rightInnerTerm = rightSinFunction.item;
+              return leftInnerTerm.CompareTo((object) rightInnerTerm, sinFunctionComparer);
             case 4:
-              global::Lanrotor.Common.Math.Ast.atom.CosFunction cosFunction1 = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) this;
-              global::Lanrotor.Common.Math.Ast.atom.CosFunction cosFunction2 = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) obj;
-              IComparer genericComparer5 = LanguagePrimitives.GenericComparer;
-              term1 = cosFunction1.item;
-              term2 = cosFunction2.item;
-              return term1.CompareTo((object) term2, genericComparer5);
+              global::Lanrotor.Common.Math.Ast.atom.CosFunction leftCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) this;
+              global::Lanrotor.Common.Math.Ast.atom.CosFunction rightCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) obj;
+              IComparer cosFunctionComparer = LanguagePrimitives.GenericComparer;
+              leftInnerTerm = leftCosFunction.item;
+              rightInnerTerm = rightCosFunction.item;
+              return leftInnerTerm.CompareTo((object) rightInnerTerm, cosFunctionComparer);
             case 5:
-              global::Lanrotor.Common.Math.Ast.atom.Term term3 = (global::Lanrotor.Common.Math.Ast.atom.Term) this;
-              global::Lanrotor.Common.Math.Ast.atom.Term term4 = (global::Lanrotor.Common.Math.Ast.atom.Term) obj;
-              IComparer genericComparer6 = LanguagePrimitives.GenericComparer;
-              term1 = term3.item;
-              term2 = term4.item;
-              return term1.CompareTo((object) term2, genericComparer6);
+              global::Lanrotor.Common.Math.Ast.atom.Term leftTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) this;
+              global::Lanrotor.Common.Math.Ast.atom.Term rightTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) obj;
+              IComparer termComparer = LanguagePrimitives.GenericComparer;
+              leftInnerTerm = leftTerm.item;
+              rightInnerTerm = rightTerm.item;
+              return leftInnerTerm.CompareTo((object) rightInnerTerm, termComparer);
             case 6:
-              global::Lanrotor.Common.Math.Ast.atom.Negate negate1 = (global::Lanrotor.Common.Math.Ast.atom.Negate) this;
-              global::Lanrotor.Common.Math.Ast.atom.Negate negate2 = (global::Lanrotor.Common.Math.Ast.atom.Negate) obj;
-              IComparer genericComparer7 = LanguagePrimitives.GenericComparer;
-              term1 = negate1.item;
-              term2 = negate2.item;
-              return term1.CompareTo((object) term2, genericComparer7);
+              global::Lanrotor.Common.Math.Ast.atom.Negate leftNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) this;
+              global::Lanrotor.Common.Math.Ast.atom.Negate rightNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) obj;
+              IComparer negateComparer = LanguagePrimitives.GenericComparer;
+              leftInnerTerm = leftNegate.item;
+              rightInnerTerm = rightNegate.item;
+              return leftInnerTerm.CompareTo((object) rightInnerTerm, negateComparer);
           }
         }
         // This is reached with differing case numbers, or with equal numbers outside 0 to 6, which
         // give 0. The subclasses shown pass only 0 to 6.
-        return id - num;
+        return id - other;
       }
 
       public int CompareTo(object obj)
@@ -1877,121 +1877,121 @@ namespace Lanrotor.Common.Math
           return right == null ? 0 : -1;
         if (obj == null)
           return 1;
-        int num1 = this._tag;
-        int num2 = right._tag;
-        if (num1 == num2)
+        int id = this._tag;
+        int other = right._tag;
+        if (id == other)
         {
           switch (this.Tag)
           {
             case 0:
-              global::Lanrotor.Common.Math.Ast.atom.Identifier identifier1 = (global::Lanrotor.Common.Math.Ast.atom.Identifier) this;
-              global::Lanrotor.Common.Math.Ast.atom.Identifier identifier2 = (global::Lanrotor.Common.Math.Ast.atom.Identifier) right;
-              return string.CompareOrdinal(identifier1.item, identifier2.item);
+              global::Lanrotor.Common.Math.Ast.atom.Identifier leftIdentifier = (global::Lanrotor.Common.Math.Ast.atom.Identifier) this;
+              global::Lanrotor.Common.Math.Ast.atom.Identifier rightIdentifier = (global::Lanrotor.Common.Math.Ast.atom.Identifier) right;
+              return string.CompareOrdinal(leftIdentifier.item, rightIdentifier.item);
             case 1:
-              global::Lanrotor.Common.Math.Ast.atom.Float float1 = (global::Lanrotor.Common.Math.Ast.atom.Float) this;
-              global::Lanrotor.Common.Math.Ast.atom.Float float2 = (global::Lanrotor.Common.Math.Ast.atom.Float) right;
-              double right1 = float1.item;
-              double right2 = float2.item;
-              if (right1 < right2)
+              global::Lanrotor.Common.Math.Ast.atom.Float leftFloat = (global::Lanrotor.Common.Math.Ast.atom.Float) this;
+              global::Lanrotor.Common.Math.Ast.atom.Float rightFloat = (global::Lanrotor.Common.Math.Ast.atom.Float) right;
+              double leftValue = leftFloat.item;
+              double rightValue = rightFloat.item;
+              if (leftValue < rightValue)
                 return -1;
-              if (right1 > right2)
+              if (leftValue > rightValue)
                 return 1;
               // This is the same cascade as in CompareTo(atom), except that a NaN operand goes to
               // the caller's comparer. NaN ordering can therefore differ between this overload and
               // the typed one.
-              return right1 == right2 ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, right1, right2);
+              return leftValue == rightValue ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, leftValue, rightValue);
             case 2:
-              global::Lanrotor.Common.Math.Ast.atom.LogFunction logFunction1 = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) this;
-              global::Lanrotor.Common.Math.Ast.atom.LogFunction logFunction2 = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) right;
-              global::Lanrotor.Common.Math.Ast.term term1 = logFunction1.item;
-              global::Lanrotor.Common.Math.Ast.term term2 = logFunction2.item;
-              return term1.CompareTo((object) term2, comp);
+              global::Lanrotor.Common.Math.Ast.atom.LogFunction leftLogFunction = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) this;
+              global::Lanrotor.Common.Math.Ast.atom.LogFunction rightLogFunction = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) right;
+              global::Lanrotor.Common.Math.Ast.term leftInnerTerm = leftLogFunction.item;
+              global::Lanrotor.Common.Math.Ast.term rightInnerTerm = rightLogFunction.item;
+              return leftInnerTerm.CompareTo((object) rightInnerTerm, comp);
             case 3:
-              global::Lanrotor.Common.Math.Ast.atom.SinFunction sinFunction1 = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) this;
-              global::Lanrotor.Common.Math.Ast.atom.SinFunction sinFunction2 = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) right;
-              term1 = sinFunction1.item;
-              term2 = sinFunction2.item;
-              return term1.CompareTo((object) term2, comp);
+              global::Lanrotor.Common.Math.Ast.atom.SinFunction leftSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) this;
+              global::Lanrotor.Common.Math.Ast.atom.SinFunction rightSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) right;
+              leftInnerTerm = leftSinFunction.item;
+              rightInnerTerm = rightSinFunction.item;
+              return leftInnerTerm.CompareTo((object) rightInnerTerm, comp);
             case 4:
-              global::Lanrotor.Common.Math.Ast.atom.CosFunction cosFunction1 = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) this;
-              global::Lanrotor.Common.Math.Ast.atom.CosFunction cosFunction2 = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) right;
-              term1 = cosFunction1.item;
-              term2 = cosFunction2.item;
-              return term1.CompareTo((object) term2, comp);
+              global::Lanrotor.Common.Math.Ast.atom.CosFunction leftCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) this;
+              global::Lanrotor.Common.Math.Ast.atom.CosFunction rightCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) right;
+              leftInnerTerm = leftCosFunction.item;
+              rightInnerTerm = rightCosFunction.item;
+              return leftInnerTerm.CompareTo((object) rightInnerTerm, comp);
             case 5:
-              global::Lanrotor.Common.Math.Ast.atom.Term term3 = (global::Lanrotor.Common.Math.Ast.atom.Term) this;
-              global::Lanrotor.Common.Math.Ast.atom.Term term4 = (global::Lanrotor.Common.Math.Ast.atom.Term) right;
-              term1 = term3.item;
-              term2 = term4.item;
-              return term1.CompareTo((object) term2, comp);
+              global::Lanrotor.Common.Math.Ast.atom.Term leftTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) this;
+              global::Lanrotor.Common.Math.Ast.atom.Term rightTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) right;
+              leftInnerTerm = leftTerm.item;
+              rightInnerTerm = rightTerm.item;
+              return leftInnerTerm.CompareTo((object) rightInnerTerm, comp);
             case 6:
-              global::Lanrotor.Common.Math.Ast.atom.Negate negate1 = (global::Lanrotor.Common.Math.Ast.atom.Negate) this;
-              global::Lanrotor.Common.Math.Ast.atom.Negate negate2 = (global::Lanrotor.Common.Math.Ast.atom.Negate) right;
-              term1 = negate1.item;
-              term2 = negate2.item;
-              return term1.CompareTo((object) term2, comp);
+              global::Lanrotor.Common.Math.Ast.atom.Negate leftNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) this;
+              global::Lanrotor.Common.Math.Ast.atom.Negate rightNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) right;
+              leftInnerTerm = leftNegate.item;
+              rightInnerTerm = rightNegate.item;
+              return leftInnerTerm.CompareTo((object) rightInnerTerm, comp);
           }
         }
-        return num1 - num2;
+        return id - other;
       }
 
       public int GetHashCode(IEqualityComparer comp)
       {
         if (this == null)
           return 0;
-        int num = 0;
+        int hash = 0;
         // Each case seeds with its own case number. The terms inside each sum are grouped
         // differently from case to case, but the totals come out the same.
         switch (this.Tag)
         {
           case 0:
             global::Lanrotor.Common.Math.Ast.atom.Identifier identifier = (global::Lanrotor.Common.Math.Ast.atom.Identifier) this;
-            int num1 = 0;
-            int num2 = -1640531527;
-            string obj1 = identifier.item;
-            int num3;
-            if (obj1 != null)
-              num3 = obj1.GetHashCode();
+            int identifierSeed = 0;
+            int goldenRatio = -1640531527;
+            string name = identifier.item;
+            int nameHash;
+            if (name != null)
+              nameHash = name.GetHashCode();
             else
-              num3 = 0;
-            // With the seed num1 = 0 the shift terms add nothing, so the result is -1640531527
-            // plus the string's own hash. A null name gives the constant alone. The string is
-            // hashed without comp, so no comparer changes how names hash.
-            return num2 + ((int) ((uint) num1 << 6) + (num1 >> 2) + num3);
+              nameHash = 0;
+            // With the seed identifierSeed = 0 the shift terms add nothing, so the result is
+            // -1640531527 plus the string's own hash. A null name gives the constant alone. The
+            // string is hashed without comp, so no comparer changes how names hash.
+            return goldenRatio + ((int) ((uint) identifierSeed << 6) + (identifierSeed >> 2) + nameHash);
           case 1:
-            global::Lanrotor.Common.Math.Ast.atom.Float float1 = (global::Lanrotor.Common.Math.Ast.atom.Float) this;
-            int num4 = 1;
-            // Worked seed for Float: with num4 = 1, (1 << 6) + (1 >> 2) = 64 + 0 = 64, giving
+            global::Lanrotor.Common.Math.Ast.atom.Float @float = (global::Lanrotor.Common.Math.Ast.atom.Float) this;
+            int floatSeed = 1;
+            // Worked seed for Float: with floatSeed = 1, (1 << 6) + (1 >> 2) = 64 + 0 = 64, giving
             // -1640531527 + hash(value) + 64. Every case folds in its own number the same way, so
             // Log(t) and Sin(t) with the same t do not hash alike.
-            return -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, float1.item) + (int) ((uint) num4 << 6) + (num4 >> 2));
+            return -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @float.item) + (int) ((uint) floatSeed << 6) + (floatSeed >> 2));
           case 2:
             global::Lanrotor.Common.Math.Ast.atom.LogFunction logFunction = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) this;
-            int num5 = 2;
-            // With num5 = 2 the fold adds 128 + 0 = 128. The later cases add 192 for 3, 257 for 4,
-            // 321 for 5 and 385 for 6. The sums can leave int range; in the default unchecked
-            // context they wrap.
-            return -1640531527 + (logFunction.item.GetHashCode(comp) + (int) ((uint) num5 << 6) + (num5 >> 2));
+            int logFunctionSeed = 2;
+            // With logFunctionSeed = 2 the fold adds 128 + 0 = 128. The later cases add 192 for 3,
+            // 257 for 4, 321 for 5 and 385 for 6. The sums can leave int range; in the default
+            // unchecked context they wrap.
+            return -1640531527 + (logFunction.item.GetHashCode(comp) + (int) ((uint) logFunctionSeed << 6) + (logFunctionSeed >> 2));
           case 3:
             global::Lanrotor.Common.Math.Ast.atom.SinFunction sinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) this;
-            int num6 = 3;
-            return -1640531527 + (sinFunction.item.GetHashCode(comp) + ((int) ((uint) num6 << 6) + (num6 >> 2)));
+            int sinFunctionSeed = 3;
+            return -1640531527 + (sinFunction.item.GetHashCode(comp) + ((int) ((uint) sinFunctionSeed << 6) + (sinFunctionSeed >> 2)));
           case 4:
             global::Lanrotor.Common.Math.Ast.atom.CosFunction cosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) this;
-            int num7 = 4;
-            return -1640531527 + (cosFunction.item.GetHashCode(comp) + ((int) ((uint) num7 << 6) + (num7 >> 2)));
+            int cosFunctionSeed = 4;
+            return -1640531527 + (cosFunction.item.GetHashCode(comp) + ((int) ((uint) cosFunctionSeed << 6) + (cosFunctionSeed >> 2)));
           case 5:
             global::Lanrotor.Common.Math.Ast.atom.Term term = (global::Lanrotor.Common.Math.Ast.atom.Term) this;
-            int num8 = 5;
-            return -1640531527 + (term.item.GetHashCode(comp) + ((int) ((uint) num8 << 6) + (num8 >> 2)));
+            int termSeed = 5;
+            return -1640531527 + (term.item.GetHashCode(comp) + ((int) ((uint) termSeed << 6) + (termSeed >> 2)));
           case 6:
             global::Lanrotor.Common.Math.Ast.atom.Negate negate = (global::Lanrotor.Common.Math.Ast.atom.Negate) this;
-            int num9 = 6;
-            return -1640531527 + (negate.item.GetHashCode(comp) + ((int) ((uint) num9 << 6) + (num9 >> 2)));
+            int negateSeed = 6;
+            return -1640531527 + (negate.item.GetHashCode(comp) + ((int) ((uint) negateSeed << 6) + (negateSeed >> 2)));
           default:
             // Only a _tag outside 0 to 6 lands here, and every subclass shown passes a number in
             // that range.
-            return num;
+            return hash;
         }
       }
 
@@ -2019,48 +2019,48 @@ namespace Lanrotor.Common.Math
         switch (this.Tag)
         {
           case 0:
-            global::Lanrotor.Common.Math.Ast.atom.Identifier identifier1 = (global::Lanrotor.Common.Math.Ast.atom.Identifier) this;
-            global::Lanrotor.Common.Math.Ast.atom.Identifier identifier2 = (global::Lanrotor.Common.Math.Ast.atom.Identifier) right;
+            global::Lanrotor.Common.Math.Ast.atom.Identifier leftIdentifier = (global::Lanrotor.Common.Math.Ast.atom.Identifier) this;
+            global::Lanrotor.Common.Math.Ast.atom.Identifier rightIdentifier = (global::Lanrotor.Common.Math.Ast.atom.Identifier) right;
             // string.Equals is ordinal and case-sensitive, which agrees with the ordinal ordering
             // in CompareTo. Two null names are equal.
-            return string.Equals(identifier1.item, identifier2.item);
+            return string.Equals(leftIdentifier.item, rightIdentifier.item);
           case 1:
-            global::Lanrotor.Common.Math.Ast.atom.Float float1 = (global::Lanrotor.Common.Math.Ast.atom.Float) this;
-            global::Lanrotor.Common.Math.Ast.atom.Float float2 = (global::Lanrotor.Common.Math.Ast.atom.Float) right;
+            global::Lanrotor.Common.Math.Ast.atom.Float leftFloat = (global::Lanrotor.Common.Math.Ast.atom.Float) this;
+            global::Lanrotor.Common.Math.Ast.atom.Float rightFloat = (global::Lanrotor.Common.Math.Ast.atom.Float) right;
             // This path uses plain ==, so through an IEqualityComparer a Float holding NaN never
             // equals another Float, or even itself. The typed Equals below counts NaN equal to
             // NaN, so the same pair of trees can give different answers through the two routes.
-            return float1.item == float2.item;
+            return leftFloat.item == rightFloat.item;
           case 2:
-            global::Lanrotor.Common.Math.Ast.atom.LogFunction logFunction1 = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) this;
-            global::Lanrotor.Common.Math.Ast.atom.LogFunction logFunction2 = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) right;
-            global::Lanrotor.Common.Math.Ast.term term1 = logFunction1.item;
-            global::Lanrotor.Common.Math.Ast.term term2 = logFunction2.item;
-            return term1.Equals((object) term2, comp);
+            global::Lanrotor.Common.Math.Ast.atom.LogFunction leftLogFunction = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) this;
+            global::Lanrotor.Common.Math.Ast.atom.LogFunction rightLogFunction = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) right;
+            global::Lanrotor.Common.Math.Ast.term leftInnerTerm = leftLogFunction.item;
+            global::Lanrotor.Common.Math.Ast.term rightInnerTerm = rightLogFunction.item;
+            return leftInnerTerm.Equals((object) rightInnerTerm, comp);
           case 3:
-            global::Lanrotor.Common.Math.Ast.atom.SinFunction sinFunction1 = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) this;
-            global::Lanrotor.Common.Math.Ast.atom.SinFunction sinFunction2 = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) right;
-            term1 = sinFunction1.item;
-            term2 = sinFunction2.item;
-            return term1.Equals((object) term2, comp);
+            global::Lanrotor.Common.Math.Ast.atom.SinFunction leftSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) this;
+            global::Lanrotor.Common.Math.Ast.atom.SinFunction rightSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) right;
+            leftInnerTerm = leftSinFunction.item;
+            rightInnerTerm = rightSinFunction.item;
+            return leftInnerTerm.Equals((object) rightInnerTerm, comp);
           case 4:
-            global::Lanrotor.Common.Math.Ast.atom.CosFunction cosFunction1 = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) this;
-            global::Lanrotor.Common.Math.Ast.atom.CosFunction cosFunction2 = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) right;
-            term1 = cosFunction1.item;
-            term2 = cosFunction2.item;
-            return term1.Equals((object) term2, comp);
+            global::Lanrotor.Common.Math.Ast.atom.CosFunction leftCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) this;
+            global::Lanrotor.Common.Math.Ast.atom.CosFunction rightCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) right;
+            leftInnerTerm = leftCosFunction.item;
+            rightInnerTerm = rightCosFunction.item;
+            return leftInnerTerm.Equals((object) rightInnerTerm, comp);
           case 5:
-            global::Lanrotor.Common.Math.Ast.atom.Term term3 = (global::Lanrotor.Common.Math.Ast.atom.Term) this;
-            global::Lanrotor.Common.Math.Ast.atom.Term term4 = (global::Lanrotor.Common.Math.Ast.atom.Term) right;
-            term1 = term3.item;
-            term2 = term4.item;
-            return term1.Equals((object) term2, comp);
+            global::Lanrotor.Common.Math.Ast.atom.Term leftTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) this;
+            global::Lanrotor.Common.Math.Ast.atom.Term rightTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) right;
+            leftInnerTerm = leftTerm.item;
+            rightInnerTerm = rightTerm.item;
+            return leftInnerTerm.Equals((object) rightInnerTerm, comp);
           case 6:
-            global::Lanrotor.Common.Math.Ast.atom.Negate negate1 = (global::Lanrotor.Common.Math.Ast.atom.Negate) this;
-            global::Lanrotor.Common.Math.Ast.atom.Negate negate2 = (global::Lanrotor.Common.Math.Ast.atom.Negate) right;
-            term1 = negate1.item;
-            term2 = negate2.item;
-            return term1.Equals((object) term2, comp);
+            global::Lanrotor.Common.Math.Ast.atom.Negate leftNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) this;
+            global::Lanrotor.Common.Math.Ast.atom.Negate rightNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) right;
+            leftInnerTerm = leftNegate.item;
+            rightInnerTerm = rightNegate.item;
+            return leftInnerTerm.Equals((object) rightInnerTerm, comp);
         }
         return false;
       }
@@ -2076,44 +2076,44 @@ namespace Lanrotor.Common.Math
         if (obj == null)
           return false;
         int id = this._tag;
-        int num = obj._tag;
-        if (id != num)
+        int other = obj._tag;
+        if (id != other)
           return false;
         switch (this.Tag)
         {
           case 0:
-            global::Lanrotor.Common.Math.Ast.atom.Identifier identifier1 = (global::Lanrotor.Common.Math.Ast.atom.Identifier) this;
-            global::Lanrotor.Common.Math.Ast.atom.Identifier identifier2 = (global::Lanrotor.Common.Math.Ast.atom.Identifier) obj;
-            return string.Equals(identifier1.item, identifier2.item);
+            global::Lanrotor.Common.Math.Ast.atom.Identifier leftIdentifier = (global::Lanrotor.Common.Math.Ast.atom.Identifier) this;
+            global::Lanrotor.Common.Math.Ast.atom.Identifier rightIdentifier = (global::Lanrotor.Common.Math.Ast.atom.Identifier) obj;
+            return string.Equals(leftIdentifier.item, rightIdentifier.item);
           case 1:
-            global::Lanrotor.Common.Math.Ast.atom.Float float1 = (global::Lanrotor.Common.Math.Ast.atom.Float) this;
-            global::Lanrotor.Common.Math.Ast.atom.Float float2 = (global::Lanrotor.Common.Math.Ast.atom.Float) obj;
-            double num1 = float1.item;
-            double num2 = float2.item;
+            global::Lanrotor.Common.Math.Ast.atom.Float leftFloat = (global::Lanrotor.Common.Math.Ast.atom.Float) this;
+            global::Lanrotor.Common.Math.Ast.atom.Float rightFloat = (global::Lanrotor.Common.Math.Ast.atom.Float) obj;
+            double leftValue = leftFloat.item;
+            double rightValue = rightFloat.item;
             // Unlike the IEqualityComparer overload, this typed path counts two NaN values as
             // equal. Here x != x holds only for NaN, so Float(NaN).Equals(Float(NaN)) is true.
             // Every other pair is decided by plain ==, so 0.0 and -0.0 are equal.
-            return (num1 != num1 && num2 != num2) || num1 == num2;
+            return (leftValue != leftValue && rightValue != rightValue) || leftValue == rightValue;
           case 2:
-            global::Lanrotor.Common.Math.Ast.atom.LogFunction logFunction1 = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) this;
-            global::Lanrotor.Common.Math.Ast.atom.LogFunction logFunction2 = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) obj;
-            return logFunction1.item.Equals(logFunction2.item);
+            global::Lanrotor.Common.Math.Ast.atom.LogFunction leftLogFunction = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) this;
+            global::Lanrotor.Common.Math.Ast.atom.LogFunction rightLogFunction = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) obj;
+            return leftLogFunction.item.Equals(rightLogFunction.item);
           case 3:
-            global::Lanrotor.Common.Math.Ast.atom.SinFunction sinFunction1 = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) this;
-            global::Lanrotor.Common.Math.Ast.atom.SinFunction sinFunction2 = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) obj;
-            return sinFunction1.item.Equals(sinFunction2.item);
+            global::Lanrotor.Common.Math.Ast.atom.SinFunction leftSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) this;
+            global::Lanrotor.Common.Math.Ast.atom.SinFunction rightSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) obj;
+            return leftSinFunction.item.Equals(rightSinFunction.item);
           case 4:
-            global::Lanrotor.Common.Math.Ast.atom.CosFunction cosFunction1 = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) this;
-            global::Lanrotor.Common.Math.Ast.atom.CosFunction cosFunction2 = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) obj;
-            return cosFunction1.item.Equals(cosFunction2.item);
+            global::Lanrotor.Common.Math.Ast.atom.CosFunction leftCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) this;
+            global::Lanrotor.Common.Math.Ast.atom.CosFunction rightCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) obj;
+            return leftCosFunction.item.Equals(rightCosFunction.item);
           case 5:
-            global::Lanrotor.Common.Math.Ast.atom.Term term1 = (global::Lanrotor.Common.Math.Ast.atom.Term) this;
-            global::Lanrotor.Common.Math.Ast.atom.Term term2 = (global::Lanrotor.Common.Math.Ast.atom.Term) obj;
-            return term1.item.Equals(term2.item);
+            global::Lanrotor.Common.Math.Ast.atom.Term leftTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) this;
+            global::Lanrotor.Common.Math.Ast.atom.Term rightTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) obj;
+            return leftTerm.item.Equals(rightTerm.item);
           case 6:
-            global::Lanrotor.Common.Math.Ast.atom.Negate negate1 = (global::Lanrotor.Common.Math.Ast.atom.Negate) this;
-            global::Lanrotor.Common.Math.Ast.atom.Negate negate2 = (global::Lanrotor.Common.Math.Ast.atom.Negate) obj;
-            return negate1.item.Equals(negate2.item);
+            global::Lanrotor.Common.Math.Ast.atom.Negate leftNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) this;
+            global::Lanrotor.Common.Math.Ast.atom.Negate rightNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) obj;
+            return leftNegate.item.Equals(rightNegate.item);
           default:
             return false;
         }
@@ -2125,9 +2125,9 @@ namespace Lanrotor.Common.Math
       /// </summary>
       public sealed override bool Equals(object obj)
       {
-        global::Lanrotor.Common.Math.Ast.atom obj1 = obj as global::Lanrotor.Common.Math.Ast.atom;
-        if (obj1 != null)
-          return this.Equals(obj1);
+        global::Lanrotor.Common.Math.Ast.atom other = obj as global::Lanrotor.Common.Math.Ast.atom;
+        if (other != null)
+          return this.Equals(other);
         else
           return false;
       }

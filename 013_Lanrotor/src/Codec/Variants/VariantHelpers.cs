@@ -88,11 +88,11 @@ namespace Codec.Variants
                         StateStep = 2;
                         // ItemIndex*2+1 is always below Length, because the range end is rounded
                         // down to whole pairs.
-                        char c = arrayAsString[ItemIndex * 2 + 0];
-                        char c2 = arrayAsString[ItemIndex * 2 + 1];
+                        char highDigit = arrayAsString[ItemIndex * 2 + 0];
+                        char lowDigit = arrayAsString[ItemIndex * 2 + 1];
                         // Characters HexDigitValue does not recognise count as 0, so malformed
                         // text still produces a byte rather than failing.
-                        current = (byte)(VariantHelpers.HexDigitValue(c) << 4 | VariantHelpers.HexDigitValue(c2));
+                        current = (byte)(VariantHelpers.HexDigitValue(highDigit) << 4 | VariantHelpers.HexDigitValue(lowDigit));
                         return 1;
                     }
                 }
@@ -132,13 +132,13 @@ namespace Codec.Variants
 
                         current = 0;
                     }
-                    catch (Exception ex2)
+                    catch (Exception caught)
                     {
                         // Non-Exception objects thrown from other languages are unwrapped, so the
                         // rethrown value is the original object.
-                        object ex3 = ((ex2 is RuntimeWrappedException) ? ((RuntimeWrappedException)ex2).WrappedException : ex2);
-                        Exception ex4 = (Exception)ex3;
-                        ex = ex4;
+                        object unwrapped = ((caught is RuntimeWrappedException) ? ((RuntimeWrappedException)caught).WrappedException : caught);
+                        Exception unwrappedException = (Exception)unwrapped;
+                        ex = unwrappedException;
                     }
                 }
 
@@ -233,7 +233,7 @@ namespace Codec.Variants
             /// </summary>
             public override int GenerateNext(ref IEnumerable<byte> next)
             {
-                bool flag = true;
+                bool expected = true;
                 switch (StateStep)
                 {
                     case 1:
@@ -246,7 +246,7 @@ namespace Codec.Variants
 
                     default:
                         // This tests whether value equals true.
-                        if (Operators.Not(value != flag))
+                        if (Operators.Not(value != expected))
                         {
                             StateStep = 1;
                             current = 1;
@@ -391,211 +391,211 @@ namespace Codec.Variants
             }
         }
 
-        internal static int CompareVariants(VariantUnion @this, VariantUnion obj, Unit unitVar)
+        internal static int CompareVariants(VariantUnion @this, VariantUnion obj, Unit unused)
         {
             switch (@this.Tag)
             {
                 case 1:
                 {
-                    VariantUnion.Int64 int4 = (VariantUnion.Int64)@this;
-                    VariantUnion.Int64 int5 = (VariantUnion.Int64)obj;
-                    long item3 = int4.item;
-                    long item4 = int5.item;
-                    if (item3 < item4)
+                    VariantUnion.Int64 leftInt64 = (VariantUnion.Int64)@this;
+                    VariantUnion.Int64 rightInt64 = (VariantUnion.Int64)obj;
+                    long leftValue = leftInt64.item;
+                    long rightValue = rightInt64.item;
+                    if (leftValue < rightValue)
                     {
                         return -1;
                     }
-                    return item3 > item4 ? 1 : 0;
+                    return leftValue > rightValue ? 1 : 0;
                 }
                 case 2:
                 {
-                    IComparer genericComparer3 = LanguagePrimitives.GenericComparer;
-                    float arg = ((VariantUnion.Single)@this).item;
-                    float arg2 = ((VariantUnion.Single)obj).item;
+                    IComparer comparer = LanguagePrimitives.GenericComparer;
+                    float leftValue = ((VariantUnion.Single)@this).item;
+                    float rightValue = ((VariantUnion.Single)obj).item;
                     // The ordered tests settle all ordinary floats. Only a NaN on either side
                     // reaches the generic comparer below, which gives NaN a consistent position
                     // instead of leaving the pair unordered.
-                    if (arg < arg2)
+                    if (leftValue < rightValue)
                     {
                         return -1;
                     }
-                    if (arg > arg2)
+                    if (leftValue > rightValue)
                     {
                         return 1;
                     }
-                    if (arg == arg2)
+                    if (leftValue == rightValue)
                     {
                         return 0;
                     }
-                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(genericComparer3, arg, arg2);
+                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comparer, leftValue, rightValue);
                 }
                 case 3:
                 {
-                    IComparer genericComparer4 = LanguagePrimitives.GenericComparer;
-                    double arg3 = ((VariantUnion.Double)@this).item;
-                    double arg4 = ((VariantUnion.Double)obj).item;
-                    if (arg3 < arg4)
+                    IComparer comparer = LanguagePrimitives.GenericComparer;
+                    double leftValue = ((VariantUnion.Double)@this).item;
+                    double rightValue = ((VariantUnion.Double)obj).item;
+                    if (leftValue < rightValue)
                     {
                         return -1;
                     }
-                    if (arg3 > arg4)
+                    if (leftValue > rightValue)
                     {
                         return 1;
                     }
-                    if (arg3 == arg4)
+                    if (leftValue == rightValue)
                     {
                         return 0;
                     }
-                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(genericComparer4, arg3, arg4);
+                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comparer, leftValue, rightValue);
                 }
                 case 4:
                 {
-                    VariantUnion.Bool bool2 = (VariantUnion.Bool)@this;
-                    VariantUnion.Bool bool3 = (VariantUnion.Bool)obj;
-                    bool item5 = bool2.item;
-                    bool item6 = bool3.item;
+                    VariantUnion.Bool leftBool = (VariantUnion.Bool)@this;
+                    VariantUnion.Bool rightBool = (VariantUnion.Bool)obj;
+                    bool leftValue = leftBool.item;
+                    bool rightValue = rightBool.item;
                     // Booleans are ordered as 0 and 1, so false sorts before true.
-                    if ((item5 ? 1 : 0) < (item6 ? 1 : 0))
+                    if ((leftValue ? 1 : 0) < (rightValue ? 1 : 0))
                     {
                         return -1;
                     }
-                    return (item5 ? 1 : 0) > (item6 ? 1 : 0) ? 1 : 0;
+                    return (leftValue ? 1 : 0) > (rightValue ? 1 : 0) ? 1 : 0;
                 }
                 case 5:
                 {
-                    VariantUnion.String @string = (VariantUnion.String)@this;
-                    VariantUnion.String string2 = (VariantUnion.String)obj;
+                    VariantUnion.String leftString = (VariantUnion.String)@this;
+                    VariantUnion.String rightString = (VariantUnion.String)obj;
                     // Ordinal comparison ignores culture, so the order is by UTF-16 code units and
                     // does not depend on the current locale.
-                    return string.CompareOrdinal(@string.item, string2.item);
+                    return string.CompareOrdinal(leftString.item, rightString.item);
                 }
                 case 6:
                 {
-                    VariantUnion.Octets octets = (VariantUnion.Octets)@this;
-                    VariantUnion.Octets octets2 = (VariantUnion.Octets)obj;
-                    IComparer genericComparer7 = LanguagePrimitives.GenericComparer;
+                    VariantUnion.Octets leftOctets = (VariantUnion.Octets)@this;
+                    VariantUnion.Octets rightOctets = (VariantUnion.Octets)obj;
+                    IComparer comparer = LanguagePrimitives.GenericComparer;
                     // Byte arrays are compared with F# structural comparison, not by reference.
-                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<byte[]>(genericComparer7, octets.item, octets2.item);
+                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<byte[]>(comparer, leftOctets.item, rightOctets.item);
                 }
                 case 7:
                 {
-                    VariantUnion.Void @void = (VariantUnion.Void)@this;
-                    VariantUnion.Void void2 = (VariantUnion.Void)obj;
-                    IComparer genericComparer8 = LanguagePrimitives.GenericComparer;
-                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Unit>(genericComparer8, @void.item, void2.item);
+                    VariantUnion.Void leftVoid = (VariantUnion.Void)@this;
+                    VariantUnion.Void rightVoid = (VariantUnion.Void)obj;
+                    IComparer comparer = LanguagePrimitives.GenericComparer;
+                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Unit>(comparer, leftVoid.item, rightVoid.item);
                 }
             }
-            VariantUnion.Int32 int2 = (VariantUnion.Int32)@this;
-            VariantUnion.Int32 int3 = (VariantUnion.Int32)obj;
-            int item = int2.item;
-            int item2 = int3.item;
-            if (item < item2)
+            VariantUnion.Int32 leftInt32 = (VariantUnion.Int32)@this;
+            VariantUnion.Int32 rightInt32 = (VariantUnion.Int32)obj;
+            int leftInt32Value = leftInt32.item;
+            int rightInt32Value = rightInt32.item;
+            if (leftInt32Value < rightInt32Value)
             {
                 return -1;
             }
-            return item > item2 ? 1 : 0;
+            return leftInt32Value > rightInt32Value ? 1 : 0;
         }
 
         /// <summary>
         /// Same ordering as CompareVariants, except that the supplied comparer is used for NaN,
         /// byte-array and Void payloads.
         /// </summary>
-        internal static int CompareVariantsWith(IComparer comp, VariantUnion @this, VariantUnion objTemp, Unit unitVar)
+        internal static int CompareVariantsWith(IComparer comp, VariantUnion @this, VariantUnion objTemp, Unit unused)
         {
             switch (@this.Tag)
             {
                 case 1:
                 {
-                    VariantUnion.Int64 int4 = (VariantUnion.Int64)@this;
-                    VariantUnion.Int64 int5 = (VariantUnion.Int64)objTemp;
-                    long arg3 = int4.item;
-                    long arg4 = int5.item;
-                    if (arg3 < arg4)
+                    VariantUnion.Int64 leftInt64 = (VariantUnion.Int64)@this;
+                    VariantUnion.Int64 rightInt64 = (VariantUnion.Int64)objTemp;
+                    long leftValue = leftInt64.item;
+                    long rightValue = rightInt64.item;
+                    if (leftValue < rightValue)
                     {
                         return -1;
                     }
-                    return arg3 > arg4 ? 1 : 0;
+                    return leftValue > rightValue ? 1 : 0;
                 }
                 case 2:
                 {
-                    VariantUnion.Single f = (VariantUnion.Single)@this;
-                    VariantUnion.Single f2 = (VariantUnion.Single)objTemp;
-                    float arg5 = f.item;
-                    float arg6 = f2.item;
-                    if (arg5 < arg6)
+                    VariantUnion.Single leftSingle = (VariantUnion.Single)@this;
+                    VariantUnion.Single rightSingle = (VariantUnion.Single)objTemp;
+                    float leftValue = leftSingle.item;
+                    float rightValue = rightSingle.item;
+                    if (leftValue < rightValue)
                     {
                         return -1;
                     }
-                    if (arg5 > arg6)
+                    if (leftValue > rightValue)
                     {
                         return 1;
                     }
-                    if (arg5 == arg6)
+                    if (leftValue == rightValue)
                     {
                         return 0;
                     }
-                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, arg5, arg6);
+                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, leftValue, rightValue);
                 }
                 case 3:
                 {
-                    VariantUnion.Double d = (VariantUnion.Double)@this;
-                    VariantUnion.Double d2 = (VariantUnion.Double)objTemp;
-                    double arg7 = d.item;
-                    double arg8 = d2.item;
-                    if (arg7 < arg8)
+                    VariantUnion.Double leftDouble = (VariantUnion.Double)@this;
+                    VariantUnion.Double rightDouble = (VariantUnion.Double)objTemp;
+                    double leftValue = leftDouble.item;
+                    double rightValue = rightDouble.item;
+                    if (leftValue < rightValue)
                     {
                         return -1;
                     }
-                    if (arg7 > arg8)
+                    if (leftValue > rightValue)
                     {
                         return 1;
                     }
-                    if (arg7 == arg8)
+                    if (leftValue == rightValue)
                     {
                         return 0;
                     }
-                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, arg7, arg8);
+                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, leftValue, rightValue);
                 }
                 case 4:
                 {
-                    VariantUnion.Bool bool2 = (VariantUnion.Bool)@this;
-                    VariantUnion.Bool bool3 = (VariantUnion.Bool)objTemp;
-                    bool item3 = bool2.item;
-                    bool item4 = bool3.item;
-                    if ((item3 ? 1 : 0) < (item4 ? 1 : 0))
+                    VariantUnion.Bool leftBool = (VariantUnion.Bool)@this;
+                    VariantUnion.Bool rightBool = (VariantUnion.Bool)objTemp;
+                    bool leftValue = leftBool.item;
+                    bool rightValue = rightBool.item;
+                    if ((leftValue ? 1 : 0) < (rightValue ? 1 : 0))
                     {
                         return -1;
                     }
-                    return (item3 ? 1 : 0) > (item4 ? 1 : 0) ? 1 : 0;
+                    return (leftValue ? 1 : 0) > (rightValue ? 1 : 0) ? 1 : 0;
                 }
                 case 5:
                 {
-                    VariantUnion.String @string = (VariantUnion.String)@this;
-                    VariantUnion.String string2 = (VariantUnion.String)objTemp;
-                    return string.CompareOrdinal(@string.item, string2.item);
+                    VariantUnion.String leftString = (VariantUnion.String)@this;
+                    VariantUnion.String rightString = (VariantUnion.String)objTemp;
+                    return string.CompareOrdinal(leftString.item, rightString.item);
                 }
                 case 6:
                 {
-                    VariantUnion.Octets octets = (VariantUnion.Octets)@this;
-                    VariantUnion.Octets octets2 = (VariantUnion.Octets)objTemp;
-                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<byte[]>(comp, octets.item, octets2.item);
+                    VariantUnion.Octets leftOctets = (VariantUnion.Octets)@this;
+                    VariantUnion.Octets rightOctets = (VariantUnion.Octets)objTemp;
+                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<byte[]>(comp, leftOctets.item, rightOctets.item);
                 }
                 case 7:
                 {
-                    VariantUnion.Void @void = (VariantUnion.Void)@this;
-                    VariantUnion.Void void2 = (VariantUnion.Void)objTemp;
-                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Unit>(comp, @void.item, void2.item);
+                    VariantUnion.Void leftVoid = (VariantUnion.Void)@this;
+                    VariantUnion.Void rightVoid = (VariantUnion.Void)objTemp;
+                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Unit>(comp, leftVoid.item, rightVoid.item);
                 }
             }
-            VariantUnion.Int32 int2 = (VariantUnion.Int32)@this;
-            VariantUnion.Int32 int3 = (VariantUnion.Int32)objTemp;
-            int arg = int2.item;
-            int arg2 = int3.item;
-            if (arg < arg2)
+            VariantUnion.Int32 leftInt32 = (VariantUnion.Int32)@this;
+            VariantUnion.Int32 rightInt32 = (VariantUnion.Int32)objTemp;
+            int leftInt32Value = leftInt32.item;
+            int rightInt32Value = rightInt32.item;
+            if (leftInt32Value < rightInt32Value)
             {
                 return -1;
             }
-            return arg > arg2 ? 1 : 0;
+            return leftInt32Value > rightInt32Value ? 1 : 0;
         }
 
         /// <summary>
@@ -603,230 +603,230 @@ namespace Codec.Variants
         /// usually hash apart. Each case computes -1640531527 + (payloadHash + (seed&lt;&lt;6) +
         /// (seed&gt;&gt;2)) with unchecked int wraparound.
         /// </summary>
-        internal static int GetVariantHashCode(IEqualityComparer comp, VariantUnion @this, Unit unitVar)
+        internal static int GetVariantHashCode(IEqualityComparer comp, VariantUnion @this, Unit unused)
         {
-            int num = 0;
+            int hash = 0;
             switch (@this.Tag)
             {
                 case 1:
                 {
-                    VariantUnion.Int64 int3 = (VariantUnion.Int64)@this;
-                    num = 1;
+                    VariantUnion.Int64 int64 = (VariantUnion.Int64)@this;
+                    hash = 1;
                     // The upper 32 bits are folded into the lower 32 by XOR, so longs that differ
                     // only in their high half still hash differently. For example, item 1L<<32
                     // gives 1 before mixing.
-                    num = -1640531527 + (((int)int3.item ^ (int)(int3.item >> 32)) + ((num << 6) + (num >> 2)));
-                    return num;
+                    hash = -1640531527 + (((int)int64.item ^ (int)(int64.item >> 32)) + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
                 case 2:
                 {
                     VariantUnion.Single f = (VariantUnion.Single)@this;
-                    num = 2;
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, f.item) + ((num << 6) + (num >> 2)));
-                    return num;
+                    hash = 2;
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, f.item) + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
                 case 3:
                 {
                     VariantUnion.Double d = (VariantUnion.Double)@this;
-                    num = 3;
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, d.item) + ((num << 6) + (num >> 2)));
-                    return num;
+                    hash = 3;
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, d.item) + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
                 case 4:
                 {
-                    VariantUnion.Bool bool2 = (VariantUnion.Bool)@this;
-                    num = 4;
+                    VariantUnion.Bool @bool = (VariantUnion.Bool)@this;
+                    hash = 4;
                     // false contributes 0 and true contributes 1. With seed 4 the mix term is 4<<6
                     // + 4>>2 = 257.
-                    num = -1640531527 + (((!bool2.item) ? 0 : 1) + ((num << 6) + (num >> 2)));
-                    return num;
+                    hash = -1640531527 + (((!@bool.item) ? 0 : 1) + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
                 case 5:
                 {
                     VariantUnion.String @string = (VariantUnion.String)@this;
-                    num = 5;
+                    hash = 5;
                     string item = @string.item;
                     // A null string hashes as 0 instead of throwing, so null and the empty string
                     // share that part of the hash.
-                    num = -1640531527 + (((item != null) ? item.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
-                    return num;
+                    hash = -1640531527 + (((item != null) ? item.GetHashCode() : 0) + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
                 case 6:
                 {
                     VariantUnion.Octets octets = (VariantUnion.Octets)@this;
-                    num = 6;
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<byte[]>(comp, octets.item) + ((num << 6) + (num >> 2)));
-                    return num;
+                    hash = 6;
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<byte[]>(comp, octets.item) + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
                 case 7:
                 {
                     VariantUnion.Void @void = (VariantUnion.Void)@this;
-                    num = 7;
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Unit>(comp, @void.item) + ((num << 6) + (num >> 2)));
-                    return num;
+                    hash = 7;
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Unit>(comp, @void.item) + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
             }
             // The Int32 seed is 0, so the mix term is 0 and the hash is simply -1640531527 + item.
-            VariantUnion.Int32 int2 = (VariantUnion.Int32)@this;
-            num = 0;
-            num = -1640531527 + (int2.item + ((num << 6) + (num >> 2)));
-            return num;
+            VariantUnion.Int32 int32 = (VariantUnion.Int32)@this;
+            hash = 0;
+            hash = -1640531527 + (int32.item + ((hash << 6) + (hash >> 2)));
+            return hash;
         }
 
         /// <summary>
         /// Equality that follows the comparer's semantics. Floats use ==, so here NaN never equals
         /// NaN.
         /// </summary>
-        internal static bool VariantsEqualWith(VariantUnion @this, VariantUnion that, IEqualityComparer comp, Unit unitVar)
+        internal static bool VariantsEqualWith(VariantUnion @this, VariantUnion that, IEqualityComparer comp, Unit unused)
         {
             switch (@this.Tag)
             {
                 case 1:
                 {
-                    VariantUnion.Int64 int4 = (VariantUnion.Int64)@this;
-                    VariantUnion.Int64 int5 = (VariantUnion.Int64)that;
-                    return int4.item == int5.item;
+                    VariantUnion.Int64 leftInt64 = (VariantUnion.Int64)@this;
+                    VariantUnion.Int64 rightInt64 = (VariantUnion.Int64)that;
+                    return leftInt64.item == rightInt64.item;
                 }
                 case 2:
                 {
-                    VariantUnion.Single f = (VariantUnion.Single)@this;
-                    VariantUnion.Single f2 = (VariantUnion.Single)that;
-                    return f.item == f2.item;
+                    VariantUnion.Single leftSingle = (VariantUnion.Single)@this;
+                    VariantUnion.Single rightSingle = (VariantUnion.Single)that;
+                    return leftSingle.item == rightSingle.item;
                 }
                 case 3:
                 {
-                    VariantUnion.Double d = (VariantUnion.Double)@this;
-                    VariantUnion.Double d2 = (VariantUnion.Double)that;
-                    return d.item == d2.item;
+                    VariantUnion.Double leftDouble = (VariantUnion.Double)@this;
+                    VariantUnion.Double rightDouble = (VariantUnion.Double)that;
+                    return leftDouble.item == rightDouble.item;
                 }
                 case 4:
                 {
-                    VariantUnion.Bool bool2 = (VariantUnion.Bool)@this;
-                    VariantUnion.Bool bool3 = (VariantUnion.Bool)that;
-                    return bool2.item == bool3.item;
+                    VariantUnion.Bool leftBool = (VariantUnion.Bool)@this;
+                    VariantUnion.Bool rightBool = (VariantUnion.Bool)that;
+                    return leftBool.item == rightBool.item;
                 }
                 case 5:
                 {
-                    VariantUnion.String @string = (VariantUnion.String)@this;
-                    VariantUnion.String string2 = (VariantUnion.String)that;
+                    VariantUnion.String leftString = (VariantUnion.String)@this;
+                    VariantUnion.String rightString = (VariantUnion.String)that;
                     // Static string.Equals is ordinal and accepts nulls: two nulls are equal, and
                     // null never equals a non-null string.
-                    return string.Equals(@string.item, string2.item);
+                    return string.Equals(leftString.item, rightString.item);
                 }
                 case 6:
                 {
-                    VariantUnion.Octets octets = (VariantUnion.Octets)@this;
-                    VariantUnion.Octets octets2 = (VariantUnion.Octets)that;
-                    return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<byte[]>(comp, octets.item, octets2.item);
+                    VariantUnion.Octets leftOctets = (VariantUnion.Octets)@this;
+                    VariantUnion.Octets rightOctets = (VariantUnion.Octets)that;
+                    return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<byte[]>(comp, leftOctets.item, rightOctets.item);
                 }
                 case 7:
                 {
-                    VariantUnion.Void @void = (VariantUnion.Void)@this;
-                    VariantUnion.Void void2 = (VariantUnion.Void)that;
-                    return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Unit>(comp, @void.item, void2.item);
+                    VariantUnion.Void leftVoid = (VariantUnion.Void)@this;
+                    VariantUnion.Void rightVoid = (VariantUnion.Void)that;
+                    return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Unit>(comp, leftVoid.item, rightVoid.item);
                 }
             }
-            VariantUnion.Int32 int2 = (VariantUnion.Int32)@this;
-            VariantUnion.Int32 int3 = (VariantUnion.Int32)that;
-            return int2.item == int3.item;
+            VariantUnion.Int32 leftInt32 = (VariantUnion.Int32)@this;
+            VariantUnion.Int32 rightInt32 = (VariantUnion.Int32)that;
+            return leftInt32.item == rightInt32.item;
         }
 
         /// <summary>
         /// Equality in which NaN equals NaN, so a variant holding NaN matches itself, as dictionary
         /// lookups need. Byte arrays compare element by element.
         /// </summary>
-        internal static bool VariantsEqual(VariantUnion @this, VariantUnion obj, Unit unitVar)
+        internal static bool VariantsEqual(VariantUnion @this, VariantUnion obj, Unit unused)
         {
             switch (@this.Tag)
             {
                 case 1:
                 {
-                    VariantUnion.Int64 int4 = (VariantUnion.Int64)@this;
-                    VariantUnion.Int64 int5 = (VariantUnion.Int64)obj;
-                    return int4.item == int5.item;
+                    VariantUnion.Int64 leftInt64 = (VariantUnion.Int64)@this;
+                    VariantUnion.Int64 rightInt64 = (VariantUnion.Int64)obj;
+                    return leftInt64.item == rightInt64.item;
                 }
                 case 2:
                 {
-                    VariantUnion.Single f = (VariantUnion.Single)@this;
-                    VariantUnion.Single f2 = (VariantUnion.Single)obj;
-                    float arg = f.item;
-                    float arg2 = f2.item;
-                    bool bolT;
+                    VariantUnion.Single leftSingle = (VariantUnion.Single)@this;
+                    VariantUnion.Single rightSingle = (VariantUnion.Single)obj;
+                    float leftValue = leftSingle.item;
+                    float rightValue = rightSingle.item;
+                    bool bothNaN;
                     // Two NaNs count as equal here, unlike ==. For example, Single NaN equals
                     // Single NaN, while 0.0 still equals -0.0 through ==.
-                    if (float.IsNaN(arg))
+                    if (float.IsNaN(leftValue))
                     {
-                        bolT = float.IsNaN(arg2);
+                        bothNaN = float.IsNaN(rightValue);
                     }
                     else
                     {
-                        bolT = false;
+                        bothNaN = false;
                     }
                     bool result;
-                    if (bolT)
+                    if (bothNaN)
                     {
                         result = true;
                     }
                     else
                     {
-                        result = (arg == arg2);
+                        result = (leftValue == rightValue);
                     }
                     return result;
                 }
                 case 3:
                 {
-                    VariantUnion.Double d = (VariantUnion.Double)@this;
-                    VariantUnion.Double d2 = (VariantUnion.Double)obj;
-                    double arg3 = d.item;
-                    double arg4 = d2.item;
-                    bool bolT2;
-                    if (double.IsNaN(arg3))
+                    VariantUnion.Double leftDouble = (VariantUnion.Double)@this;
+                    VariantUnion.Double rightDouble = (VariantUnion.Double)obj;
+                    double leftValue = leftDouble.item;
+                    double rightValue = rightDouble.item;
+                    bool bothNaN;
+                    if (double.IsNaN(leftValue))
                     {
-                        bolT2 = double.IsNaN(arg4);
+                        bothNaN = double.IsNaN(rightValue);
                     }
                     else
                     {
-                        bolT2 = false;
+                        bothNaN = false;
                     }
-                    bool result2;
-                    if (bolT2)
+                    bool result;
+                    if (bothNaN)
                     {
-                        result2 = true;
+                        result = true;
                     }
                     else
                     {
-                        result2 = (arg3 == arg4);
+                        result = (leftValue == rightValue);
                     }
-                    return result2;
+                    return result;
                 }
                 case 4:
                 {
-                    VariantUnion.Bool bool2 = (VariantUnion.Bool)@this;
-                    VariantUnion.Bool bool3 = (VariantUnion.Bool)obj;
-                    return bool2.item == bool3.item;
+                    VariantUnion.Bool leftBool = (VariantUnion.Bool)@this;
+                    VariantUnion.Bool rightBool = (VariantUnion.Bool)obj;
+                    return leftBool.item == rightBool.item;
                 }
                 case 5:
                 {
-                    VariantUnion.String @string = (VariantUnion.String)@this;
-                    VariantUnion.String string2 = (VariantUnion.String)obj;
-                    return string.Equals(@string.item, string2.item);
+                    VariantUnion.String leftString = (VariantUnion.String)@this;
+                    VariantUnion.String rightString = (VariantUnion.String)obj;
+                    return string.Equals(leftString.item, rightString.item);
                 }
                 case 6:
                 {
-                    VariantUnion.Octets octets = (VariantUnion.Octets)@this;
-                    VariantUnion.Octets octets2 = (VariantUnion.Octets)obj;
-                    return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<byte[]>(octets.item, octets2.item);
+                    VariantUnion.Octets leftOctets = (VariantUnion.Octets)@this;
+                    VariantUnion.Octets rightOctets = (VariantUnion.Octets)obj;
+                    return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<byte[]>(leftOctets.item, rightOctets.item);
                 }
                 case 7:
                 {
-                    VariantUnion.Void @void = (VariantUnion.Void)@this;
-                    VariantUnion.Void void2 = (VariantUnion.Void)obj;
-                    return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Unit>(@void.item, void2.item);
+                    VariantUnion.Void leftVoid = (VariantUnion.Void)@this;
+                    VariantUnion.Void rightVoid = (VariantUnion.Void)obj;
+                    return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Unit>(leftVoid.item, rightVoid.item);
                 }
             }
-            VariantUnion.Int32 int2 = (VariantUnion.Int32)@this;
-            VariantUnion.Int32 int3 = (VariantUnion.Int32)obj;
-            return int2.item == int3.item;
+            VariantUnion.Int32 leftInt32 = (VariantUnion.Int32)@this;
+            VariantUnion.Int32 rightInt32 = (VariantUnion.Int32)obj;
+            return leftInt32.item == rightInt32.item;
         }
     }
 }
