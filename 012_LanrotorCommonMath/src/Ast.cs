@@ -34,7 +34,7 @@ namespace Lanrotor.Common.Math
         global::Lanrotor.Common.Math.Ast.term rightSubtractTerm = rightSubtractExpression.item1;
         // The left term decides the order; the right-hand product breaks a tie only when this
         // result is 0.
-        int subtractTermOrder = left.CompareTo((object) rightSubtractTerm, subtractTermComparer);
+        int subtractTermOrder = left.CompareTo(rightSubtractTerm, subtractTermComparer);
         if (subtractTermOrder < 0)
           return subtractTermOrder;
         if (subtractTermOrder > 0)
@@ -42,19 +42,19 @@ namespace Lanrotor.Common.Math
         IComparer subtractProductComparer = LanguagePrimitives.GenericComparer;
         global::Lanrotor.Common.Math.Ast.product leftSubtractProduct = leftSubtractExpression.item2;
         global::Lanrotor.Common.Math.Ast.product rightSubtractProduct = rightSubtractExpression.item2;
-        return leftSubtractProduct.CompareTo((object) rightSubtractProduct, subtractProductComparer);
+        return leftSubtractProduct.CompareTo(rightSubtractProduct, subtractProductComparer);
       }
       else if (left is global::Lanrotor.Common.Math.Ast.term.ProductExpression)
       {
         global::Lanrotor.Common.Math.Ast.term.ProductExpression productExpression = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) @this;
-        return productExpression.item.CompareTo((object) ((global::Lanrotor.Common.Math.Ast.term.ProductExpression) obj).item, LanguagePrimitives.GenericComparer);
+        return productExpression.item.CompareTo(((global::Lanrotor.Common.Math.Ast.term.ProductExpression) obj).item, LanguagePrimitives.GenericComparer);
       }
       global::Lanrotor.Common.Math.Ast.term.AddExpression leftAddExpression = (global::Lanrotor.Common.Math.Ast.term.AddExpression) @this;
       global::Lanrotor.Common.Math.Ast.term.AddExpression rightAddExpression = (global::Lanrotor.Common.Math.Ast.term.AddExpression) obj;
       IComparer addTermComparer = LanguagePrimitives.GenericComparer;
       left = leftAddExpression.item1;
       global::Lanrotor.Common.Math.Ast.term rightAddTerm = rightAddExpression.item1;
-      int addTermOrder = left.CompareTo((object) rightAddTerm, addTermComparer);
+      int addTermOrder = left.CompareTo(rightAddTerm, addTermComparer);
       if (addTermOrder < 0)
         return addTermOrder;
       if (addTermOrder > 0)
@@ -62,7 +62,7 @@ namespace Lanrotor.Common.Math
       IComparer addProductComparer = LanguagePrimitives.GenericComparer;
       global::Lanrotor.Common.Math.Ast.product leftAddProduct = leftAddExpression.item2;
       global::Lanrotor.Common.Math.Ast.product rightAddProduct = rightAddExpression.item2;
-      return leftAddProduct.CompareTo((object) rightAddProduct, addProductComparer);
+      return leftAddProduct.CompareTo(rightAddProduct, addProductComparer);
     }
 
     /// <summary>
@@ -82,7 +82,7 @@ namespace Lanrotor.Common.Math
         global::Lanrotor.Common.Math.Ast.product rightDivideProduct = rightDivideExpression.item1;
         // A nonzero result from the left products ends the comparison; the right exps are never
         // looked at.
-        int divideProductOrder = left.CompareTo((object) rightDivideProduct, divideProductComparer);
+        int divideProductOrder = left.CompareTo(rightDivideProduct, divideProductComparer);
         if (divideProductOrder < 0)
           return divideProductOrder;
         if (divideProductOrder > 0)
@@ -90,19 +90,19 @@ namespace Lanrotor.Common.Math
         IComparer divideExpComparer = LanguagePrimitives.GenericComparer;
         global::Lanrotor.Common.Math.Ast.exp leftDivideExp = leftDivideExpression.item2;
         global::Lanrotor.Common.Math.Ast.exp rightDivideExp = rightDivideExpression.item2;
-        return leftDivideExp.CompareTo((object) rightDivideExp, divideExpComparer);
+        return leftDivideExp.CompareTo(rightDivideExp, divideExpComparer);
       }
       else if (left is global::Lanrotor.Common.Math.Ast.product.ExpExpression)
       {
         global::Lanrotor.Common.Math.Ast.product.ExpExpression expExpression = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) @this;
-        return expExpression.item.CompareTo((object) ((global::Lanrotor.Common.Math.Ast.product.ExpExpression) obj).item, LanguagePrimitives.GenericComparer);
+        return expExpression.item.CompareTo(((global::Lanrotor.Common.Math.Ast.product.ExpExpression) obj).item, LanguagePrimitives.GenericComparer);
       }
       global::Lanrotor.Common.Math.Ast.product.MultiplyExpression leftMultiplyExpression = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) @this;
       global::Lanrotor.Common.Math.Ast.product.MultiplyExpression rightMultiplyExpression = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) obj;
       IComparer multiplyProductComparer = LanguagePrimitives.GenericComparer;
       left = leftMultiplyExpression.item1;
       global::Lanrotor.Common.Math.Ast.product rightMultiplyProduct = rightMultiplyExpression.item1;
-      int multiplyProductOrder = left.CompareTo((object) rightMultiplyProduct, multiplyProductComparer);
+      int multiplyProductOrder = left.CompareTo(rightMultiplyProduct, multiplyProductComparer);
       if (multiplyProductOrder < 0)
         return multiplyProductOrder;
       if (multiplyProductOrder > 0)
@@ -110,7 +110,7 @@ namespace Lanrotor.Common.Math
       IComparer multiplyExpComparer = LanguagePrimitives.GenericComparer;
       global::Lanrotor.Common.Math.Ast.exp leftMultiplyExp = leftMultiplyExpression.item2;
       global::Lanrotor.Common.Math.Ast.exp rightMultiplyExp = rightMultiplyExpression.item2;
-      return leftMultiplyExp.CompareTo((object) rightMultiplyExp, multiplyExpComparer);
+      return leftMultiplyExp.CompareTo(rightMultiplyExp, multiplyExpComparer);
     }
 
     /// <summary>
@@ -208,14 +208,14 @@ namespace Lanrotor.Common.Math
       {
         // Debugger text uses the %+0.8A pattern, while ToString uses %+A. Both go through
         // FSharp.Core's structured printing of case names and fields.
-        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.term, string>>((PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.term, string>, Unit, string, string>) new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.term, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.term, string>>(new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.term, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
       }
 
       public override string ToString()
       {
         // FSharp.Core's %+A prints the nested case names and their fields, not arithmetic in the
         // input syntax.
-        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.term, string>>((PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.term, string>, Unit, string, string>) new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.term, string>, Unit, string, string, global::Lanrotor.Common.Math.Ast.term>("%+A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.term, string>>(new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.term, string>, Unit, string, string, global::Lanrotor.Common.Math.Ast.term>("%+A")).Invoke(this);
       }
 
       /// <summary>
@@ -279,7 +279,7 @@ namespace Lanrotor.Common.Math
               return termOrder;
             global::Lanrotor.Common.Math.Ast.product leftProduct = leftAddExpression.item2;
             global::Lanrotor.Common.Math.Ast.product rightProduct = rightAddExpression.item2;
-            return leftProduct.CompareTo((object) rightProduct, comp);
+            return leftProduct.CompareTo(rightProduct, comp);
           }
           else if (left is global::Lanrotor.Common.Math.Ast.term.SubtractExpression)
           {
@@ -294,7 +294,7 @@ namespace Lanrotor.Common.Math
               return termOrder;
             global::Lanrotor.Common.Math.Ast.product leftProduct = leftSubtractExpression.item2;
             global::Lanrotor.Common.Math.Ast.product rightProduct = rightSubtractExpression.item2;
-            return leftProduct.CompareTo((object) rightProduct, comp);
+            return leftProduct.CompareTo(rightProduct, comp);
           }
           else
           {
@@ -302,7 +302,7 @@ namespace Lanrotor.Common.Math
             global::Lanrotor.Common.Math.Ast.term.ProductExpression rightProductExpression = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) right;
             global::Lanrotor.Common.Math.Ast.product leftProduct = leftProductExpression.item;
             global::Lanrotor.Common.Math.Ast.product rightProduct = rightProductExpression.item;
-            return leftProduct.CompareTo((object) rightProduct, comp);
+            return leftProduct.CompareTo(rightProduct, comp);
           }
         }
         else
@@ -390,11 +390,11 @@ namespace Lanrotor.Common.Math
           global::Lanrotor.Common.Math.Ast.term rightTerm = rightAddExpression.item1;
           // item2 is compared only when item1 is equal, so unequal left operands end the check
           // early.
-          if (!leftTerm.Equals((object) rightTerm, comp))
+          if (!leftTerm.Equals(rightTerm, comp))
             return false;
           global::Lanrotor.Common.Math.Ast.product leftProduct = leftAddExpression.item2;
           global::Lanrotor.Common.Math.Ast.product rightProduct = rightAddExpression.item2;
-          return leftProduct.Equals((object) rightProduct, comp);
+          return leftProduct.Equals(rightProduct, comp);
         }
         else if (left is global::Lanrotor.Common.Math.Ast.term.SubtractExpression)
         {
@@ -402,11 +402,11 @@ namespace Lanrotor.Common.Math
           global::Lanrotor.Common.Math.Ast.term.SubtractExpression rightSubtractExpression = (global::Lanrotor.Common.Math.Ast.term.SubtractExpression) right;
           global::Lanrotor.Common.Math.Ast.term leftTerm = leftSubtractExpression.item1;
           global::Lanrotor.Common.Math.Ast.term rightTerm = rightSubtractExpression.item1;
-          if (!leftTerm.Equals((object) rightTerm, comp))
+          if (!leftTerm.Equals(rightTerm, comp))
             return false;
           global::Lanrotor.Common.Math.Ast.product leftProduct = leftSubtractExpression.item2;
           global::Lanrotor.Common.Math.Ast.product rightProduct = rightSubtractExpression.item2;
-          return leftProduct.Equals((object) rightProduct, comp);
+          return leftProduct.Equals(rightProduct, comp);
         }
         else
         {
@@ -414,7 +414,7 @@ namespace Lanrotor.Common.Math
           global::Lanrotor.Common.Math.Ast.term.ProductExpression rightProductExpression = (global::Lanrotor.Common.Math.Ast.term.ProductExpression) right;
           global::Lanrotor.Common.Math.Ast.product leftProduct = leftProductExpression.item;
           global::Lanrotor.Common.Math.Ast.product rightProduct = rightProductExpression.item;
-          return leftProduct.Equals((object) rightProduct, comp);
+          return leftProduct.Equals(rightProduct, comp);
         }
       }
 
@@ -768,12 +768,12 @@ namespace Lanrotor.Common.Math
       [DebuggerNonUserCode]
       internal object __DebugDisplay()
       {
-        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.product, string>>((PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.product, string>, Unit, string, string>) new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.product, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.product, string>>(new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.product, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
       }
 
       public override string ToString()
       {
-        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.product, string>>((PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.product, string>, Unit, string, string>) new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.product, string>, Unit, string, string, global::Lanrotor.Common.Math.Ast.product>("%+A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.product, string>>(new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.product, string>, Unit, string, string, global::Lanrotor.Common.Math.Ast.product>("%+A")).Invoke(this);
       }
 
       /// <summary>
@@ -826,7 +826,7 @@ namespace Lanrotor.Common.Math
               return productOrder;
             global::Lanrotor.Common.Math.Ast.exp leftExp = leftMultiplyExpression.item2;
             global::Lanrotor.Common.Math.Ast.exp rightExp = rightMultiplyExpression.item2;
-            return leftExp.CompareTo((object) rightExp, comp);
+            return leftExp.CompareTo(rightExp, comp);
           }
           else if (left is global::Lanrotor.Common.Math.Ast.product.DivideExpression)
           {
@@ -841,7 +841,7 @@ namespace Lanrotor.Common.Math
               return productOrder;
             global::Lanrotor.Common.Math.Ast.exp leftExp = leftDivideExpression.item2;
             global::Lanrotor.Common.Math.Ast.exp rightExp = rightDivideExpression.item2;
-            return leftExp.CompareTo((object) rightExp, comp);
+            return leftExp.CompareTo(rightExp, comp);
           }
           else
           {
@@ -849,7 +849,7 @@ namespace Lanrotor.Common.Math
             global::Lanrotor.Common.Math.Ast.product.ExpExpression rightExpExpression = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) right;
             global::Lanrotor.Common.Math.Ast.exp leftExp = leftExpExpression.item;
             global::Lanrotor.Common.Math.Ast.exp rightExp = rightExpExpression.item;
-            return leftExp.CompareTo((object) rightExp, comp);
+            return leftExp.CompareTo(rightExp, comp);
           }
         }
         else
@@ -916,11 +916,11 @@ namespace Lanrotor.Common.Math
           global::Lanrotor.Common.Math.Ast.product.MultiplyExpression rightMultiplyExpression = (global::Lanrotor.Common.Math.Ast.product.MultiplyExpression) right;
           global::Lanrotor.Common.Math.Ast.product leftProduct = leftMultiplyExpression.item1;
           global::Lanrotor.Common.Math.Ast.product rightProduct = rightMultiplyExpression.item1;
-          if (!leftProduct.Equals((object) rightProduct, comp))
+          if (!leftProduct.Equals(rightProduct, comp))
             return false;
           global::Lanrotor.Common.Math.Ast.exp leftExp = leftMultiplyExpression.item2;
           global::Lanrotor.Common.Math.Ast.exp rightExp = rightMultiplyExpression.item2;
-          return leftExp.Equals((object) rightExp, comp);
+          return leftExp.Equals(rightExp, comp);
         }
         else if (left is global::Lanrotor.Common.Math.Ast.product.DivideExpression)
         {
@@ -928,11 +928,11 @@ namespace Lanrotor.Common.Math
           global::Lanrotor.Common.Math.Ast.product.DivideExpression rightDivideExpression = (global::Lanrotor.Common.Math.Ast.product.DivideExpression) right;
           global::Lanrotor.Common.Math.Ast.product leftProduct = leftDivideExpression.item1;
           global::Lanrotor.Common.Math.Ast.product rightProduct = rightDivideExpression.item1;
-          if (!leftProduct.Equals((object) rightProduct, comp))
+          if (!leftProduct.Equals(rightProduct, comp))
             return false;
           global::Lanrotor.Common.Math.Ast.exp leftExp = leftDivideExpression.item2;
           global::Lanrotor.Common.Math.Ast.exp rightExp = rightDivideExpression.item2;
-          return leftExp.Equals((object) rightExp, comp);
+          return leftExp.Equals(rightExp, comp);
         }
         else
         {
@@ -940,7 +940,7 @@ namespace Lanrotor.Common.Math
           global::Lanrotor.Common.Math.Ast.product.ExpExpression rightExpExpression = (global::Lanrotor.Common.Math.Ast.product.ExpExpression) right;
           global::Lanrotor.Common.Math.Ast.exp leftExp = leftExpExpression.item;
           global::Lanrotor.Common.Math.Ast.exp rightExp = rightExpExpression.item;
-          return leftExp.Equals((object) rightExp, comp);
+          return leftExp.Equals(rightExp, comp);
         }
       }
 
@@ -1274,12 +1274,12 @@ namespace Lanrotor.Common.Math
       [SpecialName]
       internal object __DebugDisplay()
       {
-        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.exp, string>>((PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.exp, string>, Unit, string, string>) new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.exp, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.exp, string>>(new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.exp, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
       }
 
       public override string ToString()
       {
-        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.exp, string>>((PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.exp, string>, Unit, string, string>) new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.exp, string>, Unit, string, string, global::Lanrotor.Common.Math.Ast.exp>("%+A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.exp, string>>(new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.exp, string>, Unit, string, string, global::Lanrotor.Common.Math.Ast.exp>("%+A")).Invoke(this);
       }
 
       /// <summary>
@@ -1304,7 +1304,7 @@ namespace Lanrotor.Common.Math
             IComparer powExpComparer = LanguagePrimitives.GenericComparer;
             global::Lanrotor.Common.Math.Ast.exp leftPowExp = leftPowExpression.item1;
             global::Lanrotor.Common.Math.Ast.exp rightPowExp = rightPowExpression.item1;
-            int powExpOrder = leftPowExp.CompareTo((object) rightPowExp, powExpComparer);
+            int powExpOrder = leftPowExp.CompareTo(rightPowExp, powExpComparer);
             if (powExpOrder < 0)
               return powExpOrder;
             if (powExpOrder > 0)
@@ -1312,7 +1312,7 @@ namespace Lanrotor.Common.Math
             IComparer powAtomComparer = LanguagePrimitives.GenericComparer;
             global::Lanrotor.Common.Math.Ast.atom leftPowAtom = leftPowExpression.item2;
             global::Lanrotor.Common.Math.Ast.atom rightPowAtom = rightPowExpression.item2;
-            return leftPowAtom.CompareTo((object) rightPowAtom, powAtomComparer);
+            return leftPowAtom.CompareTo(rightPowAtom, powAtomComparer);
           }
           // Equal case numbers that are not PowExpression can only be AtomExpression here, so both
           // casts hold.
@@ -1321,7 +1321,7 @@ namespace Lanrotor.Common.Math
           IComparer atomComparer = LanguagePrimitives.GenericComparer;
           global::Lanrotor.Common.Math.Ast.atom leftAtom = leftAtomExpression.item;
           global::Lanrotor.Common.Math.Ast.atom rightAtom = rightAtomExpression.item;
-          return leftAtom.CompareTo((object) rightAtom, atomComparer);
+          return leftAtom.CompareTo(rightAtom, atomComparer);
         }
         else
           return id - other;
@@ -1360,13 +1360,13 @@ namespace Lanrotor.Common.Math
               return powExpOrder;
             global::Lanrotor.Common.Math.Ast.atom leftPowAtom = leftPowExpression.item2;
             global::Lanrotor.Common.Math.Ast.atom rightPowAtom = rightPowExpression.item2;
-            return leftPowAtom.CompareTo((object) rightPowAtom, comp);
+            return leftPowAtom.CompareTo(rightPowAtom, comp);
           }
           global::Lanrotor.Common.Math.Ast.exp.AtomExpression leftAtomExpression = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) this;
           global::Lanrotor.Common.Math.Ast.exp.AtomExpression rightAtomExpression = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) right;
           global::Lanrotor.Common.Math.Ast.atom leftAtom = leftAtomExpression.item;
           global::Lanrotor.Common.Math.Ast.atom rightAtom = rightAtomExpression.item;
-          return leftAtom.CompareTo((object) rightAtom, comp);
+          return leftAtom.CompareTo(rightAtom, comp);
         }
         else
           return id - other;
@@ -1422,17 +1422,17 @@ namespace Lanrotor.Common.Math
           global::Lanrotor.Common.Math.Ast.exp.PowExpression rightPowExpression = (global::Lanrotor.Common.Math.Ast.exp.PowExpression) right;
           global::Lanrotor.Common.Math.Ast.exp leftPowExp = leftPowExpression.item1;
           global::Lanrotor.Common.Math.Ast.exp rightPowExp = rightPowExpression.item1;
-          if (!leftPowExp.Equals((object) rightPowExp, comp))
+          if (!leftPowExp.Equals(rightPowExp, comp))
             return false;
           global::Lanrotor.Common.Math.Ast.atom leftPowAtom = leftPowExpression.item2;
           global::Lanrotor.Common.Math.Ast.atom rightPowAtom = rightPowExpression.item2;
-          return leftPowAtom.Equals((object) rightPowAtom, comp);
+          return leftPowAtom.Equals(rightPowAtom, comp);
         }
         global::Lanrotor.Common.Math.Ast.exp.AtomExpression leftAtomExpression = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) this;
         global::Lanrotor.Common.Math.Ast.exp.AtomExpression rightAtomExpression = (global::Lanrotor.Common.Math.Ast.exp.AtomExpression) right;
         global::Lanrotor.Common.Math.Ast.atom leftAtom = leftAtomExpression.item;
         global::Lanrotor.Common.Math.Ast.atom rightAtom = rightAtomExpression.item;
-        return leftAtom.Equals((object) rightAtom, comp);
+        return leftAtom.Equals(rightAtom, comp);
       }
 
       /// <summary>
@@ -1766,12 +1766,12 @@ namespace Lanrotor.Common.Math
       [SpecialName]
       internal object __DebugDisplay()
       {
-        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.atom, string>>((PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.atom, string>, Unit, string, string>) new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.atom, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.atom, string>>(new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.atom, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
       }
 
       public override string ToString()
       {
-        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.atom, string>>((PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.atom, string>, Unit, string, string>) new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.atom, string>, Unit, string, string, global::Lanrotor.Common.Math.Ast.atom>("%+A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Lanrotor.Common.Math.Ast.atom, string>>(new PrintfFormat<FSharpFunc<global::Lanrotor.Common.Math.Ast.atom, string>, Unit, string, string, global::Lanrotor.Common.Math.Ast.atom>("%+A")).Invoke(this);
       }
 
       /// <summary>
@@ -1823,35 +1823,35 @@ namespace Lanrotor.Common.Math
               IComparer logFunctionComparer = LanguagePrimitives.GenericComparer;
               global::Lanrotor.Common.Math.Ast.term leftInnerTerm = leftLogFunction.item;
               global::Lanrotor.Common.Math.Ast.term rightInnerTerm = rightLogFunction.item;
-              return leftInnerTerm.CompareTo((object) rightInnerTerm, logFunctionComparer);
+              return leftInnerTerm.CompareTo(rightInnerTerm, logFunctionComparer);
             case 3:
               global::Lanrotor.Common.Math.Ast.atom.SinFunction leftSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) this;
               global::Lanrotor.Common.Math.Ast.atom.SinFunction rightSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) obj;
               IComparer sinFunctionComparer = LanguagePrimitives.GenericComparer;
               leftInnerTerm = leftSinFunction.item;
               rightInnerTerm = rightSinFunction.item;
-              return leftInnerTerm.CompareTo((object) rightInnerTerm, sinFunctionComparer);
+              return leftInnerTerm.CompareTo(rightInnerTerm, sinFunctionComparer);
             case 4:
               global::Lanrotor.Common.Math.Ast.atom.CosFunction leftCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) this;
               global::Lanrotor.Common.Math.Ast.atom.CosFunction rightCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) obj;
               IComparer cosFunctionComparer = LanguagePrimitives.GenericComparer;
               leftInnerTerm = leftCosFunction.item;
               rightInnerTerm = rightCosFunction.item;
-              return leftInnerTerm.CompareTo((object) rightInnerTerm, cosFunctionComparer);
+              return leftInnerTerm.CompareTo(rightInnerTerm, cosFunctionComparer);
             case 5:
               global::Lanrotor.Common.Math.Ast.atom.Term leftTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) this;
               global::Lanrotor.Common.Math.Ast.atom.Term rightTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) obj;
               IComparer termComparer = LanguagePrimitives.GenericComparer;
               leftInnerTerm = leftTerm.item;
               rightInnerTerm = rightTerm.item;
-              return leftInnerTerm.CompareTo((object) rightInnerTerm, termComparer);
+              return leftInnerTerm.CompareTo(rightInnerTerm, termComparer);
             case 6:
               global::Lanrotor.Common.Math.Ast.atom.Negate leftNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) this;
               global::Lanrotor.Common.Math.Ast.atom.Negate rightNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) obj;
               IComparer negateComparer = LanguagePrimitives.GenericComparer;
               leftInnerTerm = leftNegate.item;
               rightInnerTerm = rightNegate.item;
-              return leftInnerTerm.CompareTo((object) rightInnerTerm, negateComparer);
+              return leftInnerTerm.CompareTo(rightInnerTerm, negateComparer);
           }
         }
         // This is reached with differing case numbers, or with equal numbers outside 0 to 6, which
@@ -1905,31 +1905,31 @@ namespace Lanrotor.Common.Math
               global::Lanrotor.Common.Math.Ast.atom.LogFunction rightLogFunction = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) right;
               global::Lanrotor.Common.Math.Ast.term leftInnerTerm = leftLogFunction.item;
               global::Lanrotor.Common.Math.Ast.term rightInnerTerm = rightLogFunction.item;
-              return leftInnerTerm.CompareTo((object) rightInnerTerm, comp);
+              return leftInnerTerm.CompareTo(rightInnerTerm, comp);
             case 3:
               global::Lanrotor.Common.Math.Ast.atom.SinFunction leftSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) this;
               global::Lanrotor.Common.Math.Ast.atom.SinFunction rightSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) right;
               leftInnerTerm = leftSinFunction.item;
               rightInnerTerm = rightSinFunction.item;
-              return leftInnerTerm.CompareTo((object) rightInnerTerm, comp);
+              return leftInnerTerm.CompareTo(rightInnerTerm, comp);
             case 4:
               global::Lanrotor.Common.Math.Ast.atom.CosFunction leftCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) this;
               global::Lanrotor.Common.Math.Ast.atom.CosFunction rightCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) right;
               leftInnerTerm = leftCosFunction.item;
               rightInnerTerm = rightCosFunction.item;
-              return leftInnerTerm.CompareTo((object) rightInnerTerm, comp);
+              return leftInnerTerm.CompareTo(rightInnerTerm, comp);
             case 5:
               global::Lanrotor.Common.Math.Ast.atom.Term leftTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) this;
               global::Lanrotor.Common.Math.Ast.atom.Term rightTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) right;
               leftInnerTerm = leftTerm.item;
               rightInnerTerm = rightTerm.item;
-              return leftInnerTerm.CompareTo((object) rightInnerTerm, comp);
+              return leftInnerTerm.CompareTo(rightInnerTerm, comp);
             case 6:
               global::Lanrotor.Common.Math.Ast.atom.Negate leftNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) this;
               global::Lanrotor.Common.Math.Ast.atom.Negate rightNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) right;
               leftInnerTerm = leftNegate.item;
               rightInnerTerm = rightNegate.item;
-              return leftInnerTerm.CompareTo((object) rightInnerTerm, comp);
+              return leftInnerTerm.CompareTo(rightInnerTerm, comp);
           }
         }
         return id - other;
@@ -2036,31 +2036,31 @@ namespace Lanrotor.Common.Math
             global::Lanrotor.Common.Math.Ast.atom.LogFunction rightLogFunction = (global::Lanrotor.Common.Math.Ast.atom.LogFunction) right;
             global::Lanrotor.Common.Math.Ast.term leftInnerTerm = leftLogFunction.item;
             global::Lanrotor.Common.Math.Ast.term rightInnerTerm = rightLogFunction.item;
-            return leftInnerTerm.Equals((object) rightInnerTerm, comp);
+            return leftInnerTerm.Equals(rightInnerTerm, comp);
           case 3:
             global::Lanrotor.Common.Math.Ast.atom.SinFunction leftSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) this;
             global::Lanrotor.Common.Math.Ast.atom.SinFunction rightSinFunction = (global::Lanrotor.Common.Math.Ast.atom.SinFunction) right;
             leftInnerTerm = leftSinFunction.item;
             rightInnerTerm = rightSinFunction.item;
-            return leftInnerTerm.Equals((object) rightInnerTerm, comp);
+            return leftInnerTerm.Equals(rightInnerTerm, comp);
           case 4:
             global::Lanrotor.Common.Math.Ast.atom.CosFunction leftCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) this;
             global::Lanrotor.Common.Math.Ast.atom.CosFunction rightCosFunction = (global::Lanrotor.Common.Math.Ast.atom.CosFunction) right;
             leftInnerTerm = leftCosFunction.item;
             rightInnerTerm = rightCosFunction.item;
-            return leftInnerTerm.Equals((object) rightInnerTerm, comp);
+            return leftInnerTerm.Equals(rightInnerTerm, comp);
           case 5:
             global::Lanrotor.Common.Math.Ast.atom.Term leftTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) this;
             global::Lanrotor.Common.Math.Ast.atom.Term rightTerm = (global::Lanrotor.Common.Math.Ast.atom.Term) right;
             leftInnerTerm = leftTerm.item;
             rightInnerTerm = rightTerm.item;
-            return leftInnerTerm.Equals((object) rightInnerTerm, comp);
+            return leftInnerTerm.Equals(rightInnerTerm, comp);
           case 6:
             global::Lanrotor.Common.Math.Ast.atom.Negate leftNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) this;
             global::Lanrotor.Common.Math.Ast.atom.Negate rightNegate = (global::Lanrotor.Common.Math.Ast.atom.Negate) right;
             leftInnerTerm = leftNegate.item;
             rightInnerTerm = rightNegate.item;
-            return leftInnerTerm.Equals((object) rightInnerTerm, comp);
+            return leftInnerTerm.Equals(rightInnerTerm, comp);
         }
         return false;
       }
