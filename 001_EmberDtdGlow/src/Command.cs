@@ -93,7 +93,7 @@ namespace Ember.Dtd.Glow {
             output.Write(Tags.Command.DirFieldMask, Mask);
             output.Write(
                 Tags.Command.Invocation,
-                (IEncodable)Invocation
+                Invocation
             );
 
             output.WriteLeaveContainer();

@@ -34,7 +34,7 @@ namespace Ember.Dtd.Glow {
             // absent.
             output.Write(
                 Tags.Connection.Target,
-                this.Target == null ? (long?)null : this.Target.GetValueOrDefault()
+                this.Target == null ? null : this.Target.GetValueOrDefault()
             );
             output.Write(Tags.Connection.Sources, Sources);
             output.Write(Tags.Connection.Operation, Operation);

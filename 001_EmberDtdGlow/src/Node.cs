@@ -22,7 +22,7 @@ namespace Ember.Dtd.Glow
     public Node(
       int number,
       Func<Node, IEnumerable<Element>> children)
-      : base((ElementWithChildren)null, number)
+      : base(null, number)
     {
       // The delegate is required, unlike the optional command of the other constructors. A null
       // delegate is rejected here, naming the argument, before any child is attached.

@@ -40,7 +40,7 @@ namespace Ember.Dtd.Glow {
                 break;
             // Any Kind other than BasePath is written as the inline number.
             default:
-                output.Write(outerTag, (long?)Inline);
+                output.Write(outerTag, Inline);
                 break;
             }
         }

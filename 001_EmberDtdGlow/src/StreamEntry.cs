@@ -56,9 +56,9 @@ namespace Ember.Dtd.Glow
       output.WriteEnterContainer(outerTag, Tags.Type.StreamEntry);
 
       output.Write(Tags.StreamEntry.StreamIdentifier, Identifier);
-      // The cast to IEncodable selects the Write overload for encodable values, so the value is
-      // written as a nested element.
-      output.Write(Tags.StreamEntry.StreamValue, (IEncodable)Value);
+      // Value is IEncodable, so the Write overload for encodable values is selected and the value
+      // is written as a nested element.
+      output.Write(Tags.StreamEntry.StreamValue, Value);
 
       output.WriteLeaveContainer();
     }

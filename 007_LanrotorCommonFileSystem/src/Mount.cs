@@ -111,8 +111,9 @@ namespace Lanrotor.Common.FileSystem
 
         TResult IEntry.Accept<TState, TResult>(IEntryVisitor<TState, TResult> visitor, TState state)
         {
-            // The cast is needed because Accept may be implemented explicitly on the directory.
-            return ((IEntry)Directory).Accept(visitor, state);
+            // Directory is typed as IDirectory, so Accept is called through the interface and also
+            // reaches an explicit implementation on the directory.
+            return Directory.Accept(visitor, state);
         }
 
         string IMount.Alias

@@ -84,7 +84,7 @@ namespace Lanrotor.Common.FileSystem
                 {
                     // Resolves the entry at Address with no extra flags and opens it for reading.
                     // The whole file is copied, so memory use grows with the file size.
-                    using(var stream = ((IEntryResolver)FileSystem).ResolveFile(Address, ResolveFlags.None).OpenRead())
+                    using(var stream = FileSystem.ResolveFile(Address, ResolveFlags.None).OpenRead())
                     {
                         // Perform a prefetch to write the memory stream.
                         stream.CopyTo(_stream);

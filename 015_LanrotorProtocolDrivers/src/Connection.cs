@@ -141,7 +141,7 @@ namespace Lanrotor.Protocol.Drivers
 
         TResult IEntity.Accept<TState, TResult>(IEntityVisitor<TState, TResult> visitor, TState state)
         {
-            return visitor.Visit((INode)this, state);
+            return visitor.Visit(this, state);
         }
     }
 }

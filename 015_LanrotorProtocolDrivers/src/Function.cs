@@ -115,7 +115,7 @@ namespace Lanrotor.Protocol.Drivers
 
         TResult IEntity.Accept<TState, TResult>(IEntityVisitor<TState, TResult> visitor, TState state)
         {
-            return visitor.Visit((IFunction)this, state);
+            return visitor.Visit(this, state);
         }
     }
 }

@@ -151,7 +151,7 @@ namespace Lanrotor.Protocol.Drivers
 
         TResult IEntity.Accept<TState, TResult>(IEntityVisitor<TState, TResult> visitor, TState state)
         {
-            return visitor.Visit((INode)this, state);
+            return visitor.Visit(this, state);
         }
 
         private readonly Identifier _identifier;

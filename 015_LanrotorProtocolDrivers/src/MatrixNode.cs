@@ -60,7 +60,7 @@ namespace Lanrotor.Protocol.Drivers
         {
             // Dispatches as IMatrixNode, not INode, so visitors can tell the wrapper from a bare
             // matrix.
-            return visitor.Visit((IMatrixNode)this, state);
+            return visitor.Visit(this, state);
         }
 
 		private readonly Identifier _identifier;

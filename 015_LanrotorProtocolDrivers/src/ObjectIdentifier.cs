@@ -530,7 +530,7 @@ namespace Lanrotor.Protocol.Drivers
 
             int[] IEntityVisitor<Unit, int[]>.Visit(IParameter entity, Unit state)
             {
-                IEnumerable<int> identifier = ((IEntity)entity).Identifier.Number.ToEnumerable();
+                IEnumerable<int> identifier = entity.Identifier.Number.ToEnumerable();
 
                 return GetPathInAscendingOrder(entity.Parent).Reverse().Concat(identifier).ToArray();
             }

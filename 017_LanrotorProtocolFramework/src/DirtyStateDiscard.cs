@@ -25,7 +25,7 @@ namespace Lanrotor.Protocol.Framework
             // The predicate passed to the context selects which nodes are walked, here only dirty
             // ones. int.MaxValue is passed as the depth argument, so the walk is effectively
             // unlimited.
-            Traverse.Do(root, s_visitor, TraverseType.PreOrder, TraverseContext.Create(node => ((IEntity)node).IsDirty, int.MaxValue));
+            Traverse.Do(root, s_visitor, TraverseType.PreOrder, TraverseContext.Create(node => node.IsDirty, int.MaxValue));
         }
 
         [SuppressMessage("ReSharper", "RedundantAssignment")]

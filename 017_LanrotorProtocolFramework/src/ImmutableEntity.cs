@@ -35,7 +35,7 @@ namespace Lanrotor.Protocol.Framework
 
                 // onPreVisit is called on the root before its children, and onPostVisit is called
                 // on the root after all of them.
-                if (onPreVisit((IEntity)root))
+                if (onPreVisit(root))
                 {
                     var iterator = new Iterator(onPreVisit, onPostVisit, required);
                     foreach (var child in root.Children)
@@ -46,7 +46,7 @@ namespace Lanrotor.Protocol.Framework
                             onPostVisit(child);
                         }
                     }
-                    onPostVisit((IEntity)root);
+                    onPostVisit(root);
                 }
 
                 return node;

@@ -122,7 +122,7 @@ namespace Lanrotor.Protocol.Framework
             get
             {
                int value = (Flags >> 4) & 0x0F;
-               return ( value == 0x0F ? (VariantType?) null : (VariantType?) value );
+               return ( value == 0x0F ? null : (VariantType?) value );
             }
             set 
             { 
@@ -147,7 +147,7 @@ namespace Lanrotor.Protocol.Framework
             get
             {
                int value = Flags & 0x0F;
-               return ( value == 0x0F ? (EntityType?) null : (EntityType?) value );
+               return ( value == 0x0F ? null : (EntityType?) value );
             }
             set
             {

@@ -43,9 +43,9 @@ namespace Lanrotor.Protocol.Framework.Gadgets
         }
         public static bool operator ==(EnumerationEntry x, EnumerationEntry y)
         {
-            // The casts force reference equality. Using == on the operands here would recurse into
-            // this operator.
-            if ((object)x == (object)y)
+            // The casts force reference equality; one object operand per comparison is enough.
+            // Using == on the uncast operands here would recurse into this operator.
+            if ((object)x == y)
                 return true;
             if ((object)x == null || (object)y == null)
                 return false;

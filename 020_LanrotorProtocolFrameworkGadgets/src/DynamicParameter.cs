@@ -182,7 +182,7 @@ namespace Lanrotor.Protocol.Framework.Gadgets.Model
         {
             // Integers are widened to long and floats to double below, so the visitor receives
             // only those two numeric widths.
-            state.AddProperty(property, (long)value);
+            state.AddProperty(property, value);
             return Unit.Ignore;
         }
 

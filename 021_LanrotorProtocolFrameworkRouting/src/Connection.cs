@@ -91,9 +91,8 @@ namespace Lanrotor.Protocol.Framework.Routing
         protected sealed override void OnSetDirtyState(bool state)
         {
             // The flag is written before queuing, so the sink only ever receives a connection that
-            // already reads as dirty. The cast needs the matrix to implement IEntity, or an
-            // InvalidCastException is thrown.
-            DirtyState.Set(ref _state, state, (IEntity)Parent);
+            // already reads as dirty.
+            DirtyState.Set(ref _state, state, Parent);
 
             // Only setting the flag queues this connection. Clearing it never removes the
             // connection from the sink.

@@ -145,7 +145,7 @@ namespace Ember.Ber
         {
             // A zero octet where a tag should start is taken as the first byte of an
             // end-of-contents marker, not as a tag.
-            if(input == (byte)0 && _bytesParsed == 0)
+            if(input == 0 && _bytesParsed == 0)
             {
                 Discard(ParseState.Terminator);
                 return false;

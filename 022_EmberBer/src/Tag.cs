@@ -10,10 +10,10 @@ namespace Ember.Ber
 	{
 		private struct Constant
 		{
-			internal const byte IsPrimitiveFlag = (byte)0x00;
-			internal const byte IsContainerFlag = (byte)0x20;
-			internal const byte ClassMask = (byte)0xC0;
-			internal const byte FlagsMask = (byte)0x20;
+			internal const byte IsPrimitiveFlag = 0x00;
+			internal const byte IsContainerFlag = 0x20;
+			internal const byte ClassMask = 0xC0;
+			internal const byte FlagsMask = 0x20;
 		}
 
 		private readonly Class _class;
@@ -84,7 +84,7 @@ namespace Ember.Ber
 			{
 				// The flag is left out, so container and primitive forms of one tag hash alike yet
 				// stay unequal.
-				_hash = (int) _class.Value << 24 | _number;
+				_hash = _class.Value << 24 | _number;
 			}
 			return _hash.Value;
 		}

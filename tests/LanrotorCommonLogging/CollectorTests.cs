@@ -134,7 +134,7 @@ namespace Tests.LanrotorCommonLogging
                 await server.ReadExactlyAsync(frame).AsTask().WaitAsync(TimeSpan.FromSeconds(5));
 
                 // Lead byte, "~B" + background Black (15), "~C" + foreground Yellow (2), text.
-                Assert.Equal(new byte[] { 0x0B, (byte)'~', (byte)'B', (byte)('A' + 15), (byte)'~', (byte)'C', (byte)('A' + 2) }, frame.Take(7));
+                Assert.Equal(new byte[] { 0x0B, (byte)'~', (byte)'B', 'A' + 15, (byte)'~', (byte)'C', 'A' + 2 }, frame.Take(7));
                 Assert.Equal("warn", Encoding.ASCII.GetString(frame, 7, 4));
             }
         }

@@ -22,7 +22,7 @@ namespace EmberPlusView.Controls
 
         public static readonly DependencyProperty InputValueProperty =
             DependencyProperty.Register("InputValue", typeof(Variant), typeof(PeakMeter),
-            new FrameworkPropertyMetadata(((Variant)null),
+            new FrameworkPropertyMetadata(null,
     new PropertyChangedCallback((obj, e) =>
     {
         var peakMeter = (PeakMeter)obj;
@@ -41,7 +41,7 @@ namespace EmberPlusView.Controls
 
         public static readonly DependencyProperty MinimumProperty =
             DependencyProperty.Register("Minimum", typeof(Variant), typeof(PeakMeter),
-            new FrameworkPropertyMetadata(((Variant)null),
+            new FrameworkPropertyMetadata(null,
     new PropertyChangedCallback((obj, e) =>
     {
         var peakMeter = (PeakMeter)obj;
@@ -63,7 +63,7 @@ namespace EmberPlusView.Controls
 
         public static readonly DependencyProperty MaximumProperty =
             DependencyProperty.Register("Maximum", typeof(Variant), typeof(PeakMeter),
-            new FrameworkPropertyMetadata(((Variant)null),
+            new FrameworkPropertyMetadata(null,
     new PropertyChangedCallback((obj, e) =>
     {
         var peakMeter = (PeakMeter)obj;
@@ -83,7 +83,7 @@ namespace EmberPlusView.Controls
 
         public static readonly DependencyProperty StreamDescriptionProperty =
             DependencyProperty.Register("StreamDescription", typeof(StreamDescription), typeof(PeakMeter),
-            new FrameworkPropertyMetadata((StreamDescription)null,
+            new FrameworkPropertyMetadata(null,
     new PropertyChangedCallback((obj, e) =>
     {
         var peakMeter = (PeakMeter)obj;
@@ -102,7 +102,7 @@ namespace EmberPlusView.Controls
 
         public static readonly DependencyProperty FactorProperty =
             DependencyProperty.Register("Factor", typeof(long?), typeof(PeakMeter),
-            new FrameworkPropertyMetadata((long?)null,
+            new FrameworkPropertyMetadata(null,
     new PropertyChangedCallback((obj, e) =>
     {
         var peakMeter = (PeakMeter)obj;
@@ -125,7 +125,7 @@ namespace EmberPlusView.Controls
 
         public static readonly DependencyProperty FormulaProperty =
             DependencyProperty.Register("Formula", typeof(string), typeof(PeakMeter),
-            new FrameworkPropertyMetadata((string)null,
+            new FrameworkPropertyMetadata(null,
                 new PropertyChangedCallback((obj, e) =>
                 {
                     var peakMeter = (PeakMeter)obj;

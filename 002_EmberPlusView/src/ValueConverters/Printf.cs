@@ -80,7 +80,7 @@ namespace EmberPlusView.ValueConverters
                             }
                             else
                             {
-                                var bits = value is int ? (ulong)(uint)number : (ulong)number;
+                                var bits = value is int ? (uint)number : (ulong)number;
                                 text = conversion == 'u' ? bits.ToString(culture)
                                     : conversion == 'o' ? System.Convert.ToString((long)bits, 8)
                                     : bits.ToString(conversion == 'x' ? "x" : "X", culture);
@@ -172,7 +172,7 @@ namespace EmberPlusView.ValueConverters
                 i++;
             }
 
-            return i > start ? int.Parse(format.Substring(start, i - start), CultureInfo.InvariantCulture) : (int?)null;
+            return i > start ? int.Parse(format.Substring(start, i - start), CultureInfo.InvariantCulture) : null;
         }
 
         /// <summary>

@@ -340,11 +340,11 @@ namespace EmberPlusView.ValueConverters
                     }
                 case StreamFormat.UnsignedInt32BigEndian:
                     {
-                        return new Variant((long)Endian.Swap(BitConverter.ToUInt32(octets, offset)));
+                        return new Variant(Endian.Swap(BitConverter.ToUInt32(octets, offset)));
                     }
                 case StreamFormat.UnsignedInt32LittleEndian:
                     {
-                        return new Variant((long)BitConverter.ToUInt32(octets, offset));
+                        return new Variant(BitConverter.ToUInt32(octets, offset));
                     }
                 case StreamFormat.UnsignedInt64BigEndian:
                     {

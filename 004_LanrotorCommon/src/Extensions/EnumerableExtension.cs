@@ -214,9 +214,9 @@ namespace Lanrotor.Common.Extensions {
         }
 
         public static IEnumerable<T> ExceptNull<T>(this IEnumerable<T> enumerable) {
-            // The cast to object lets null be tested for an unconstrained T. Non-nullable value
-            // types are never removed.
-            return enumerable.Where(element => (object)element != null);
+            // An unconstrained T can be compared with null directly. Non-nullable value types are
+            // never removed.
+            return enumerable.Where(element => element != null);
         }
     }
 }

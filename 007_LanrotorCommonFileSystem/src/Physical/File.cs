@@ -29,7 +29,7 @@ namespace Lanrotor.Common.FileSystem.Physical
     #region IFile Implementation
     bool IFile.IsReadOnly => System.IO.File.Exists(_path) && (System.IO.File.GetAttributes(_path) & FileAttributes.ReadOnly) != 0;
 
-    long? IFile.Size => System.IO.File.Exists(_path) ? new FileInfo(_path).Length : (long?)null;
+    long? IFile.Size => System.IO.File.Exists(_path) ? new FileInfo(_path).Length : null;
 
     void IFile.Delete()
     {

@@ -72,8 +72,8 @@ namespace Lanrotor.Common.FileSystem.VirtualView
 
       TResult IEntry.Accept<TState, TResult>(IEntryVisitor<TState, TResult> visitor, TState state)
       {
-         // The cast boxes this struct so the visitor receives it as IFile.
-         return visitor.Visit((IFile) this, state);
+         // Passing this struct boxes it, so the visitor receives it as IFile.
+         return visitor.Visit(this, state);
       }
 
       IDataContractSerializer IDataContractSerializerProvider.DataContractSerializer
@@ -82,11 +82,11 @@ namespace Lanrotor.Common.FileSystem.VirtualView
       }
       void IDataContractSerializer.Serialize<T>(T contract)
       {
-         DefaultDataContractSerializer.Serialize((IFile)this, contract);
+         DefaultDataContractSerializer.Serialize(this, contract);
       }
       T IDataContractSerializer.Deserialize<T>()
       {
-         return DefaultDataContractSerializer.Deserialize<T>((IFile)this);
+         return DefaultDataContractSerializer.Deserialize<T>(this);
       }
    }
 }

@@ -52,7 +52,7 @@ namespace Lanrotor.Common.FileSystem.Zip
       _path = path;
       // The password is only set when it is visible, so a null or blank password opens the archive
       // without one.
-      _openArchive = password.IsVisible() ? (() => new ZipFile(_path.Value) { Password = password }) : (Func<ZipFile>) (() => new ZipFile(_path.Value));
+      _openArchive = password.IsVisible() ? (() => new ZipFile(_path.Value) { Password = password }) : (() => new ZipFile(_path.Value));
     }
 
     public event EventHandler<DirectoryCreatedEventArgs> DirectoryCreated;

@@ -214,7 +214,7 @@ namespace Lanrotor.Common.Io.Impl
         private void Close()
         {
             // atomically clear socket and close it
-            Atomic.InterlockedGetAndSet(ref _socket, (Socket)null)
+            Atomic.InterlockedGetAndSet(ref _socket, null)
                 .Try(socket => Close(socket));
         }
 

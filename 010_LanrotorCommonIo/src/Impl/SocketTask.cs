@@ -117,7 +117,7 @@ namespace Lanrotor.Common.Io.Impl
         /// </summary>
         public void Release()
         {
-            this.SetBuffer((byte[])null, 0, 0);
+            this.SetBuffer(null, 0, 0);
             this.Dispose();
         }
 

@@ -111,8 +111,8 @@ namespace Lanrotor.Common.Logging.Collectors
 			if (colors != null)
 			{
 				// Each missing or unparsable half of "Fore;Back" falls back to Gray or Black.
-				var foreground = (ConsoleColor) (colors.Length > 0 ? EnumType.Parse<ConsoleColor>(colors[0], false, ConsoleColor.Gray) : global::System.ConsoleColor.Gray);
-				var background = (ConsoleColor) (colors.Length > 1 ? EnumType.Parse<ConsoleColor>(colors[1], false, ConsoleColor.Black) : global::System.ConsoleColor.Black);
+				var foreground = colors.Length > 0 ? EnumType.Parse<ConsoleColor>(colors[0], false, ConsoleColor.Gray) : global::System.ConsoleColor.Gray;
+				var background = colors.Length > 1 ? EnumType.Parse<ConsoleColor>(colors[1], false, ConsoleColor.Black) : global::System.ConsoleColor.Black;
 
 				Severity severity = s_propertyToSeverity[propertyId];
 				_severityToColorMap[severity] = Tuple.Create(foreground, background);

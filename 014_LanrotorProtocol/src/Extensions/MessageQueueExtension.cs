@@ -17,9 +17,9 @@ namespace Lanrotor.Protocol.Extensions
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static void Enqueue(this IMessageQueue t, EncodableMessage message)
         {
-            // The cast selects the interface overload; without it this call would recurse into
-            // itself.
-            t.Enqueue((IEncodableMessage)message);
+            // The interface's own Enqueue is an instance method, so it is chosen over this
+            // extension and the call does not recurse.
+            t.Enqueue(message);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

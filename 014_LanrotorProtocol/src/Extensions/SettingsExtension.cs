@@ -143,7 +143,7 @@ namespace Lanrotor.Protocol.Extensions
                 DisplayName     = has("DisplayName")             ? settings.DisplayName : null,
                 ProtocolTable   = has("ProtocolTable")           ? ProtocolTableContract.Create(settings.ProtocolTable) : null,
                 SerialConfiguration = has("ConfigurationOfSerialPort") ? settings.ConfigurationOfSerialPort : null,
-                StreamType      = has("StreamType")              ? (StreamType?)settings.StreamType : null,
+                StreamType      = has("StreamType")              ? settings.StreamType : null,
                 SingleOptions   = options.Where(option => settings.IsSingleOption(option))
                     .Select(option => new SingleOption() { Name = option, ValueAsString = settings.GetSingleOption(option).AsString() })
                     .ToArray(),

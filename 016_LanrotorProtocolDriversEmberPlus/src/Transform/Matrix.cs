@@ -61,7 +61,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                     connection.Disposition = ConnectionDisposition.Tally;
                     connection.Operation = ConnectionOperation.Absolute;
                     connection.Sources = target.Sources.AsArray();
-                    connection.Target = ((Signal)target).Index;
+                    connection.Target = target.Index;
                     return connection;
                 }).ToArray();
             }

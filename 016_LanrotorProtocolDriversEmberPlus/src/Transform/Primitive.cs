@@ -340,7 +340,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Transform
                 case VariantType.Int32:
                     // An Int32 is widened to long because the protocol value has one integer form.
                     // It comes back as Int64.
-                    return new Ember.Dtd.Glow.Value((long)value.AsInt32());
+                    return new Ember.Dtd.Glow.Value(value.AsInt32());
 
                 case VariantType.Int64:
                     return new Ember.Dtd.Glow.Value(value.AsInt64());

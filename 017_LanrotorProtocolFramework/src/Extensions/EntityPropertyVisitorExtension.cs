@@ -48,7 +48,7 @@ namespace Lanrotor.Protocol.Framework.Extensions
             /// </summary>
             Unit IPropertyDataSetVisitor<IEntityPropertyVisitor, Unit>.Visit(Property property, int value, IEntityPropertyVisitor state)
             {
-                state.AddProperty(property, (long)value);
+                state.AddProperty(property, value);
                 return Unit.Ignore;
             }
 

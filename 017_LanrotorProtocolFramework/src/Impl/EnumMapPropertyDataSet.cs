@@ -38,7 +38,7 @@ namespace Lanrotor.Protocol.Framework.Impl
 		/// <param name="visitor">The visitor.</param>
 		/// <param name="property">The property.</param>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		void IPropertyDataSet.Visit(IEntityPropertyVisitor visitor, Property property) => visitor.AddProperty(property, (IEnumerable<Tuple<int, string>>)_value);
+		void IPropertyDataSet.Visit(IEntityPropertyVisitor visitor, Property property) => visitor.AddProperty(property, _value);
 
 		/// <summary>
 		/// Accepts the specified visitor with the encapsulated value.
@@ -50,7 +50,7 @@ namespace Lanrotor.Protocol.Framework.Impl
 		/// <param name="state">The state.</param>
 		/// <returns>The value returns from the visitor.</returns>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		TResult IPropertyDataSet.Accept<TState, TResult>(IPropertyDataSetVisitor<TState, TResult> visitor, Property property, TState state) => visitor.Visit(property, (IEnumerable<Tuple<int, string>>)_value, state);
+		TResult IPropertyDataSet.Accept<TState, TResult>(IPropertyDataSetVisitor<TState, TResult> visitor, Property property, TState state) => visitor.Visit(property, _value, state);
 
 		/// <summary>
 		/// Double dispatch: the other set calls back into this instance with its own typed value.

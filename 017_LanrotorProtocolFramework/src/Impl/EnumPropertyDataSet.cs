@@ -36,7 +36,7 @@ namespace Lanrotor.Protocol.Framework.Impl
 		/// <param name="visitor">The visitor.</param>
 		/// <param name="property">The property.</param>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		void IPropertyDataSet.Visit(IEntityPropertyVisitor visitor, Property property) => visitor.AddProperty(property, (IEnumerable<string>)_value);
+		void IPropertyDataSet.Visit(IEntityPropertyVisitor visitor, Property property) => visitor.AddProperty(property, _value);
 
 		/// <summary>
 		/// Accepts the specified visitor with the encapsulated value.
@@ -48,7 +48,7 @@ namespace Lanrotor.Protocol.Framework.Impl
 		/// <param name="state">The state.</param>
 		/// <returns>The value returns from the visitor.</returns>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		TResult IPropertyDataSet.Accept<TState, TResult>(IPropertyDataSetVisitor<TState, TResult> visitor, Property property, TState state) => visitor.Visit(property, (IEnumerable<string>)_value, state);
+		TResult IPropertyDataSet.Accept<TState, TResult>(IPropertyDataSetVisitor<TState, TResult> visitor, Property property, TState state) => visitor.Visit(property, _value, state);
 
 		/// <summary>
 		/// Double dispatch: the other set calls back with its typed value, and only the

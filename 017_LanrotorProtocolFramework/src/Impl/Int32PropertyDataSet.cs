@@ -35,7 +35,7 @@ namespace Lanrotor.Protocol.Framework.Impl
 		/// <param name="visitor">The visitor.</param>
 		/// <param name="property">The property.</param>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		void IPropertyDataSet.Visit(IEntityPropertyVisitor visitor, Property property) => visitor.AddProperty(property, (long)_value);
+		void IPropertyDataSet.Visit(IEntityPropertyVisitor visitor, Property property) => visitor.AddProperty(property, _value);
 
 		/// <summary>
 		/// Accepts the specified visitor with the encapsulated value.

@@ -74,7 +74,7 @@ namespace Ember.Ber.Traits
             }
 
             var power = Math.Clamp(exponent * bitsPerStep + scale, int.MinValue, int.MaxValue);
-            var value = Math.ScaleB((double)mantissa, (int)power);
+            var value = Math.ScaleB(mantissa, (int)power);
             return (preamble & 0x40) != 0 ? -value : value;
         }
 

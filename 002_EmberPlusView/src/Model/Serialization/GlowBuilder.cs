@@ -184,7 +184,7 @@ namespace EmberPlusView.Model.Serialization
                 // With inline parameters only the last path element is sent, as a number relative
                 // to the matrix; otherwise the full base path is sent.
                 if (element.HasInlineParameters)
-                    result.ParametersLocation = new ParametersLocation((long)element.ParametersBasePath.Last());
+                    result.ParametersLocation = new ParametersLocation(element.ParametersBasePath.Last());
                 else
                     result.ParametersLocation = new ParametersLocation(element.ParametersBasePath);
             }

@@ -34,7 +34,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
                                                                                                                         : MatrixAddressingMode.Linear ) )
                                                 ,(int)matrix.TargetCount.GetValueOrDefault()
                                                 ,(int)matrix.SourceCount.GetValueOrDefault()
-                                                ,(string)null );
+                                                ,null );
             return properties;
         }
 

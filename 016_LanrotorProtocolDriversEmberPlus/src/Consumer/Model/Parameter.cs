@@ -237,7 +237,7 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Consumer.Model
         {
             // Int32 is widened to Int64 so integer properties always reach the visitor as 64-bit
             // values.
-            state.AddProperty(property, (Int64)value);
+            state.AddProperty(property, value);
             return Unit.Ignore;
         }
 

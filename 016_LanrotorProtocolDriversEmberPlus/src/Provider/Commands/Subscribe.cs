@@ -12,12 +12,9 @@ namespace Lanrotor.Protocol.Drivers.EmberPlus.Provider.Commands
         {
         }
 
-        /// <summary>
-        /// The cast throws if the parameter does not implement ISubscribable.
-        /// </summary>
         protected override void Visit(IParameter entity, CommandContext context)
         {
-            ((ISubscribable) entity).RequestSubscribe(context.Queue, context.RequestContext.Request.Subscriber, SubscriptionContext.Empty);
+            entity.RequestSubscribe(context.Queue, context.RequestContext.Request.Subscriber, SubscriptionContext.Empty);
         }
 
         protected override void Visit(IMatrixNode entity, CommandContext context)
