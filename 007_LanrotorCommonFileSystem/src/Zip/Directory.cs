@@ -33,44 +33,38 @@ namespace Lanrotor.Common.FileSystem.Zip
     private IEnumerable<T> GetEntries<T>(WeakRefList<T> entries, Predicate<ArchiveAddress> filter, Func<ArchiveAddress, T> factory)
       where T : Entry
     {
-      bool refresh = false;
       T[] original = null;
       lock (SyncRoot)
       {
         // Listings always read the archive, since the cache may hold only children fetched by
         // name.
         entries.Shrink(out original);
-        refresh = true;
       }
 
-      if (refresh)
+      var created = new List<T>();
+      var addresses =
+        Archive.GetChildrenOf(ArchiveAddress)
+        .Where(address => filter(address))
+        .ToArray();
+
+      lock (SyncRoot)
       {
-        var created = new List<T>();
-        var addresses =
-          Archive.GetChildrenOf(ArchiveAddress)
-          .Where(address => filter(address))
-          .ToArray();
-
-        lock (SyncRoot)
+        foreach (var address in addresses)
         {
-          foreach (var address in addresses)
+          // Entries still alive are reused so callers keep the same instances; only missing
+          // addresses get new objects.
+          var existing = original.FirstOrDefault(entry => entry.ArchiveAddress.Equals(address));
+          if (existing != null)
+            created.Add(existing);
+          else
           {
-            // Entries still alive are reused so callers keep the same instances; only missing
-            // addresses get new objects.
-            var existing = original.FirstOrDefault(entry => entry.ArchiveAddress.Equals(address));
-            if (existing != null)
-              created.Add(existing);
-            else
-            {
-              var value = factory(address);
-              entries.Insert(value);
-              created.Add(value);
-            }
+            var value = factory(address);
+            entries.Insert(value);
+            created.Add(value);
           }
-          return created.ToArray();
         }
+        return created.ToArray();
       }
-      return original;
     }
 
     private bool TryGetEntry<TEntry>(WeakRefList<TEntry> entries, string name, out TEntry result)
