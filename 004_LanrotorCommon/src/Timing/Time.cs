@@ -33,26 +33,31 @@ namespace Lanrotor.Common.Timing {
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     internal static long TicksToNanoseconds(long ticks, long frequency) {
-      // Splits into whole seconds and remainder so the intermediate products stay within long.
-      return (ticks / frequency) * OneSecondAsNanoseconds + ((ticks % frequency) * OneSecondAsNanoseconds) / frequency;
+      return Scale(ticks, OneSecondAsNanoseconds, frequency);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     internal static long TicksToMilliseconds(long ticks, long frequency) {
-      // Splits into whole seconds and remainder so the intermediate products stay within long.
-      return (ticks / frequency) * 1000L + ((ticks % frequency) * 1000L) / frequency;
+      return Scale(ticks, 1000L, frequency);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     internal static long NanosecondsToTicks(long nanoseconds, long frequency) {
-      // Splits into whole seconds and remainder so the intermediate products stay within long.
-      return (nanoseconds / OneSecondAsNanoseconds) * frequency + ((nanoseconds % OneSecondAsNanoseconds) * frequency) / OneSecondAsNanoseconds;
+      return Scale(nanoseconds, frequency, OneSecondAsNanoseconds);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     internal static long MillisecondsToTicks(long milliseconds, long frequency) {
-      // Splits into whole seconds and remainder so the intermediate products stay within long.
-      return (milliseconds / 1000L) * frequency + ((milliseconds % 1000L) * frequency) / 1000L;
+      return Scale(milliseconds, frequency, 1000L);
+    }
+
+    /// <summary>
+    /// value * multiplier / divisor, split into whole divisors and remainder so the intermediate
+    /// products stay within long.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    private static long Scale(long value, long multiplier, long divisor) {
+      return (value / divisor) * multiplier + ((value % divisor) * multiplier) / divisor;
     }
   }
 }
