@@ -211,8 +211,6 @@ namespace Lanrotor.Common.Io.Impl
                 Closed.Raise(this, new ClosedEventArgs(this));
                 UnregisterGateway(this);
                 _socket.Dispose();
-
-                _disposed = true;
             }
         }
 
