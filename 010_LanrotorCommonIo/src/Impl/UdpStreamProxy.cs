@@ -485,6 +485,8 @@ namespace Lanrotor.Common.Io.Impl
             _currentEndpointAsString = _currentEndpoint.ToString();
             _endpoints.Move();
 
+            // The flag is set before the socket is stored, so that writes that arrive before
+            // completion go to the queue.
             _connecting = true;
 
             try
@@ -508,9 +510,6 @@ namespace Lanrotor.Common.Io.Impl
 
             try
             {
-                // The flag is set before scheduling, so that writes that arrive before completion
-                // go to the queue.
-                _connecting = true;
                 SocketTask.ConnectAsync(this, SocketAtomic, Endpoint).ScheduleAsynchronously();
             }
             catch (ObjectDisposedException)
