@@ -154,6 +154,9 @@ namespace Tests.LanrotorCommonFileSystem
             using (var fs = FileSystem.Create())
             {
                 Assert.False(fs.IsMountable(new Address(temp.Combine("missing", "archive.zip"))));
+                var locked = System.IO.Directory.CreateDirectory(temp.Combine("locked"));
+                locked.Attributes |= FileAttributes.ReadOnly;
+                Assert.False(fs.IsMountable(new Address(temp.Combine("locked", "archive.zip"))));
                 Assert.Equal(ExceptionType.UnknownFileSystem,
                     Assert.Throws<FileSystemException>(() => fs.Mount(new Address(temp.Combine("missing", "x")), "x", new MountContext())).ExceptionType);
 

@@ -60,7 +60,7 @@ namespace Lanrotor.Common.FileSystem.Zip
 
     /// <summary>
     /// For an existing file this is the zip check; otherwise the result is whether the parent
-    /// folder exists and carries the read-only attribute.
+    /// folder exists and lacks the read-only attribute, so a new archive can be written there.
     /// </summary>
     public static bool IsArchive(Internal.Path path)
     {
@@ -83,7 +83,7 @@ namespace Lanrotor.Common.FileSystem.Zip
         // Possibly insufficient permissions, assume the archive is writable
         isReadOnly = false;
       }
-      return isReadOnly;
+      return !isReadOnly;
     }
 
     /// <summary>
