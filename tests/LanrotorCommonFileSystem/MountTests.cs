@@ -128,6 +128,27 @@ namespace Tests.LanrotorCommonFileSystem
         }
 
         [Fact]
+        public void ZipWriteFailsWhenTheArchiveCannotBeSaved()
+        {
+            using (var temp = new TempFolder())
+            using (var fs = FileSystem.Create())
+            {
+                var folder = System.IO.Directory.CreateDirectory(temp.Combine("box")).FullName;
+                var path = Path.Combine(folder, "archive.zip");
+                ZipFile.Open(path, ZipArchiveMode.Create).Dispose();
+                var changes = new System.Collections.Generic.List<FileSystemChangedEventArgs>();
+                fs.FileSystemChanged += (s, e) => changes.Add(e);
+                var mount = fs.Mount(new Address(path), "zip", new MountContext());
+
+                var stream = mount.GetOrCreateFile("b.txt").OpenWrite(OpenWriteFlags.Create);
+                stream.WriteByte(1);
+                System.IO.Directory.Delete(folder, true);
+                Assert.Throws<FileSystemException>(() => stream.Dispose());
+                Assert.Empty(changes);
+            }
+        }
+
+        [Fact]
         public void ResourceMountReadsEmbeddedResourcesReadOnly()
         {
             using (var fs = FileSystem.Create())

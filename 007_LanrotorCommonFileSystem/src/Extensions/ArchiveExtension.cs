@@ -31,7 +31,9 @@ namespace Lanrotor.Common.FileSystem.Extensions
         }
 
         /// <summary>
-        /// Saves a zip file, trying again while it is in use; returns whether the save succeeded.
+        /// Saves a zip file; returns whether the save succeeded. A failed save is not tried again:
+        /// ZipFile.Save marks the archive saved before it moves the file into place, so a second
+        /// call writes nothing and returns as if it had succeeded.
         /// </summary>
         public static bool TrySaveZipFile(Action save, int attempt, string operation)
         {
@@ -42,11 +44,7 @@ namespace Lanrotor.Common.FileSystem.Extensions
             }
             catch (IOException)
             {
-                if (attempt + 1 >= FileExtensions.MaxAttempts)
-                    return false;
-
-                Thread.Sleep(FileExtensions.RetryDelay);
-                return TrySaveZipFile(save, attempt + 1, operation);
+                return false;
             }
         }
     }

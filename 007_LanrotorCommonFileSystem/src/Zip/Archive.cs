@@ -137,9 +137,8 @@ namespace Lanrotor.Common.FileSystem.Zip
           {
             archive.RemoveEntry(child.Path);
           }
-          // The save result is ignored here, so a failed save still leaves the caller believing
-          // the delete went through.
-          ArchiveExtension.TrySaveZipFile(() => archive.Save(), 0, nameof(Delete));
+          if (!ArchiveExtension.TrySaveZipFile(() => archive.Save(), 0, nameof(Delete)))
+            throw new FileSystemException(ExceptionType.DeleteFailed, $"Unable to delete {address}, the file appears to be in use by another thread or process.");
         }
       }
     }
@@ -293,7 +292,8 @@ namespace Lanrotor.Common.FileSystem.Zip
               archive.AddEntry(address.Path, e.Stream);
             else
               archive.UpdateEntry(address.Path, e.Stream);
-            ArchiveExtension.TrySaveZipFile(() => archive.Save(), 0, nameof(Stream_Disposing));
+            if (!ArchiveExtension.TrySaveZipFile(() => archive.Save(), 0, nameof(Stream_Disposing)))
+              throw new FileSystemException(ExceptionType.FileOpenFailed, "Unable to write file, the file appears to be in use by another thread or process.");
           }
         }
         FileChanged.Raise(this, new FileChangedEventArgs(address, isNewFile));
