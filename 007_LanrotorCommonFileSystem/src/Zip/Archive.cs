@@ -262,6 +262,9 @@ namespace Lanrotor.Common.FileSystem.Zip
       {
         using (var archive = OpenArchive())
         {
+          if (archive == null)
+            return new ZipEntry[0];
+
           return archive.Entries.ToArray();
         }
       }
