@@ -357,11 +357,8 @@ namespace Lanrotor.Common.Encoding
     {
       switch (_inputAsAscii)
       {
-        case '"':
-          // Quoted text in content is skipped as a unit, so a '<' inside quotes does not start a
-          // tag.
-          Push(State.Text);
-          break;
+        // A '"' in content is plain text; XML content cannot hold a '<' that does not start a tag,
+        // so no quoted run is skipped here.
         case '<':
           Push(State.TagStart);
           break;

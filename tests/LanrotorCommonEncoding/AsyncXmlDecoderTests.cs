@@ -10,7 +10,7 @@ namespace Tests.LanrotorCommonEncoding
         [Fact]
         public void DocumentFedInPiecesIsReportedWhole()
         {
-            const string document = "<?xml version=\"1.0\"?><a x=\"1>\"><b/>\"<not a tag>\"</a>";
+            const string document = "<?xml version=\"1.0\"?><a x=\"1>\"><b/>5\" wide</a>";
             const string next = "<c/>";
             var bytes = Encoding.UTF8.GetBytes("noise " + document + " \r\n" + next);
             var decoder = new AsyncXmlDecoder<int>(Encoding.UTF8);
