@@ -140,11 +140,12 @@ namespace Lanrotor.Common.Gui.Wpf
         {
             var timer = (DispatcherTimer)sender;
             var action = (Action)timer.Tag;
-            // The action runs first, and only then is the timer stopped and unhooked. This makes
-            // it a one-shot timer.
-            action();
+            // The timer is stopped and unhooked before the action runs, so an action that opens a
+            // nested frame or throws cannot be run again by a later tick. This makes it a one-shot
+            // timer.
             timer.Stop();
             timer.Tick -= DelayedExecuteTimer_Tick;
+            action();
         }
     }
 }
