@@ -14,22 +14,11 @@ namespace Lanrotor.Common.FileSystem.Zip
 
     /// <summary>
     /// Accepts a path when it is a zip file or when no file exists there and its folder exists and is not read-only, so a
-    /// new archive can be mounted at a path that does not exist yet.
+    /// new archive can be mounted at a path that does not exist yet; Archive.IsArchive makes both checks.
     /// </summary>
     private bool IsArchive(Internal.Path path)
     {
-      if (Archive.IsArchive(path))
-        return true;
-      if (System.IO.File.Exists(path.Value))
-        return false;
-
-      var directory = System.IO.Path.GetDirectoryName(path.Value);
-      if (System.IO.Directory.Exists(directory))
-      {
-        var info = new DirectoryInfo(directory);
-        return (info.Attributes & FileAttributes.ReadOnly) == 0;
-      }
-      return false;
+      return Archive.IsArchive(path);
     }
 
     string IFileSystemLoader.Name => "Zip";
